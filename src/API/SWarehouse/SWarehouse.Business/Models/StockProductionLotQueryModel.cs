@@ -1,0 +1,7 @@
+namespace GALREVAN.SWarehouse.Business
+{
+    public class StockProductionLotQueryModel : GALREVAN.Framework.Common.PaginationRequest
+    {
+
+    }
+}

@@ -1,0 +1,16 @@
+namespace GALREVAN.SWarehouse.Business.Interfaces
+{
+    using GALREVAN.Framework.Common;
+    using GALREVAN.SWarehouse.Entities;
+
+    public interface IStockWarehouseRepository
+    {
+        const string Message_NotFound = "StockWarehouseNotFound";
+        Task<Pagination<StockWarehouse>> GetAllAsync(Guid applicationId,StockWarehouseQueryModel model);
+        Task<StockWarehouse> SaveAsync(Guid applicationId, StockWarehouse model, Guid actorId);
+        Task<StockWarehouse> FindAsync(Guid applicationId, Guid Id);
+        Task<StockWarehouse?> FindByCodeAsync(Guid applicationId, string code);
+        Task<StockWarehouse> DeleteAsync(Guid applicationId, Guid id);
+        Task<bool> DeleteManyAsync(Guid applicationId, Guid[] deleteIds);
+    }
+}

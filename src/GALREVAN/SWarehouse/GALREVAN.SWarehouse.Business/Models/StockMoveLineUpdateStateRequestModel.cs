@@ -1,0 +1,12 @@
+using System;
+
+namespace GALREVAN.SWarehouse.Business.Models
+{
+    public class StockMoveLineUpdateStateRequestModel
+    {
+        public Guid? PickingId { get; set; }
+        public Guid? MoveId { get; set; }
+        public string Reference { get; set; }
+        public string ReferenceType { get; set; }
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using GALREVAN.Framework.Entities.Metadata;
+using GALREVAN.SWarehouse.Entities.Enums;
+
+namespace GALREVAN.SWarehouse.Business.Models
+{
+    public class StockMovePatchRequestModel
+    {
+        public Guid Id { get; set; }
+        [MaxLength(512)]
+        public string Name { get; set; }
+        public string Origin { get; set; }
+        [MaxLength(256)]
+        public string Reference { get; set; }
+        [MaxLength(100)]
+        public string ReferenceType { get; set; }
+        public int? Order { get; set; }
+        public DateTime? Date { get; set; }
+
+        public Guid? CompanyId { get; set; }
+
+        public Guid? ObjectId { get; set; }
+        public string ObjectCode { get; set; }
+        public string ObjectType { get; set; }
+        public string ObjectName { get; set; }
+
+        public Guid? LocationSrcId { get; set; }
+        [MaxLength(512)]
+        public string LocationSrcName { get; set; }
+
+        public Guid? LocationDestId { get; set; }
+        [MaxLength(512)]
+        public string LocationDestName { get; set; }
+
+        public decimal? ProductQty { get; set; }
+        public decimal? QtyDone { get; set; }
+        public decimal?  QuantityConvert { get; set; }
+
+        public Guid? UnitId { get; set; }
+        [MaxLength(100)]
+        public string Unit { get; set; }
+        public int? ProductPackaging { get; set; }
+        public DateTime? DateExpected { get; set; }
+
+        public Guid? AccountingObjectId { get; set; }
+        [MaxLength(512)]
+        public string AccoungtingObjectName { get; set; }
+        public Guid? PickingId { get; set; }
+        [MaxLength(1000)]
+        public string Description { get; set; }
+        public StockStateEnum? StateObj { get; set; }
+        
+        public int? Sequence { get; set; }
+        public decimal? UnitPrice { get; set; }
+        [MaxLength(100)]
+        public string ProcureMethod { get; set; }
+        public bool? Scrapped { get; set; }
+
+        /// <summary>
+        /// Nhóm dịch chuyển, ví dụ như xuất kho phiếu kho cho nhiều dịch chuyển
+        /// </summary>
+        public Guid? GroupId { get; set; }
+        /// <summary>
+        /// Qui tắc dịch chuyển
+        /// </summary>
+        public Guid? RuleId { get; set; }
+        public bool? Propagate { get; set; }
+        /// <summary>
+        /// Chi tiết kiểm kê lấy id của chi tiết kiểm kê
+        /// </summary>
+        public Guid? InventoryId { get; set; }
+        public Guid? OriginReturnedMoveId { get; set; }
+        public Guid? RestrictPartnerId { get; set; }
+        /// <summary>
+        /// Kho chứa
+        /// </summary>
+        public Guid? WarehouseId { get; set; }
+        [MaxLength(512)]
+        public string WarehouseName { get; set; }
+
+        public bool? Additional { get; set; }
+        public int? PackageLevelId { get; set; }
+        public Guid? CreatedProductionId { get; set; }
+        public Guid? ProductionId { get; set; }
+        /// <summary>
+        /// Lệnh sản xuất sử dụng sản phẩm, vật tư
+        /// </summary>
+        public Guid? RawMaterialProductionId { get; set; }
+        public Guid? UnbuildId { get; set; }
+        public Guid? ConsumeUnbuildId { get; set; }
+        public Guid? OperationId { get; set; }
+        public Guid? WorkOrderId { get; set; }
+        public Guid? BomLineId { get; set; }
+
+
+        public decimal? UnitFactor { get; set; }
+        public bool? IsDone { get; set; }
+        public bool? ToRefund { get; set; }
+        public decimal? Value { get; set; }
+        public decimal? RemainingQty { get; set; }
+        public decimal? RemainingValue { get; set; }
+        public Guid? SaleLineId { get; set; }
+        public Guid? PurchaseLineId { get; set; }
+        public Guid? CreatedPurchaseLineId { get; set; }
+        public decimal? LandedCostValue { get; set; }
+
+
+        public decimal? Weight { get; set; }
+        public Guid? SubproductId { get; set; }
+        public decimal? TotalAmount { get; set; }
+        [MaxLength(100)]
+        public string Color { get; set; }
+        public Guid? ObjectDetailId { get; set; }
+        public List<MetadataValue> MetadataContentObjs { get; set; }
+    }
+
+
+}

@@ -1,0 +1,13 @@
+using GALREVAN.Framework.Common;
+using System;
+
+namespace SWarehouse.Business.ViewModels
+{
+    public class PackageQueryModel : PaginationRequest
+    {
+        public int? Status { get; set; }
+        public bool? IsMounted { get; set; }
+        public Guid? RackAttributeId { get; set; }
+        public Guid? RackId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GALREVAN.SWarehouse.Business
+{
+    public class WarehouseConstants
+    {
+        public const string WarehouseModuleName = "Warehouse";
+    }
+}

@@ -1,0 +1,86 @@
+using GALREVAN.Framework.Common.Responses;
+using GALREVAN.SWarehouse.Entities;
+using GALREVAN.SWarehouse.Models;
+using GALREVAN.SWarehouse.Models.Stock;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace GALREVAN.SWarehouse.Business
+{
+    /// <summary>
+    /// Provides access to retrieve information for a single StockQuant or collections of StockQuant entity from implicit data source.
+    /// </summary>
+    public interface IStockQuantRepository
+    {
+        const string Message_NotFound = "StockQuantNotFound";
+
+        /// <summary>
+        /// Tìm kiếm tồn kho theo điều kiện phân trang
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="model"></param>
+        /// <returns></returns>
+        Task<Pagination<StockQuant>> GetAllAsync(Guid applicationId, StockQuantQueryModel model);
+
+        /// <summary>
+        /// Tìm kiếm tồn kho theo điều kiện
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="objectId">Id của sản phẩm</param>
+        /// <returns></returns>
+        Task<IEnumerable<StockQuant>> GetAllByObjectAsync(Guid applicationId, Guid objectId);
+
+        /// <summary>
+        /// Lấy tồn kho dựa vào key
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="Id"></param>
+        /// <returns></returns>
+        Task<StockQuant> FindAsync(Guid applicationId, Guid Id);
+
+        /// <summary>
+        /// Lưu tồn kho
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="model"></param>
+        /// <param name="actorId"></param>
+        /// <returns></returns>
+        Task<StockQuant> SaveAsync(Guid applicationId, StockQuant model, Guid actorId);
+
+        /// <summary>
+        /// Lưu nhiều tồn kho
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="StockQuants"></param>
+        /// <param name="actorId"></param>
+        /// <returns></returns>
+        Task<IEnumerable<StockQuant>> SaveAsync(Guid applicationId, IEnumerable<StockQuant> StockQuants, Guid actorId);
+
+        /// <summary>
+        /// Cập nhật các thuộc tính của 1 tồn kho
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="model"></param>
+        /// <param name="actorId"></param>
+        /// <returns></returns>
+        Task<StockQuant> PatchUpdateAsync(Guid applicationId, StockQuantPatchUpdateRequest model, Guid actorId);
+
+        /// <summary>
+        /// Cập nhật các thuộc tính của nhiều tồn kho
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="models"></param>
+        /// <param name="actorId"></param>
+        /// <returns></returns>
+        Task<IEnumerable<StockQuant>> PatchUpdateAsync(Guid applicationId, IEnumerable<StockQuantPatchUpdateRequest> models, Guid actorId);
+
+        /// <summary>
+        /// Xoá nhiều tồn kho
+        /// </summary>
+        /// <param name="applicationId"></param>
+        /// <param name="deleteIds"></param>
+        /// <returns></returns>
+        Task<IEnumerable<StockQuant>> DeleteManyAsync(Guid applicationId, Guid[] deleteIds);
+    }
+}

@@ -1,0 +1,33 @@
+using GALREVAN.Framework.Business;
+using GALREVAN.Framework.Common;
+using GALREVAN.Framework.Common.Exceptions;
+using GALREVAN.Metadata.Models.Export;
+using GALREVAN.SWarehouse.Models.Stock.StockQuantPackage;
+using static Syncfusion.Office.AccessPortable.DJetEngine;
+
+namespace GALREVAN.SWarehouse.Business.Stock.StockQuantPackage
+{
+    public interface IStockQuantPackageService
+    {
+        // message
+        public const string Message_StockQuantPackageNotFound = "StockQuantPackageNotFound";
+
+        #region Find
+        Task<StockQuantPackageResponseModel?> FindAsync(Guid applicationId, Guid id);
+        Task<StockQuantPackageResponseModel?> FindAsync(Guid applicationId, Guid id, bool includeDetails);
+        #endregion Find
+
+        #region List
+        Task<Pagination<StockQuantPackageResponseModel>> GetAllAsync(Guid applicationId, StockQuantPackageQueryModel model);
+        #endregion List
+
+        #region Save
+        Task<Entities.StockQuantPackage> SaveAsync(Guid applicationId, Entities.StockQuantPackage stockQuantPackage, Guid actorId);
+        Task<IEnumerable<Entities.StockQuantPackage>> SaveAsync(Guid applicationId, IEnumerable<Entities.StockQuantPackage> stockQuantPackages, Guid actorId);
+        #endregion
+
+        #region Delete
+        Task<IEnumerable<Entities.StockQuantPackage>> DeleteManyAsync(Guid applicationId, Guid[] deleteIds);
+        #endregion Delete
+    }
+}

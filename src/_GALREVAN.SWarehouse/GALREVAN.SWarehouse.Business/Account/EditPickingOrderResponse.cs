@@ -1,0 +1,7 @@
+namespace GALREVAN.SWarehouse.Business
+{
+    public class EditPickingOrderResponse
+    {
+        public bool isComplete { get; set; }
+    }
+}

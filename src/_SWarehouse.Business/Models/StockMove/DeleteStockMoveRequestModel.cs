@@ -1,0 +1,14 @@
+using System;
+
+namespace GALREVAN.SWarehouse.Business.Models.StockMove
+{
+    public class DeleteStockMoveRequestModel
+    {
+        public Guid? ProductionId { get; set; }
+
+        public Guid[] DeleteIds { get; set; }
+
+        public string Reference { get; set; }
+        public Guid? PickingId { get; set; }
+    }
+}

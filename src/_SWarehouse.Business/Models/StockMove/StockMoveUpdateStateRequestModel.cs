@@ -1,0 +1,12 @@
+using GALREVAN.SWarehouse.Entities.Enums;
+using System;
+
+namespace GALREVAN.SWarehouse.Business.Models.StockMove
+{
+    public class StockMoveUpdateStateRequestModel
+    {
+        public Guid? PickingId { get; set; }
+        public string Reference { get; set; }
+        public string ReferenceType { get; set; }
+    }
+}
