@@ -1,6 +1,6 @@
 using GALREVAN.Framework.Common;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class PackageTypeQueryModel : PaginationRequest
     {

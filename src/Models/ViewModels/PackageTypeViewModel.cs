@@ -1,7 +1,7 @@
 using System;
-using SWarehouse.Entities.Models;
+using GALREVAN.SWarehouse.Entities.Models;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class PackageTypeViewModel
     {

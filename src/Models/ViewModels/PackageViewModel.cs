@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using SWarehouse.Entities.Models;
+using GALREVAN.SWarehouse.Entities.Models;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class PackageViewModel
     {

@@ -1,7 +1,7 @@
 using GALREVAN.Framework.Common;
 using System;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class WarehouseRackQueryModel : PaginationRequest
     {

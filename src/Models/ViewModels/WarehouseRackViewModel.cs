@@ -1,6 +1,6 @@
 using System;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class WarehouseRackViewModel
     {

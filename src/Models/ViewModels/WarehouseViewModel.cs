@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace SWarehouse.Business.ViewModels
+namespace GALREVAN.SWarehouse.Models.OldWarehouse
 {
     public class WarehouseViewModel
     {

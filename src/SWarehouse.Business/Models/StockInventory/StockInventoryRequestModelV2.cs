@@ -149,7 +149,7 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventory
         [NotMapped]
         public List<MetadataValue> MetadataContentObjs { get; set; }
 
-        public List<StockInventoryLine> StockInventoryLines { get; set; }
+        public List<Entities.StockInventoryLine> StockInventoryLines { get; set; }
 
         public List<StockMoveRequestModel> StockMoves { get; set; }
 

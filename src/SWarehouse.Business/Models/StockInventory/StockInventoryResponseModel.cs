@@ -9,6 +9,6 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventory
     /// </summary>
     public class StockInventoryResponseModel : Entities.StockInventory, IMetadataContentObjs
     {
-        public List<StockInventoryLine> StockInventoryLines { get; set; }
+        public List<Entities.StockInventoryLine> StockInventoryLines { get; set; }
     }
 }

@@ -13,7 +13,7 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventory
         /// <summary>
         /// Danh sách chi tiết sản phẩm
         /// </summary>
-        public List<StockInventoryLine> StockInventoryLines { get; set; }
+        public List<Entities.StockInventoryLine> StockInventoryLines { get; set; }
 
         /// <summary>
         /// Danh sách chi tiết sản phẩm

@@ -6,7 +6,7 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventory
 {
     public class StockInventoryViewModel : IMetadataContentObjs
     {
-        public List<StockMoveLine> MoveLineDetail { get; set; }
+        public List<Entities.StockMoveLine> MoveLineDetail { get; set; }
         public List<MetadataValue> MetadataContentObjs { get; set; }
     }
 }

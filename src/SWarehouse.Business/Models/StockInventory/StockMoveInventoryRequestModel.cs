@@ -5,6 +5,6 @@ namespace GALREVAN.SWarehouse.Business.Models.StockInventory
 {
     public class StockMoveInventoryRequestModel
     {
-        public List<StockMoveLine> Movelines { get; set; }
+        public List<Entities.StockMoveLine> Movelines { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using GALREVAN.Framework.Business;
-using GALREVAN.SWarehouse.Entities.EntityContext;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.SWarehouse.Entities.EntityContext;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using System;
 using System.Collections.Generic;
@@ -52,7 +51,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
         /// <param name="applicationId"></param>
         /// <param name="queryModel"></param>
         /// <returns></returns>
-        Task<Pagination<Models.OldWarehouse.WarehouseRackViewModel>> GetFilterAsync(Guid applicationId, Models.OldWarehouse.WarehouseRackQueryModel queryModel);
+        Task<Pagination<GALREVAN.SWarehouse.Models.OldWarehouse.WarehouseRackViewModel>> GetFilterAsync(Guid applicationId, GALREVAN.SWarehouse.Models.OldWarehouse.WarehouseRackQueryModel queryModel);
 
         /// <summary>
         /// Update Async

@@ -1,6 +1,5 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.SWarehouse.Entities.EntityContext;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using GALREVAN.SWarehouse.Models.OldWarehouse;
 using System;

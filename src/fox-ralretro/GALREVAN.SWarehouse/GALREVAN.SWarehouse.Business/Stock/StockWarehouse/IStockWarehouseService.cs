@@ -2,7 +2,6 @@ using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Business.Stock.StockWarehouse.Models;
 using GALREVAN.SWarehouse.Entities;
-using GALREVAN.SWarehouse.Entities.EntityContext;
 using System;
 using System.Linq.Expressions;
 using System.Threading.Tasks;

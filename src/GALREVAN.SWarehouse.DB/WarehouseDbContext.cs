@@ -1,0 +1,26 @@
+using GALREVAN.SWarehouse.Entities.OldWarehouses;
+using Microsoft.EntityFrameworkCore;
+
+namespace GALREVAN.SWarehouse.DB
+{
+    public partial class WarehouseDbContext : DbContext
+    {
+        public WarehouseDbContext(DbContextOptions<WarehouseDbContext> options) : base(options)
+        {
+        }
+
+        public DbSet<Warehouse> Warehouses { get; set; }
+        public DbSet<WarehouseRack> WarehouseRacks { get; set; }
+        public DbSet<WarehouseRackAttribute> WarehouseRackAttributes { get; set; }
+        public DbSet<PackageRack> PackageRacks { get; set; }
+        public DbSet<Package> Packages { get; set; }
+        public DbSet<PackageType> PackageTypes { get; set; }
+        public DbSet<WarehouseMapBranch> WarehouseMapBranches { get; set; }
+
+        protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
+        {
+            // the code writes DateTime.Now
+            configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
+        }
+    }
+}

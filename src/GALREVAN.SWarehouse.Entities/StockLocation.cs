@@ -1,0 +1,102 @@
+#nullable disable
+
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using GALREVAN.Framework.Entities;
+using GALREVAN.Framework.Entities.Metadata;
+using GALREVAN.SWarehouse.Entities.Enums;
+
+namespace GALREVAN.SWarehouse.Entities
+{
+    /// <summary>
+    /// Stock location (tree: ParentId, CompletePath = ids joined by "/", CompleteCode, CompleteName).
+    /// </summary>
+    public class StockLocation : IMetadataContent
+    {
+        private List<string> labelsObjs;
+        private string labelsText;
+        private ACLObject aclObject;
+        private string aclText;
+
+        [Key]
+        public Guid Id { get; set; }
+        public Guid ApplicationId { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public Guid? ParentId { get; set; }
+        public string ParentName { get; set; }
+        public string Type { get; set; }
+        public Guid? PartnerId { get; set; }
+        public string PartnerName { get; set; }
+        public int? PosX { get; set; }
+        public int? PosY { get; set; }
+        public int? PosZ { get; set; }
+        public string BarCode { get; set; }
+
+        /// <summary>
+        /// Stored name of <see cref="UsageObj"/> (queried as text).
+        /// </summary>
+        public string Usage { get; set; }
+
+        [NotMapped]
+        public StockLocationUsage UsageObj
+        {
+            get => Enum.TryParse<StockLocationUsage>(Usage, true, out var usage) ? usage : default;
+            set => Usage = value.ToString();
+        }
+
+        public string Comment { get; set; }
+        public string MetadataContent { get; set; }
+        public int? Order { get; set; }
+
+        /// <summary>
+        /// Stored text of <see cref="LabelsObjs"/>; rebuilt from the list while it is loaded.
+        /// </summary>
+        public string LabelsJson
+        {
+            get => labelsObjs != null ? EntityJson.Write(labelsObjs) : labelsText;
+            set { labelsText = value; labelsObjs = null; }
+        }
+
+        [NotMapped]
+        public List<string> LabelsObjs
+        {
+            get => labelsObjs ??= EntityJson.Read<List<string>>(labelsText);
+            set { labelsObjs = value; labelsText = null; }
+        }
+
+        /// <summary>
+        /// Stored text of <see cref="ACLObject"/>; rebuilt from the object while it is loaded.
+        /// </summary>
+        public string ACL
+        {
+            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
+            set { aclText = value; aclObject = null; }
+        }
+
+        [NotMapped]
+        public ACLObject ACLObject
+        {
+            get => aclObject ??= EntityJson.Read<ACLObject>(aclText);
+            set { aclObject = value; aclText = null; }
+        }
+
+        public Guid? OwnerId { get; set; }
+        public Guid? CompanyId { get; set; }
+        public bool ScrapLocation { get; set; }
+        public bool ReturnLocation { get; set; }
+        public string CompletePath { get; set; }
+        public string CompleteCode { get; set; }
+        public string CompleteName { get; set; }
+        public int? c_left { get; set; }
+        public int? c_right { get; set; }
+        public bool IsActive { get; set; }
+
+        public Guid? CreatedByUserId { get; set; }
+        public DateTime CreatedOnDate { get; set; }
+        public Guid? LastModifiedByUserId { get; set; }
+        public DateTime LastModifiedOnDate { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using GALREVAN.Framework.Common;
+using System.Collections.Generic;
+
+namespace GALREVAN.SWarehouse.Models.Stock
+{
+    public class ProductPackagingQueryModel : PaginationRequest
+    {
+        public List<string> Labels { get; set; }
+    }
+}
