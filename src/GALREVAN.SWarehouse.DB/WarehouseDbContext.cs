@@ -21,6 +21,13 @@ namespace GALREVAN.SWarehouse.DB
         {
             // the code writes DateTime.Now
             configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
+            // SQL Server's default collation compares text case-insensitively
+            configurationBuilder.Properties<string>().HaveColumnType("citext");
+        }
+
+        protected override void OnModelCreating(ModelBuilder modelBuilder)
+        {
+            modelBuilder.HasPostgresExtension("citext");
         }
     }
 }

@@ -158,7 +158,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                 foreach (var textSearch in q.ListTextSearch)
                 {
                     predicateTextSearch = predicateTextSearch.Or(x => x.Code.ToLower().Contains(textSearch.ToLower()) || x.Name.ToLower().Contains(textSearch.ToLower())
-                     || x.Location.ToLower().Contains(textSearch.ToLower()));
+                     || (x.Location ?? "").ToLower().Contains(textSearch.ToLower()));
                 }
                 filter = filter.And(predicateTextSearch);
             }
@@ -167,7 +167,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             {
                 filter = filter.And(x => x.Code.ToLower().Contains(q.FullTextSearch.ToLower())
                      || x.Name.ToLower().Contains(q.FullTextSearch.ToLower())
-                     || x.Location.ToLower().Contains(q.FullTextSearch.ToLower()));
+                     || (x.Location ?? "").ToLower().Contains(q.FullTextSearch.ToLower()));
             }
 
             if (q.IsActive.HasValue)

@@ -32,14 +32,14 @@ namespace GALREVAN.SWarehouse.Entities.OldWarehouses
         /// </summary>
         public string ACL
         {
-            get => aclObject != null ? JsonSerializer.Serialize(aclObject) : aclText;
+            get => JsonSerializer.Serialize(ACLObject);
             set { aclText = value; aclObject = null; }
         }
 
         [NotMapped]
         public ACLObject ACLObject
         {
-            get => aclObject ??= string.IsNullOrEmpty(aclText) ? null : JsonSerializer.Deserialize<ACLObject>(aclText);
+            get => aclObject ??= string.IsNullOrEmpty(aclText) ? new ACLObject() : JsonSerializer.Deserialize<ACLObject>(aclText);
             set => aclObject = value;
         }
 

@@ -100,8 +100,8 @@ public class PackageService : IPackageService
                     RackAttributeId = item.WarehouseRackAttribute.RackAttributeId,
                     RackAttributeName = item.WarehouseRackAttribute.Code,
                     RackName = item.WarehouseRackAttribute.WarehouseRack.Name,
-                    Number = item.WarehouseRackAttribute.Number,
-                    Level = item.WarehouseRackAttribute.Level
+                    Number = (int?)item.WarehouseRackAttribute.Number ?? 0,
+                    Level = (int?)item.WarehouseRackAttribute.Level ?? 0
                 });
 
         var package = await query.FirstOrDefaultAsync();
