@@ -1,0 +1,143 @@
+#nullable disable
+
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using GALREVAN.Framework.Entities;
+using GALREVAN.Framework.Entities.Metadata;
+using GALREVAN.SWarehouse.Entities.Enums;
+
+namespace GALREVAN.SWarehouse.Entities
+{
+    /// <summary>
+    /// Stock voucher (receipt, delivery, transfer): header of its stock moves (StockMove.PickingId).
+    /// It has no StockMoves member: the picking models' StockMoves are mapped by name and must not be added through it.
+    /// </summary>
+    public class StockPicking : IMetadataContentObjs, IMetadataContent
+    {
+        private string stateText = StateName(default);
+        private StockStateEnum stateValue;
+        private List<MetadataValue> metadataContentObjs;
+        private string metadataContentText;
+        private ACLObject aclObject;
+        private string aclText;
+
+        [Key]
+        public Guid Id { get; set; }
+        public Guid ApplicationId { get; set; }
+        public string Name { get; set; }
+        public string Origin { get; set; }
+        public string VoucherType { get; set; }
+        public string Description { get; set; }
+        public string MoveType { get; set; }
+
+        /// <summary>
+        /// Stored name of <see cref="StateObj"/> in lower case ("done"; StockPickingRepository compares it with
+        /// <c>StateObj.ToString().ToLower()</c>). Text written here in any case sets <see cref="StateObj"/>;
+        /// empty text keeps the current state.
+        /// </summary>
+        public string State
+        {
+            get => stateText;
+            set
+            {
+                if (StockStateText.TryParse(value, out var state))
+                {
+                    stateValue = state;
+                    stateText = StateName(state);
+                }
+                else
+                {
+                    stateText = string.IsNullOrWhiteSpace(value) ? StateName(stateValue) : value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// State; also stored. Setting it rewrites <see cref="State"/>.
+        /// </summary>
+        public StockStateEnum StateObj
+        {
+            get => stateValue;
+            set
+            {
+                stateValue = value;
+                stateText = StateName(value);
+            }
+        }
+
+        public int? Order { get; set; }
+        public DateTime? EffectiveDate { get; set; }
+        public DateTime? DateDone { get; set; }
+        public Guid? LocationSrcId { get; set; }
+        public string LocationSrcName { get; set; }
+        public Guid? LocationDestId { get; set; }
+        public string LocationDestName { get; set; }
+        public Guid? OriginWarehouseId { get; set; }
+        public string OriginWarehouseName { get; set; }
+        public Guid? AccountingObjectId { get; set; }
+        public string AccoungtingObjectName { get; set; }
+        public Guid? CompanyId { get; set; }
+        public string CompanyName { get; set; }
+        public bool IsLocked { get; set; }
+        public bool ImmediateTransfer { get; set; }
+        public bool Printed { get; set; }
+        public Guid? GroupId { get; set; }
+        public float? CarrierPrice { get; set; }
+        public Guid? CarrierId { get; set; }
+        public string CarrierName { get; set; }
+        public float? Volume { get; set; }
+        public decimal? Weight { get; set; }
+        public string Reference { get; set; }
+        public Guid? ReferenceId { get; set; }
+        public decimal TotalAmount { get; set; }
+        public decimal TotalPicking { get; set; }
+        public string WorkflowState { get; set; }
+        public string WorkflowStatus { get; set; }
+        public string IntegratedStatus { get; set; }
+        public string IntergratedMessage { get; set; }
+
+        /// <summary>
+        /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
+        /// </summary>
+        public string MetadataContent
+        {
+            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
+            set { metadataContentText = value; metadataContentObjs = null; }
+        }
+
+        [NotMapped]
+        public List<MetadataValue> MetadataContentObjs
+        {
+            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
+            set { metadataContentObjs = value; metadataContentText = null; }
+        }
+
+        /// <summary>
+        /// Stored text of <see cref="ACLObject"/> (queried with Contains); rebuilt from the object while it is loaded.
+        /// </summary>
+        public string ACL
+        {
+            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
+            set { aclText = value; aclObject = null; }
+        }
+
+        [NotMapped]
+        public ACLObject ACLObject
+        {
+            get => aclObject ??= EntityJson.Read<ACLObject>(aclText);
+            set { aclObject = value; aclText = null; }
+        }
+
+        public Guid? CreatedByUserId { get; set; }
+        public DateTime CreatedOnDate { get; set; }
+        public Guid? LastModifiedByUserId { get; set; }
+        public DateTime LastModifiedOnDate { get; set; }
+
+        private static string StateName(StockStateEnum state)
+        {
+            return state.ToString().ToLowerInvariant();
+        }
+    }
+}
