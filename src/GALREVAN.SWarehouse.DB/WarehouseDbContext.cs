@@ -1,3 +1,4 @@
+using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using Microsoft.EntityFrameworkCore;
 
@@ -16,6 +17,14 @@ namespace GALREVAN.SWarehouse.DB
         public DbSet<Package> Packages { get; set; }
         public DbSet<PackageType> PackageTypes { get; set; }
         public DbSet<WarehouseMapBranch> WarehouseMapBranches { get; set; }
+
+        public DbSet<StockLocation> StockLocations { get; set; }
+        public DbSet<StockWarehouse> StockWarehouses { get; set; }
+        public DbSet<StockOnHand> StockOnHands { get; set; }
+        public DbSet<ProductPackaging> ProductPackagings { get; set; }
+        public DbSet<StockProductionLot> StockProductionLots { get; set; }
+        public DbSet<StockQuantPackage> StockQuantPackages { get; set; }
+        public DbSet<StockQuant> StockQuants { get; set; }
 
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {

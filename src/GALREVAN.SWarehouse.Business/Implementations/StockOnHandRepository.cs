@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
-using GALREVAN.SWarehouse.Business.Interfaces;
+using GALREVAN.SWarehouse.Business.Stock.StockOnHand;
 using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
 using System;
@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace GALREVAN.SWarehouse.Business.Implementations
+namespace GALREVAN.SWarehouse.Business
 {
     public class StockOnHandRepository : IStockOnHandRepository
     {

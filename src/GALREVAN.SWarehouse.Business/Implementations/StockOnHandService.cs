@@ -1,9 +1,9 @@
-using GALREVAN.SWarehouse.Business.Interfaces;
+using GALREVAN.SWarehouse.Business.Stock.StockOnHand;
 using GALREVAN.SWarehouse.Entities;
 using System;
 using System.Threading.Tasks;
 
-namespace GALREVAN.SWarehouse.Business.Implementations
+namespace GALREVAN.SWarehouse.Business
 {
     public class StockOnHandService: IStockOnHandService
     {

@@ -5,7 +5,7 @@ using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.DB.Extensions;
-using GALREVAN.SWarehouse.Business.Interfaces;
+using GALREVAN.SWarehouse.Business.Stock.StockQuant;
 using GALREVAN.SWarehouse.Business.Models.StockQuant;
 using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
@@ -73,12 +73,12 @@ namespace GALREVAN.SWarehouse.Business
                         paper += ", ";
                     }
                 }
-                command.CommandText =@"SELECT [ObjectId], [ObjectCode], [ObjectType], [ObjectName], SUM(Quantity) AS Quantity FROM [dbo].[StockQuant] WHERE ObjectId IN (" + paper + ") AND ApplicationId = @applicationId GROUP BY [ObjectId], [ObjectCode], [ObjectType], [ObjectName]";
-                command.Parameters.Add(new SqlParameter("@applicationId", applicationId));
+                command.CommandText =@"SELECT ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName"", SUM(""Quantity"") AS ""Quantity"" FROM ""StockQuant"" WHERE ""ObjectId"" IN (" + paper + @") AND ""ApplicationId"" = @applicationId GROUP BY ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName""";
+                command.Parameters.Add(new Npgsql.NpgsqlParameter("@applicationId", applicationId));
                 
                 for (var i = 1; i <= objectIds.Count; i++)
                 {
-                    command.Parameters.Add(new SqlParameter($"@objectId{i}", objectIds.ElementAt(i - 1)));
+                    command.Parameters.Add(new Npgsql.NpgsqlParameter($"@objectId{i}", objectIds.ElementAt(i - 1)));
                 }
 
                 await _dbContext.Database.OpenConnectionAsync();

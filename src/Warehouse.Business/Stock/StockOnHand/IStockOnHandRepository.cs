@@ -1,4 +1,3 @@
-using GALREVAN.SWarehouse.Business.Stock.StockOnHand.Models;
 using GALREVAN.SWarehouse.Entities;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockOnHand

@@ -1,9 +1,6 @@
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Exceptions;
 using GALREVAN.Framework.Entities;
-using GALREVAN.Metadata.Models.Export;
 using GALREVAN.SWarehouse.Business.Models.StockQuant;
-using static Syncfusion.Office.AccessPortable.DJetEngine;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockQuant
 {

@@ -1,10 +1,8 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Entities;
-using GALREVAN.Metadata.Models.Export;
 using GALREVAN.SWarehouse.Business.Models.StockQuant;
 using GALREVAN.SWarehouse.Models.Stock.StockQuant;
-using static Syncfusion.Office.AccessPortable.DJetEngine;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockQuant
 {

@@ -1,9 +1,6 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Exceptions;
-using GALREVAN.Metadata.Models.Export;
 using GALREVAN.SWarehouse.Models.Stock.StockQuantPackage;
-using static Syncfusion.Office.AccessPortable.DJetEngine;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockQuantPackage
 {

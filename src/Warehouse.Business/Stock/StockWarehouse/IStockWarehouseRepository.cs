@@ -1,9 +1,5 @@
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Exceptions;
-using GALREVAN.Framework.Models;
-using GALREVAN.Metadata.Models.Export;
 using GALREVAN.SWarehouse.Business.Stock.StockWarehouse.Models;
-using static Syncfusion.Office.AccessPortable.DJetEngine;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockWarehouse
 {
