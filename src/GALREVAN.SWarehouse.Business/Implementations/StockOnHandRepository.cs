@@ -42,6 +42,7 @@ namespace GALREVAN.SWarehouse.Business
                 stockOnHand.LastModifiedOnDate = DateTime.Now;
                 stockOnHand.LastModifiedByUserId = actorId;
                 stockOnHand.ApplicationId = applicationId;
+                _dbContext.Entry(entity).State = EntityState.Detached;
                 _dbContext.StockOnHands.Update(stockOnHand);
             }
 

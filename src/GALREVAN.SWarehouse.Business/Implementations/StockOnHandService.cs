@@ -1,3 +1,4 @@
+using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.SWarehouse.Business.Stock.StockOnHand;
 using GALREVAN.SWarehouse.Entities;
 using System;
@@ -14,14 +15,19 @@ namespace GALREVAN.SWarehouse.Business
             _stockOnHandRepository = stockOnHandRepository;
         }
 
-        public Task< StockOnHand> EditOwner(Guid applicationId, Guid id, string owner, Guid actorId)
+        public async Task< StockOnHand> EditOwner(Guid applicationId, Guid id, string owner, Guid actorId)
         {
-            return null ;
+            var stockOnHand = await _stockOnHandRepository.FindAsync(applicationId, id);
+            var metadata = stockOnHand.MetadataContentObjs ?? new List<MetadataValue>();
+            metadata.RemoveAll(x => x.FieldName == "Owner");
+            metadata.Add(new MetadataValue { FieldName = "Owner", FieldValues = owner });
+            stockOnHand.MetadataContentObjs = metadata;
+            return await _stockOnHandRepository.SaveAsync(applicationId, stockOnHand, actorId);
         }
 
         public virtual async Task<StockOnHand> FindAsync(Guid applicationId, Guid itemId)
         {
-            return null;
+            return await _stockOnHandRepository.FindAsync(applicationId, itemId);
         }
     }
 }

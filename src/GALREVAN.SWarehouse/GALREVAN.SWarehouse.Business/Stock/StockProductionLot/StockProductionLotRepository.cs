@@ -64,6 +64,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockProductionLot
                 model.LastModifiedByUserId = actorId;
                 model.ApplicationId = applicationId;
 
+                _dbContext.Entry(exist).State = EntityState.Detached;
                 _dbContext.StockProductionLots.Update(model);
             }
             await _dbContext.SaveChangesAsync();

@@ -114,6 +114,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockQuantPackage
                 entity.PackgingId = model.PackgingId;
                 entity.Weight = model.Weight;
                 entity.ShippingWeight = model.ShippingWeight;
+                entity.LocationId = model.LocationId;
                 entity.MetadataContentObjs = model.MetadataContentObjs;
                 entity.LabelsObjs = model.LabelsObjs;
                 if (model.CompanyId.HasValue)

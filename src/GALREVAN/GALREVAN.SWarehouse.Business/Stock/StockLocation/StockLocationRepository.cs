@@ -277,18 +277,19 @@ public class StockLocationRepository : IStockLocationRepository
             }
 
             updated.Add(exist);
-
-            if (reorder && loopUpdateChildrenPath)
-            {
-                // Cập nhật lại quan hệ cha -> con theo dường dẫn và theo thuật toán nhánh
-                BackgroundJob.Enqueue(() => UpdateParentPathJob(applicationId, exist, actorId));
-            }
         }
 
         await _dbContext.SaveChangesAsync();
 
         if(refreshCache)
             InvalidCache(applicationId);
+
+        foreach (var exist in updated)
+            if (reorder && loopUpdateChildrenPath)
+            {
+                // Cập nhật lại quan hệ cha -> con theo dường dẫn và theo thuật toán nhánh
+                BackgroundJob.Enqueue(() => UpdateParentPathJob(applicationId, exist, actorId));
+            }
 
         return updated;
     }
@@ -758,12 +759,12 @@ public class StockLocationRepository : IStockLocationRepository
 
         if (query.ParentCode != null)
         {
-            condition = condition.And(s => s.CompleteName.ToLower().Contains(query.ParentCode.ToLower()));
+            condition = condition.And(s => s.CompleteCode.ToLower().Contains(query.ParentCode.ToLower()));
         }
 
         if (query.ParentName != null)
         {
-            condition = condition.And(s => s.CompleteCode.ToLower().Contains(query.ParentName.ToLower()));
+            condition = condition.And(s => s.CompleteName.ToLower().Contains(query.ParentName.ToLower()));
         }
 
         var func = condition.Compile();

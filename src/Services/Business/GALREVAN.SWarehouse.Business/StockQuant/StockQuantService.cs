@@ -237,6 +237,8 @@ public class StockQuantService : IStockQuantService
                         }
                         else
                         {
+                            listUpdateStockQuant.Add(stockQuantPatchUpdateModel);
+                            stockQuantPatchUpdateModel = new StockQuantPatchUpdateRequestModel();
                             stockQuantPatchUpdateModel.Name = model.ObjectName;
                             stockQuantPatchUpdateModel.ObjectId = model.ObjectId;
                             stockQuantPatchUpdateModel.ObjectCode = model.ObjectCode;

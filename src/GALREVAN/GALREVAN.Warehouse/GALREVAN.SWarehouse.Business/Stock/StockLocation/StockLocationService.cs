@@ -64,7 +64,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockLocation
         {
             foreach (StockLocationPatchUpdateRequest request in models)
             {
-                await IsValidCode(applicationId, request);
+                if (request.Code != null) await IsValidCode(applicationId, request);
             }
             return await _stockLocationRepository.PatchUpdateAsync(applicationId, models, actorId);
         }
