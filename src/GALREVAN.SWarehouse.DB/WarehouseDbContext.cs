@@ -26,25 +26,6 @@ namespace GALREVAN.SWarehouse.DB
         public DbSet<StockQuantPackage> StockQuantPackages { get; set; }
         public DbSet<StockQuant> StockQuants { get; set; }
 
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
-        {
-            // text searched on the server: case-insensitive, as under SQL Server's default collation
-            modelBuilder.HasPostgresExtension("citext");
-            modelBuilder.Entity<StockQuantPackage>(e =>
-            {
-                e.Property(x => x.Code).HasColumnType("citext");
-                e.Property(x => x.Name).HasColumnType("citext");
-                e.Property(x => x.MetadataContent).HasColumnType("citext");
-            });
-            modelBuilder.Entity<StockQuant>(e =>
-            {
-                e.Property(x => x.ObjectCode).HasColumnType("citext");
-                e.Property(x => x.ObjectName).HasColumnType("citext");
-                e.Property(x => x.Name).HasColumnType("citext");
-                e.Property(x => x.MetadataContent).HasColumnType("citext");
-            });
-        }
-
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
             // the code writes DateTime.Now
