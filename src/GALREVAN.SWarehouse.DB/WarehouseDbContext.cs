@@ -1,3 +1,4 @@
+using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using Microsoft.EntityFrameworkCore;
@@ -25,6 +26,11 @@ namespace GALREVAN.SWarehouse.DB
         public DbSet<StockProductionLot> StockProductionLots { get; set; }
         public DbSet<StockQuantPackage> StockQuantPackages { get; set; }
         public DbSet<StockQuant> StockQuants { get; set; }
+        public DbSet<StockPicking> StockPickings { get; set; }
+        public DbSet<StockMove> StockMoves { get; set; }
+        public DbSet<StockMoveLine> StockMoveLines { get; set; }
+        public DbSet<StockInventory> StockInventories { get; set; }
+        public DbSet<StockInventoryLine> StockInventoryLines { get; set; }
 
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
@@ -37,6 +43,10 @@ namespace GALREVAN.SWarehouse.DB
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.HasPostgresExtension("citext");
+            // queries call the framework's Utils.RemoveVietnameseSign inside EF LINQ: PostgreSQL's unaccent does that work
+            modelBuilder.HasPostgresExtension("unaccent");
+            modelBuilder.HasDbFunction(typeof(Utils).GetMethod(nameof(Utils.RemoveVietnameseSign), new[] { typeof(string) }))
+                .HasName("unaccent").IsBuiltIn();
         }
     }
 }

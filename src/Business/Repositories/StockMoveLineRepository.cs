@@ -3,11 +3,10 @@ using Microsoft.Extensions.Logging;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Constants;
 using GALREVAN.Framework.Common.Extensions;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.Framework.Entities.Metadata;
-using GALREVAN.SWarehouse.Business.Interfaces;
+using GALREVAN.SWarehouse.Business.Stock.StockMoveLine;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.Enums;
 using GALREVAN.SWarehouse.DB;
@@ -404,13 +403,13 @@ public class StockMoveLineRepository : IStockMoveLineRepository
 
             foreach (var textSearch in queryModel.ListTextSearch)
             {
-                predicate = Framework.Common.Extensions.PredicateBuilder.Or(predicate, x => (x.Reference != null && Utils.RemoveVietnameseSign(x.Reference)
+                predicate = Framework.Common.Extensions.PredicateBuilder.Or(predicate, x => (x.Reference != null && Framework.Common.Utils.RemoveVietnameseSign(x.Reference)
                                                                           .Contains(
-                                                                              Utils.RemoveVietnameseSign(textSearch),
+                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch),
                                                                               StringComparison.OrdinalIgnoreCase)) ||
-                                             (x.ObjectName != null && Utils.RemoveVietnameseSign(x.ObjectName)
+                                             (x.ObjectName != null && Framework.Common.Utils.RemoveVietnameseSign(x.ObjectName)
                                                                           .Contains(
-                                                                              Utils.RemoveVietnameseSign(textSearch),
+                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch),
                                                                               StringComparison.OrdinalIgnoreCase)));
             }
 
@@ -420,13 +419,13 @@ public class StockMoveLineRepository : IStockMoveLineRepository
         if (!string.IsNullOrEmpty(queryModel.FullTextSearch))
         {
             var searchText = queryModel.FullTextSearch;
-            query = query.Where(x => (x.Reference != null && Utils.RemoveVietnameseSign(x.Reference)
+            query = query.Where(x => (x.Reference != null && Framework.Common.Utils.RemoveVietnameseSign(x.Reference)
                                                                   .Contains(
-                                                                      Utils.RemoveVietnameseSign(searchText),
+                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText),
                                                                       StringComparison.OrdinalIgnoreCase)) ||
-                                     (x.ObjectName != null && Utils.RemoveVietnameseSign(x.ObjectName)
+                                     (x.ObjectName != null && Framework.Common.Utils.RemoveVietnameseSign(x.ObjectName)
                                                                   .Contains(
-                                                                      Utils.RemoveVietnameseSign(searchText),
+                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText),
                                                                       StringComparison.OrdinalIgnoreCase)));
         }
 

@@ -32,11 +32,11 @@ namespace GALREVAN.SWarehouse.Business
             foreach (var column in columns)
             {
                 strTableTotalOpen +=
-                    $@"OR ISJSON([{column}]) = 1 ";
+                    $@"OR ""{column}"" ~ '^\s*\[' ";
 
                 strTableDataUnion =
-                    @$"{strTableDataUnion}UNION SELECT [{"FieldName"}],[{"FieldValues"}] FROM OPENJSON([{column}]) " +
-                    @$"WITH([{"FieldName"}] nvarchar(400) '$.{"FieldName"}', [{"FieldValues"}] nvarchar(1000) '$.{"FieldValues"}') ";
+                    @$"{strTableDataUnion}UNION SELECT ""{"FieldName"}"",""{"FieldValues"}"" FROM jsonb_to_recordset(""{column}""::text::jsonb) " +
+                    @$"AS x(""{"FieldName"}"" text, ""{"FieldValues"}"" text) ";
             }
 
             var strQueryWhere = string.Empty;
@@ -54,7 +54,7 @@ namespace GALREVAN.SWarehouse.Business
                 conditionParameters.Add(paramNameCheckGroup, filterCheck);
 
                 var combineOperators = indexQuery == 0 ? string.Empty : GetCombineOperator(metadataQueries[indexQuery - 1].CombineOperators);
-                strQueryWhere += $@"{combineOperators} ((SELECT COUNT(1) FROM ({strTableDataUnion[5..]}) AS [{"MetaField"}] {strMetadataQuery}) >= {paramNameCheckGroup}) ";
+                strQueryWhere += $@"{combineOperators} ((SELECT COUNT(1) FROM ({strTableDataUnion[5..]}) AS ""{"MetaField"}"" {strMetadataQuery}) >= CAST({paramNameCheckGroup} AS int)) ";
             }
 
             if (strQueryWhere == string.Empty)
@@ -115,7 +115,7 @@ namespace GALREVAN.SWarehouse.Business
             var strFieldName = $"@{"FieldName"}_{indexText}";
             var strFieldValues = $"@{"FieldValues"}_{indexText}";
             var fieldOperator = GetOperator(metadataFilter.Compare[indexCompare].FieldOperator);
-            var strFilterFieldName = $"[{"FieldName"}] = {strFieldName}";
+            var strFilterFieldName = $"\"{"FieldName"}\" = {strFieldName}";
 
             conditionParameters.Add(strFieldName, metadataFilter.FieldName);
             string strCompare;
@@ -123,21 +123,21 @@ namespace GALREVAN.SWarehouse.Business
             {
                 case "DATE":
                     conditionParameters.Add(strFieldValues, Convert.ToDateTime(metadataFilter.Compare[indexCompare].FieldValues));
-                    strCompare = $"({strFilterFieldName} AND TRY_CONVERT(date,[{"FieldValues"}]) {fieldOperator} {strFieldValues})";
+                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(\"{"FieldValues"}\" AS date) END) {fieldOperator} {strFieldValues})";
                     break;
                 case "NUMBER":
                     conditionParameters.Add(strFieldValues, Convert.ToInt32(metadataFilter.Compare[indexCompare].FieldValues));
-                    strCompare = $"({strFilterFieldName} AND TRY_CONVERT(int,[{"FieldValues"}]) {fieldOperator} {strFieldValues})";
+                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(\"{"FieldValues"}\" AS int) END) {fieldOperator} {strFieldValues})";
                     break;
                 default:
                     conditionParameters.Add(strFieldValues, metadataFilter.Compare[indexCompare].FieldValues);
                     if ("LIST"==metadataFilter.Compare[indexCompare].DataType.ToUpper())
                     {
-                        strCompare = $"({strFilterFieldName} AND [{"FieldValues"}] {fieldOperator} '%' + {strFieldValues} + '%' )";
+                        strCompare = $"({strFilterFieldName} AND \"{"FieldValues"}\" {fieldOperator} '%' || {strFieldValues} || '%' )";
                     }
                     else
                     {
-                        strCompare = $"({strFilterFieldName} AND [{"FieldValues"}] {fieldOperator} {strFieldValues})";
+                        strCompare = $"({strFilterFieldName} AND \"{"FieldValues"}\" {fieldOperator} {strFieldValues})";
 
                     }
                     break;

@@ -1,5 +1,4 @@
 using GALREVAN.SWarehouse.Business.Models;
-using GALREVAN.SWarehouse.Business.Models.PickingOrder;
 using GALREVAN.SWarehouse.Entities.Enums;
 
 namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder

@@ -1,6 +1,5 @@
 using System.IO;
 using GALREVAN.SWarehouse.Business.Models;
-using GALREVAN.SWarehouse.Business.Models.PickingOrder;
 using GALREVAN.SWarehouse.Entities.Enums;
 
 namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder

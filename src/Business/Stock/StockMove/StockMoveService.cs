@@ -1,6 +1,5 @@
 using AutoMapper;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Models.Core;
 using GALREVAN.SWarehouse.Business.Models.StockMove;
 using GALREVAN.SWarehouse.Business.Models.StockMoveLine;
 using GALREVAN.SWarehouse.Business.Stock.StockMoveLine;

@@ -4,10 +4,8 @@ using GALREVAN.SWarehouse.Entities;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using GALREVAN.SWarehouse.Business.StockLocation;
 using GALREVAN.SWarehouse.Entities.Enums;
 using Microsoft.EntityFrameworkCore;
-using GALREVAN.SWarehouse.Business.Models.PickingOrder;
 using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Business.Stock.StockMove;
 using GALREVAN.SWarehouse.Business.Models.StockMove;
@@ -174,7 +172,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                     }
                     picking.StateObj = stateObj;
                     List<Entities.StockMove> listStockMove = new List<Entities.StockMove>();
-                    List<StockMoveLine> listStockMoveLine = new List<StockMoveLine>();
+                    List<Entities.StockMoveLine> listStockMoveLine = new List<Entities.StockMoveLine>();
                     Entities.StockPicking newPicking = new Entities.StockPicking();
                     if (picking.StateObj == StockStateEnum.PartiallyDone || picking.StateObj == StockStateEnum.Done)
                     {
@@ -223,7 +221,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                                     listStockMove.Add(stockMoveNew);
 
                                     //Items
-                                    var stocKMoveToZone = AutoMapperUtils.AutoMap<Entities.StockMove, StockMoveLine>(stockMoveNew);
+                                    var stocKMoveToZone = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMoveLine>(stockMoveNew);
                                     stocKMoveToZone.MoveId = stockMoveNew.Id;
                                     stocKMoveToZone.Id = Guid.NewGuid();
                                     listStockMoveLine.Add(stocKMoveToZone);
@@ -246,7 +244,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                                     listStockMove.Add(stockMoveNew);
 
                                     //Items
-                                    var stocKMoveToZone = AutoMapperUtils.AutoMap<Entities.StockMove, StockMoveLine>(stockMoveNew);
+                                    var stocKMoveToZone = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMoveLine>(stockMoveNew);
                                     stocKMoveToZone.MoveId = stockMoveNew.Id;
                                     stocKMoveToZone.Id = Guid.NewGuid();
                                     listStockMoveLine.Add(stocKMoveToZone);
@@ -285,7 +283,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
         {
             var stockPicking = _dbContext.StockPickings.FirstOrDefault(s => s.Id == id && s.ApplicationId == applicationId);
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
-            var stockpickingDetail = new List<Models.PickingOrder.StockPickingDetail>();
+            var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
             {
                 stockpickingDetail.Add(AutoMapperUtils.AutoMap<Entities.StockMove, StockPickingDetail>(item));
@@ -298,7 +296,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
         {
             var stockPicking = _dbContext.StockPickings.FirstOrDefault(s => s.LocationDestId == locationDestId && s.LocationSrcId == locationSrcId && s.ApplicationId == applicationId);
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
-            var stockpickingDetail = new List<Models.PickingOrder.StockPickingDetail>();
+            var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
             {
                 stockpickingDetail.Add(AutoMapperUtils.AutoMap<Entities.StockMove, StockPickingDetail>(item));
@@ -418,7 +416,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                                 int lineCount = 0;
                                 while (lineCount < parameter.ProductQty)
                                 {
-                                    var autozonemove = AutoMapperUtils.AutoMap<Entities.StockMove, StockMoveLine>(parameter);
+                                    var autozonemove = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMoveLine>(parameter);
                                     autozonemove.Id = Guid.NewGuid();
                                     autozonemove.Reference = picking.Name;
                                     autozonemove.ReferenceType = picking.VoucherType;
@@ -434,7 +432,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                             }
                             else
                             {
-                                var stockMoveZone = AutoMapperUtils.AutoMap<Entities.StockMove, StockMoveLine>(parameter);
+                                var stockMoveZone = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMoveLine>(parameter);
                                 stockMoveZone.Id = Guid.NewGuid();
                                 stockMoveZone.Reference = picking.Name;
                                 stockMoveZone.ReferenceType = picking.VoucherType;

@@ -11,18 +11,20 @@ using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.Framework.Entities;
 using GALREVAN.BaseService.Business.Sequence;
 using GALREVAN.BaseService.Business.Sequence.Models;
-using GALREVAN.SWarehouse.Business.Interfaces;
+using GALREVAN.SWarehouse.Business.Stock.StockMove;
+using GALREVAN.SWarehouse.Business.Stock.StockMoveLine;
 using GALREVAN.SWarehouse.Business.Stock.StockPicking.Models;
 using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.Enums;
-using GALREVAN.Framework.DB.Interfaces;
 using System.Collections;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using LinqKit;
 
-namespace GALREVAN.SWarehouse.Business.Implementations
+namespace GALREVAN.SWarehouse.Business.Stock.StockPicking
 {
+    using StockPicking = global::GALREVAN.SWarehouse.Entities.StockPicking;
+
     public class StockPickingRepository : IStockPickingRepository
     {
         private const string CachePrefix = "StockPicking-";

@@ -347,12 +347,12 @@ public class StockInventoryLineRepository : IStockInventoryLineRepository
         {
             var keyValues = new Dictionary<string, object>();
             string queryMetadataStr = queryModel.BuildMetadataQuery<StockInventoryLine>(keyValues);
-            string sqlStr = $"SELECT * FROM dbo.{StockInventoryLineTableName} WHERE [ApplicationId]=@ApplicationId ";
+            string sqlStr = $"SELECT * FROM \"{StockInventoryLineTableName}\" WHERE \"ApplicationId\"=CAST(@ApplicationId AS uuid) ";
             keyValues.TryAdd("@ApplicationId", applicationId.ToString());
 
             if (!string.IsNullOrEmpty(queryMetadataStr))
             {
-                sqlStr += $"AND [MetadataContent] IS NOT NULL AND {queryMetadataStr}";
+                sqlStr += $"AND \"MetadataContent\" IS NOT NULL AND {queryMetadataStr}";
             }
 
             query = _dbContext.StockInventoryLines.FromSqlRaw(sqlStr, keyValues.ConvertToSqlParameters());

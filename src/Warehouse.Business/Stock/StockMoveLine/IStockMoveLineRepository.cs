@@ -3,8 +3,6 @@ using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Business.Models.StockMoveLine;
 using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
-using Syncfusion.Office;
-using static Syncfusion.Office.AccessPortable.DJetEngine;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockMoveLine
 {

@@ -1,6 +1,4 @@
-using GALREVAN.Framework.Common.Exceptions;
 using GALREVAN.Framework.Entities;
-using GALREVAN.Metadata.Models.Export;
 using GALREVAN.SWarehouse.Entities.Enums;
 using GALREVAN.SWarehouse.Business.Stock.StockPicking.Models;
 using GALREVAN.SWarehouse.Entities;

@@ -1,6 +1,5 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.Common.Exceptions;
 using GALREVAN.SWarehouse.Entities.Enums;
 using GALREVAN.SWarehouse.Business.Stock.StockPicking.Models;
 using GALREVAN.SWarehouse.Entities;

@@ -1,6 +1,7 @@
 using GALREVAN.Framework.Entities;
 using GALREVAN.Framework.Entities.Metadata;
 using GALREVAN.SWarehouse.Entities.Enums;
+using GALREVAN.SWarehouse.Business.Models.StockMove;
 
 namespace GALREVAN.SWarehouse.Business
 {

@@ -49,7 +49,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMoveLine
         /// <summary>
 		/// Returns collection for StockMoveLine
 		/// </summary>
-		public virtual async Task<IEnumerable<GALREVAN.SWarehouse.Entities.StockMoveLine>> ListAllAsync(Guid applicationId, GALREVAN.SWarehouse.Business.Models.StockMoveLine.StockMoveLineQueryModel queryModel)
+		public virtual async Task<IEnumerable<GALREVAN.SWarehouse.Entities.StockMoveLine>> ListAllAsync(Guid applicationId, StockMoveLineQueryModel queryModel)
         {
             return await _stockMoveLineRepository.ListAllAsync(applicationId, queryModel);
 		}

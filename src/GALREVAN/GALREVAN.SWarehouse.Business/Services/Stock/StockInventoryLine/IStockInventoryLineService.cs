@@ -1,5 +1,4 @@
 using GALREVAN.Framework.Common;
-using GALREVAN.Metadata.Models.TaxCategory;
 using GALREVAN.SWarehouse.Business.Models.StockInventoryLine;
 using GALREVAN.SWarehouse.Entities;
 using System;
