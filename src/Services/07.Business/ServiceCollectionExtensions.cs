@@ -69,7 +69,7 @@ namespace GALREVAN.SWarehouse.Business
             services.AddScoped<IStockQuantPackageRepository, StockQuantPackageRepository>();
             services.AddScoped<IStockQuantPackageService, StockQuantPackageService>();
             services.AddScoped<IStockPickingRepository, StockPickingRepository>();
-            // pending services.AddScoped<IStockPickingService, StockPickingService>();
+            services.AddScoped<IStockPickingService, StockPickingService>();
             services.AddScoped<IStockLocationRepository, StockLocationRepository>();
             services.AddScoped<IStockLocationService, StockLocationService>();
             services.AddScoped<IStockWarehouseRepository, StockWarehouseRepository>();
