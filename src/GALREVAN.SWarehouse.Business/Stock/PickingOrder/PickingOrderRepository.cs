@@ -181,7 +181,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                         newPicking.Id = Guid.NewGuid();
                         var pickingName = GetNamePicking(newPicking.VoucherType, applicationId);
                         newPicking.Name = pickingName.Result;
-                        newPicking.EffectiveDate = DateTime.UtcNow;
+                        newPicking.EffectiveDate = DateTime.Now;
                         newPicking.CreateTracking(actorId);
                     }
                     var listDetail = _dbContext.StockMoves.Where(s => s.PickingId == id && s.ApplicationId == applicationId).ToList();
@@ -211,6 +211,8 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                                 {
                                     var stockMoveNew = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMove>(item);
                                     stockMoveNew.Id = Guid.NewGuid();
+                                    stockMoveNew.ProductQty = item.ProductQty - item.QtyDone.GetValueOrDefault();
+                                    stockMoveNew.QtyDone = 0;
                                     stockMoveNew.LocationDestId = newPicking.LocationDestId;
                                     stockMoveNew.LocationDestName = newPicking.LocationDestName;
                                     stockMoveNew.StateObj = StockStateEnum.Draft;
@@ -485,7 +487,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                     picking.LocationDestId = model.LocationDestId;
                     picking.LocationDestName = model.LocationDestName;
                     picking.Description = model.Description;
-                    picking.EffectiveDate = DateTime.UtcNow;
+                    picking.EffectiveDate = DateTime.Now;
                     var stockmoveForDelete = _dbContext.StockMoves.Where(s => s.PickingId == picking.Id);
                     var stockmoveLineForDelete = _dbContext.StockMoveLines.Where(s => s.PickingId == picking.Id);
                     _dbContext.StockMoves.RemoveRange(stockmoveForDelete);

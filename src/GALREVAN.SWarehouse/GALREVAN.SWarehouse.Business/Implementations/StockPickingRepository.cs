@@ -654,7 +654,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockPicking
             }
 
             var models = await _iSequenceService.GetNextSequenceByCode(appId, code);
-            return models != null ? models.Code : "";
+            return models != null ? models.Value : "";
         }
 
         public virtual async Task<bool> IsNameExist(Guid applicationId, string name, Guid? id)
