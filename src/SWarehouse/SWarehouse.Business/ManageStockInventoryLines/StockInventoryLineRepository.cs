@@ -355,7 +355,8 @@ public class StockInventoryLineRepository : IStockInventoryLineRepository
                 sqlStr += $"AND \"MetadataContent\" IS NOT NULL AND {queryMetadataStr}";
             }
 
-            query = _dbContext.StockInventoryLines.FromSqlRaw(sqlStr, keyValues.ConvertToSqlParameters());
+            var metadataIds = _dbContext.StockInventoryLines.FromSqlRaw(sqlStr, keyValues.ConvertToSqlParameters()).Select(x => x.Id);
+            query = query.Where(x => metadataIds.Contains(x.Id));
         }
 
         return query;

@@ -74,6 +74,8 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockInventory
             }
             else
             {
+                model.CreatedByUserId = entity.CreatedByUserId;
+                model.CreatedOnDate = entity.CreatedOnDate;
                 entity = model.AutoMap<Entities.StockInventory, Entities.StockInventory>();
                 entity.LastModifiedOnDate = DateTime.Now;
                 entity.LastModifiedByUserId = actorId;

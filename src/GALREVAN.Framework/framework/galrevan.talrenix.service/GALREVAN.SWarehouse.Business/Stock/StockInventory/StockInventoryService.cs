@@ -100,6 +100,7 @@ public class StockInventoryService(
                             LocationDestId = line.LocationDestId,
                             LocationDestName = line.LocationDestName,
                             MoveId = smId,
+                            PickingId = id,
                             Reference = line.Reference,
                             ProductQty = line.ProductQuantity,
                             Note = line.Description,
@@ -146,6 +147,7 @@ public class StockInventoryService(
                         }), 
                         actorId);
 
+                    await _stockMoveLineService.PatchUpdateAsync(applicationId, listSm.SelectMany(x => x.Movelines).Where(x => x.PickingId == id), actorId, false);
                     // Update stock move lines
                     await _stockMoveLineService.UpdateState(applicationId,
                         new StockMoveLineUpdateStateRequestModel { PickingId = id },

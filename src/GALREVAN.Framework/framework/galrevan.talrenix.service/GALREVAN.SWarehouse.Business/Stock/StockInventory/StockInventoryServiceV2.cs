@@ -108,7 +108,8 @@ public class StockInventoryServiceV2(
         var stockMoves = await _stockMoveService.GetFilterAsync(applicationId, new StockMoveQueryModel
         {
             Reference = res.Name,
-            ReferenceType = res.VoucherType
+            ReferenceType = res.VoucherType,
+            PageSize = int.MaxValue
         });
 
         if (stockMoves.Content.Any())
@@ -219,7 +220,7 @@ public class StockInventoryServiceV2(
         DeleteStockInventoryRequestModel req)
     {
         var result = await _stockInventoryRepository.DeleteManyAsync(applicationId, req);
-        await _stockInventoryLineRepository.DeleteManyByStockInventoryAsync(applicationId, req.DeleteIds);
+        await _stockInventoryLineRepository.DeleteManyByStockInventoryAsync(applicationId, result.Select(x => x.Id));
 
         foreach (var item in result)
         {
