@@ -2,6 +2,8 @@ using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Query.SqlExpressions;
+using Microsoft.EntityFrameworkCore.Storage;
 
 namespace GALREVAN.SWarehouse.DB
 {
@@ -43,10 +45,14 @@ namespace GALREVAN.SWarehouse.DB
         protected override void OnModelCreating(ModelBuilder modelBuilder)
         {
             modelBuilder.HasPostgresExtension("citext");
-            // queries call the framework's Utils.RemoveVietnameseSign inside EF LINQ: PostgreSQL's unaccent does that work
+            // queries call the framework's Utils.RemoveVietnameseSign inside EF LINQ to compare text without accents and, as
+            // SQL Server's default collation does, without case: on PostgreSQL that is lower(unaccent(text))
             modelBuilder.HasPostgresExtension("unaccent");
+            var text = new StringTypeMapping("text", System.Data.DbType.String);
             modelBuilder.HasDbFunction(typeof(Utils).GetMethod(nameof(Utils.RemoveVietnameseSign), new[] { typeof(string) }))
-                .HasName("unaccent").IsBuiltIn();
+                .HasTranslation(args => new SqlFunctionExpression("lower",
+                    new[] { new SqlFunctionExpression("unaccent", args, true, new[] { true }, typeof(string), text) },
+                    true, new[] { true }, typeof(string), text));
         }
     }
 }

@@ -96,7 +96,7 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             }
             sourceQuery = sourceQuery.Where(predicateOr); // add to the original query
         }
-        var ls = sourceQuery.ToList().GroupBy(s => new {
+        var ls = sourceQuery.OrderByDescending(s => s.LocationDestId == model.LocationDestId).ToList().GroupBy(s => new {
             LotId = s.LotId,
             ObjectCode = s.ObjectCode,
             ObjectId = s.ObjectId,
@@ -178,7 +178,7 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             bool createNew = false;
             if (model.Id == Guid.Empty)
             {
-                if (ignoreIfNotExist)
+                // a line without Id is new, whatever ignoreIfNotExist says (it skips only unknown Ids)
                 {
                     entity = new StockMoveLine();
                     entity.Id = Guid.NewGuid();
@@ -281,6 +281,7 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             {
                 entity.Unit = model.Unit;
             }
+            if (model.UnitId != null) entity.UnitId = model.UnitId;
             if (model.ObjectId != null)
             {
                 entity.ObjectId = model.ObjectId;
@@ -405,12 +406,10 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             {
                 predicate = Framework.Common.Extensions.PredicateBuilder.Or(predicate, x => (x.Reference != null && Framework.Common.Utils.RemoveVietnameseSign(x.Reference)
                                                                           .Contains(
-                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch),
-                                                                              StringComparison.OrdinalIgnoreCase)) ||
+                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch))) ||
                                              (x.ObjectName != null && Framework.Common.Utils.RemoveVietnameseSign(x.ObjectName)
                                                                           .Contains(
-                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch),
-                                                                              StringComparison.OrdinalIgnoreCase)));
+                                                                              Framework.Common.Utils.RemoveVietnameseSign(textSearch))));
             }
 
             query = query.Where(predicate);
@@ -421,12 +420,10 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             var searchText = queryModel.FullTextSearch;
             query = query.Where(x => (x.Reference != null && Framework.Common.Utils.RemoveVietnameseSign(x.Reference)
                                                                   .Contains(
-                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText),
-                                                                      StringComparison.OrdinalIgnoreCase)) ||
+                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText))) ||
                                      (x.ObjectName != null && Framework.Common.Utils.RemoveVietnameseSign(x.ObjectName)
                                                                   .Contains(
-                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText),
-                                                                      StringComparison.OrdinalIgnoreCase)));
+                                                                      Framework.Common.Utils.RemoveVietnameseSign(searchText))));
         }
 
         if (!string.IsNullOrEmpty(queryModel.ObjectId))
