@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Text.Json;
 using GALREVAN.SWarehouse.Entities.Models;
 
 namespace GALREVAN.SWarehouse.Entities.OldWarehouses
@@ -28,14 +27,14 @@ namespace GALREVAN.SWarehouse.Entities.OldWarehouses
         /// </summary>
         public string ItemList
         {
-            get => itemObjects != null ? JsonSerializer.Serialize(itemObjects) : itemText;
+            get => itemObjects != null ? EntityJson.Write(itemObjects) : itemText;
             set { itemText = value; itemObjects = null; }
         }
 
         [NotMapped]
         public List<ItemObject> ItemObjects
         {
-            get => itemObjects ??= string.IsNullOrEmpty(itemText) ? new List<ItemObject>() : JsonSerializer.Deserialize<List<ItemObject>>(itemText);
+            get => itemObjects ??= EntityJson.Read<List<ItemObject>>(itemText) ?? new List<ItemObject>();
             set => itemObjects = value;
         }
 

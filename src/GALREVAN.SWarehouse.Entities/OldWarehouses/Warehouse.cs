@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Text.Json;
 using GALREVAN.Framework.Entities;
 
 namespace GALREVAN.SWarehouse.Entities.OldWarehouses
@@ -32,14 +31,14 @@ namespace GALREVAN.SWarehouse.Entities.OldWarehouses
         /// </summary>
         public string ACL
         {
-            get => JsonSerializer.Serialize(ACLObject);
+            get => EntityJson.Write(ACLObject);
             set { aclText = value; aclObject = null; }
         }
 
         [NotMapped]
         public ACLObject ACLObject
         {
-            get => aclObject ??= string.IsNullOrEmpty(aclText) ? new ACLObject() : JsonSerializer.Deserialize<ACLObject>(aclText);
+            get => aclObject ??= EntityJson.Read<ACLObject>(aclText) ?? new ACLObject();
             set => aclObject = value;
         }
 

@@ -1,41 +1,9 @@
-using GALREVAN.Framework.Entities.Metadata;
-using System;
-using System.Collections.Generic;
-
 namespace GALREVAN.SWarehouse.Models.Stock.StockQuant
 {
     /// <summary>
     /// One stock quant in the statistics by object (AutoMap of the entity).
     /// </summary>
-    public class StockQuantStatisticsDetailsModel
+    public class StockQuantStatisticsDetailsModel : StockQuantResponseModel
     {
-        public Guid Id { get; set; }
-        public Guid ApplicationId { get; set; }
-        public string Name { get; set; }
-        public string ObjectId { get; set; }
-        public string ObjectCode { get; set; }
-        public string ObjectType { get; set; }
-        public string ObjectName { get; set; }
-        public Guid? LocationId { get; set; }
-        public string LocationName { get; set; }
-        public Guid? LotId { get; set; }
-        public string LotName { get; set; }
-        public Guid? PackageId { get; set; }
-        public string PackageName { get; set; }
-        public Guid? OwnerId { get; set; }
-        public string Owner { get; set; }
-        public Guid? CompanyId { get; set; }
-        public Guid? UnitId { get; set; }
-        public string Unit { get; set; }
-        public decimal Quantity { get; set; }
-        public decimal ReservedQuantity { get; set; }
-        public bool IsActive { get; set; }
-        public int? Order { get; set; }
-        public List<MetadataValue> MetadataContentObjs { get; set; }
-        public List<string> LabelsObjs { get; set; }
-        public Guid? CreatedByUserId { get; set; }
-        public DateTime CreatedOnDate { get; set; }
-        public Guid? LastModifiedByUserId { get; set; }
-        public DateTime LastModifiedOnDate { get; set; }
     }
 }
