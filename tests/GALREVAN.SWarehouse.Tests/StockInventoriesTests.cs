@@ -18,27 +18,13 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests;
 
-[Collection("warehouse")]
-public class StockInventoriesTests : IDisposable
+public class StockInventoriesTests : WarehouseTest
 {
-    private readonly WarehouseFixture _fixture;
-    private readonly List<IServiceScope> _scopes = new();
-    private readonly Guid _app = Guid.NewGuid();
-    private readonly Guid _actor = Guid.NewGuid();
     private readonly Guid _shelf = Guid.NewGuid();
     private readonly string _book = Guid.NewGuid().ToString();
     private readonly string _pen = Guid.NewGuid().ToString();
 
-    public StockInventoriesTests(WarehouseFixture fixture) => _fixture = fixture;
-
-    public void Dispose() => _scopes.ForEach(x => x.Dispose());
-
-    private T New<T>()
-    {
-        var scope = _fixture.Scope();
-        _scopes.Add(scope);
-        return _fixture.Get<T>(scope);
-    }
+    public StockInventoriesTests(WarehouseFixture fixture) : base(fixture) { }
 
     private StockInventoryLine Line(string objectId, string name, decimal qty, string color = null) => new()
     {

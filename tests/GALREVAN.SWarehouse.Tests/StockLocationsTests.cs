@@ -8,25 +8,10 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests;
 
-[Collection("warehouse")]
-public class StockLocationsTests : IDisposable
+public class StockLocationsTests : WarehouseTest
 {
-    private readonly WarehouseFixture _fixture;
-    private readonly List<IServiceScope> _scopes = new();
-    private readonly Guid _app = Guid.NewGuid();
-    private readonly Guid _actor = Guid.NewGuid();
 
-    public StockLocationsTests(WarehouseFixture fixture) => _fixture = fixture;
-
-    public void Dispose() => _scopes.ForEach(x => x.Dispose());
-
-    // A service in a scope of its own (as one API request).
-    private T New<T>()
-    {
-        var scope = _fixture.Scope();
-        _scopes.Add(scope);
-        return _fixture.Get<T>(scope);
-    }
+    public StockLocationsTests(WarehouseFixture fixture) : base(fixture) { }
 
     private static StockLocation Loc(string code, string name, Guid? parentId = null, string type = "internal") =>
         new() { Code = code, Name = name, ParentId = parentId, Type = type, IsActive = true };

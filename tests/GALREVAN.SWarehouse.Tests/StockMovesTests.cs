@@ -12,18 +12,13 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests
 {
-    [Collection("warehouse")]
-    public class StockMovesTests
+    public class StockMovesTests : WarehouseTest
     {
-        private readonly WarehouseFixture _fixture;
-        private readonly Guid _app = Guid.NewGuid();
-        private readonly Guid _actor = Guid.NewGuid();
         private readonly Guid _stockA = Guid.NewGuid();
         private readonly Guid _stockB = Guid.NewGuid();
 
-        public StockMovesTests(WarehouseFixture fixture)
+        public StockMovesTests(WarehouseFixture fixture) : base(fixture)
         {
-            _fixture = fixture;
         }
 
         private StockMoveRequestModel Move(Guid objectId, string name, decimal qty, string reference, string code = "C1") => new()

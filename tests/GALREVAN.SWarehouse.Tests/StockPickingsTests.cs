@@ -17,27 +17,12 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests;
 
-[Collection("warehouse")]
-public class StockPickingsTests : IDisposable
+public class StockPickingsTests : WarehouseTest
 {
     private static readonly string Product = WarehouseFixture.ProductId.ToString();
     private static readonly Guid Unit = Guid.NewGuid();
-    private readonly WarehouseFixture _fixture;
-    private readonly List<IServiceScope> _scopes = new();
-    private readonly Guid _app = Guid.NewGuid();
-    private readonly Guid _actor = Guid.NewGuid();
 
-    public StockPickingsTests(WarehouseFixture fixture) => _fixture = fixture;
-
-    public void Dispose() => _scopes.ForEach(x => x.Dispose());
-
-    // A service in a scope of its own (as one API request).
-    private T New<T>()
-    {
-        var scope = _fixture.Scope();
-        _scopes.Add(scope);
-        return _fixture.Get<T>(scope);
-    }
+    public StockPickingsTests(WarehouseFixture fixture) : base(fixture) { }
 
     private Task<StockLocation> NewLocation(string code) =>
         New<IStockLocationService>().SaveAsync(_app, new StockLocation { Code = code, Name = "Kho " + code, Type = "internal", IsActive = true }, _actor);

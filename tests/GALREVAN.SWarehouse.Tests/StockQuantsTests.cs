@@ -14,25 +14,10 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests;
 
-[Collection("warehouse")]
-public class StockQuantsTests : IDisposable
+public class StockQuantsTests : WarehouseTest
 {
-    private readonly WarehouseFixture _fixture;
-    private readonly List<IServiceScope> _scopes = new();
-    private readonly Guid _app = Guid.NewGuid();
-    private readonly Guid _actor = Guid.NewGuid();
 
-    public StockQuantsTests(WarehouseFixture fixture) => _fixture = fixture;
-
-    public void Dispose() => _scopes.ForEach(x => x.Dispose());
-
-    // A service in a scope of its own (as one API request).
-    private T New<T>()
-    {
-        var scope = _fixture.Scope();
-        _scopes.Add(scope);
-        return _fixture.Get<T>(scope);
-    }
+    public StockQuantsTests(WarehouseFixture fixture) : base(fixture) { }
 
     private static async Task<string> Refused(Func<Task> call) => (await Assert.ThrowsAsync<ArgumentException>(call)).Message;
 

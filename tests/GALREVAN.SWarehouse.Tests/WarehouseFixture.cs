@@ -49,6 +49,29 @@ namespace GALREVAN.SWarehouse.Tests
         }
     }
 
+    /// <summary>
+    /// A test of its own application and actor; each service comes from a scope of its own (as one API request).
+    /// </summary>
+    [Collection("warehouse")]
+    public abstract class WarehouseTest : IDisposable
+    {
+        protected readonly WarehouseFixture _fixture;
+        protected readonly Guid _app = Guid.NewGuid();
+        protected readonly Guid _actor = Guid.NewGuid();
+        private readonly List<IServiceScope> _scopes = new();
+
+        protected WarehouseTest(WarehouseFixture fixture) => _fixture = fixture;
+
+        protected T New<T>()
+        {
+            var scope = _fixture.Scope();
+            _scopes.Add(scope);
+            return _fixture.Get<T>(scope);
+        }
+
+        public void Dispose() => _scopes.ForEach(x => x.Dispose());
+    }
+
     [CollectionDefinition("warehouse")]
     public class WarehouseCollection : ICollectionFixture<WarehouseFixture>
     {

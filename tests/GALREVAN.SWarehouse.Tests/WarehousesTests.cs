@@ -8,16 +8,11 @@ using Xunit;
 
 namespace GALREVAN.SWarehouse.Tests
 {
-    [Collection("warehouse")]
-    public class WarehousesTests
+    public class WarehousesTests : WarehouseTest
     {
-        private readonly WarehouseFixture _fixture;
-        private readonly Guid _app = Guid.NewGuid();
-        private readonly Guid _actor = Guid.NewGuid();
 
-        public WarehousesTests(WarehouseFixture fixture)
+        public WarehousesTests(WarehouseFixture fixture) : base(fixture)
         {
-            _fixture = fixture;
         }
 
         private async Task<Warehouse> NewWarehouse(string code, string name = "Kho")
