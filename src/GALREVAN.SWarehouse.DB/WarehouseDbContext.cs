@@ -2,6 +2,7 @@ using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.OldWarehouses;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Microsoft.EntityFrameworkCore.Query.SqlExpressions;
 using Microsoft.EntityFrameworkCore.Storage;
 
@@ -36,10 +37,20 @@ namespace GALREVAN.SWarehouse.DB
 
         protected override void ConfigureConventions(ModelConfigurationBuilder configurationBuilder)
         {
-            // the code writes DateTime.Now
-            configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone");
+            // the code writes DateTime.Now and DateTime.UtcNow; both are stored as written, as SQL Server's datetime does
+            configurationBuilder.Properties<DateTime>().HaveColumnType("timestamp without time zone").HaveConversion<AsWrittenConverter>();
             // SQL Server's default collation compares text case-insensitively
             configurationBuilder.Properties<string>().HaveColumnType("citext");
+        }
+
+        /// <summary>
+        /// Stores a DateTime as written, whatever its Kind.
+        /// </summary>
+        private class AsWrittenConverter : ValueConverter<DateTime, DateTime>
+        {
+            public AsWrittenConverter() : base(x => DateTime.SpecifyKind(x, DateTimeKind.Unspecified), x => x)
+            {
+            }
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)

@@ -181,7 +181,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                         newPicking.Id = Guid.NewGuid();
                         var pickingName = GetNamePicking(newPicking.VoucherType, applicationId);
                         newPicking.Name = pickingName.Result;
-                        newPicking.EffectiveDate = DateTime.Now;
+                        newPicking.EffectiveDate = DateTime.UtcNow;
                         newPicking.CreateTracking(actorId);
                     }
                     var listDetail = _dbContext.StockMoves.Where(s => s.PickingId == id && s.ApplicationId == applicationId).ToList();
@@ -487,7 +487,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                     picking.LocationDestId = model.LocationDestId;
                     picking.LocationDestName = model.LocationDestName;
                     picking.Description = model.Description;
-                    picking.EffectiveDate = DateTime.Now;
+                    picking.EffectiveDate = DateTime.UtcNow;
                     var stockmoveForDelete = _dbContext.StockMoves.Where(s => s.PickingId == picking.Id);
                     var stockmoveLineForDelete = _dbContext.StockMoveLines.Where(s => s.PickingId == picking.Id);
                     _dbContext.StockMoves.RemoveRange(stockmoveForDelete);
