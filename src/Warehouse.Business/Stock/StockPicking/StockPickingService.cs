@@ -13,15 +13,21 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockPicking;
 /// Stock pickings (vouchers) with their moves: the repository keeps the header, the move and move-line services
 /// follow its state (Done posts the stock quants) and its deletion.
 /// </summary>
-public class StockPickingService(
-    IStockPickingRepository stockPickingRepository,
-    IStockMoveService stockMoveService,
-    IStockMoveLineService stockMoveLineService)
-    : IStockPickingService
+public class StockPickingService : IStockPickingService
 {
-    private readonly IStockPickingRepository _stockPickingRepository = stockPickingRepository;
-    private readonly IStockMoveService _stockMoveService = stockMoveService;
-    private readonly IStockMoveLineService _stockMoveLineService = stockMoveLineService;
+    private readonly IStockPickingRepository _stockPickingRepository;
+    private readonly IStockMoveService _stockMoveService;
+    private readonly IStockMoveLineService _stockMoveLineService;
+
+    public StockPickingService(
+        IStockPickingRepository stockPickingRepository,
+        IStockMoveService stockMoveService,
+        IStockMoveLineService stockMoveLineService)
+    {
+        _stockPickingRepository = stockPickingRepository;
+        _stockMoveService = stockMoveService;
+        _stockMoveLineService = stockMoveLineService;
+    }
 
     #region List
     public virtual async Task<Pagination<StockPickingViewModel>> GetFilterAsync(Guid applicationId,
@@ -196,8 +202,6 @@ public class StockPickingService(
 
     private static StockPickingViewModel Map(Entities.StockPicking stockPicking)
     {
-        return stockPicking == null
-            ? null
-            : AutoMapperUtils.AutoMap<Entities.StockPicking, StockPickingViewModel>(stockPicking);
+        return AutoMapperUtils.AutoMap<Entities.StockPicking, StockPickingViewModel>(stockPicking);
     }
 }
