@@ -49,4 +49,26 @@ namespace GALREVAN.SWarehouse.Entities
             }
         }
     }
+
+    /// <summary>
+    /// An object member that its entity stores as JSON text: the text is written from the object while it is loaded,
+    /// and the object read from the text when first asked for.
+    /// </summary>
+    internal class JsonText<T> where T : class
+    {
+        private T? value;
+        private string? text;
+
+        public string? Text
+        {
+            get => value != null ? EntityJson.Write(value) : text;
+            set { text = value; this.value = null; }
+        }
+
+        public T? Value
+        {
+            get => value ??= EntityJson.Read<T>(text);
+            set { this.value = value; text = null; }
+        }
+    }
 }

@@ -17,12 +17,9 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockInventory : IMetadataContentObjs, IMetadataContent
     {
-        private string stateText = default(StockStateEnum).ToString();
-        private StockStateEnum stateValue;
-        private List<MetadataValue> metadataContentObjs;
-        private string metadataContentText;
-        private ACLObject aclObject;
-        private string aclText;
+        private readonly StockStateText stateStore = new();
+        private readonly JsonText<List<MetadataValue>> metadataContentStore = new();
+        private readonly JsonText<ACLObject> aclStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -48,35 +45,12 @@ namespace GALREVAN.SWarehouse.Entities
         /// Stored name of <see cref="StateObj"/> ("Confirmed"; StockInventoryRepository compares it case-insensitively).
         /// Text written here in any case sets <see cref="StateObj"/>; empty text keeps the current state.
         /// </summary>
-        public string State
-        {
-            get => stateText;
-            set
-            {
-                if (StockStateText.TryParse(value, out var state))
-                {
-                    stateValue = state;
-                    stateText = state.ToString();
-                }
-                else
-                {
-                    stateText = string.IsNullOrWhiteSpace(value) ? stateValue.ToString() : value;
-                }
-            }
-        }
+        public string State { get => stateStore.Text; set => stateStore.Text = value; }
 
         /// <summary>
         /// State; also stored. Setting it rewrites <see cref="State"/>.
         /// </summary>
-        public StockStateEnum StateObj
-        {
-            get => stateValue;
-            set
-            {
-                stateValue = value;
-                stateText = value.ToString();
-            }
-        }
+        public StockStateEnum StateObj { get => stateStore.Value; set => stateStore.Value = value; }
 
         public bool IsDone { get; set; }
         public int? Order { get; set; }
@@ -86,34 +60,18 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string MetadataContent
-        {
-            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
-            set { metadataContentText = value; metadataContentObjs = null; }
-        }
+        public string MetadataContent { get => metadataContentStore.Text; set => metadataContentStore.Text = value; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataContentObjs
-        {
-            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
-            set { metadataContentObjs = value; metadataContentText = null; }
-        }
+        public List<MetadataValue> MetadataContentObjs { get => metadataContentStore.Value; set => metadataContentStore.Value = value; }
 
         /// <summary>
         /// Stored text of <see cref="ACLObject"/> (queried with Contains); rebuilt from the object while it is loaded.
         /// </summary>
-        public string ACL
-        {
-            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
-            set { aclText = value; aclObject = null; }
-        }
+        public string ACL { get => aclStore.Text; set => aclStore.Text = value; }
 
         [NotMapped]
-        public ACLObject ACLObject
-        {
-            get => aclObject ??= EntityJson.Read<ACLObject>(aclText);
-            set { aclObject = value; aclText = null; }
-        }
+        public ACLObject ACLObject { get => aclStore.Value; set => aclStore.Value = value; }
 
         public Guid? CreatedByUserId { get; set; }
         public DateTime CreatedOnDate { get; set; }

@@ -15,10 +15,8 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockLocation : IMetadataContent
     {
-        private List<string> labelsObjs;
-        private string labelsText;
-        private ACLObject aclObject;
-        private string aclText;
+        private readonly JsonText<List<string>> labelsStore = new();
+        private readonly JsonText<ACLObject> aclStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -54,34 +52,18 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="LabelsObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string LabelsJson
-        {
-            get => labelsObjs != null ? EntityJson.Write(labelsObjs) : labelsText;
-            set { labelsText = value; labelsObjs = null; }
-        }
+        public string LabelsJson { get => labelsStore.Text; set => labelsStore.Text = value; }
 
         [NotMapped]
-        public List<string> LabelsObjs
-        {
-            get => labelsObjs ??= EntityJson.Read<List<string>>(labelsText);
-            set { labelsObjs = value; labelsText = null; }
-        }
+        public List<string> LabelsObjs { get => labelsStore.Value; set => labelsStore.Value = value; }
 
         /// <summary>
         /// Stored text of <see cref="ACLObject"/>; rebuilt from the object while it is loaded.
         /// </summary>
-        public string ACL
-        {
-            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
-            set { aclText = value; aclObject = null; }
-        }
+        public string ACL { get => aclStore.Text; set => aclStore.Text = value; }
 
         [NotMapped]
-        public ACLObject ACLObject
-        {
-            get => aclObject ??= EntityJson.Read<ACLObject>(aclText);
-            set { aclObject = value; aclText = null; }
-        }
+        public ACLObject ACLObject { get => aclStore.Value; set => aclStore.Value = value; }
 
         public Guid? OwnerId { get; set; }
         public Guid? CompanyId { get; set; }

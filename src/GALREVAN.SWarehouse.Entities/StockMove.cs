@@ -16,10 +16,8 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockMove : IMetadataContentObjs, IMetadataContent
     {
-        private string stateText = default(StockStateEnum).ToString();
-        private StockStateEnum stateValue;
-        private List<MetadataValue> metadataContentObjs;
-        private string metadataContentText;
+        private readonly StockStateText stateStore = new();
+        private readonly JsonText<List<MetadataValue>> metadataContentStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -57,35 +55,12 @@ namespace GALREVAN.SWarehouse.Entities
         /// Stored name of <see cref="StateObj"/> ("Done"). Text written here in any case ("done", copied from a
         /// picking) sets <see cref="StateObj"/> and is kept as the member name; empty text keeps the current state.
         /// </summary>
-        public string State
-        {
-            get => stateText;
-            set
-            {
-                if (StockStateText.TryParse(value, out var state))
-                {
-                    stateValue = state;
-                    stateText = state.ToString();
-                }
-                else
-                {
-                    stateText = string.IsNullOrWhiteSpace(value) ? stateValue.ToString() : value;
-                }
-            }
-        }
+        public string State { get => stateStore.Text; set => stateStore.Text = value; }
 
         /// <summary>
         /// State; also stored (queries filter on either member). Setting it rewrites <see cref="State"/>.
         /// </summary>
-        public StockStateEnum StateObj
-        {
-            get => stateValue;
-            set
-            {
-                stateValue = value;
-                stateText = value.ToString();
-            }
-        }
+        public StockStateEnum StateObj { get => stateStore.Value; set => stateStore.Value = value; }
 
         public int? Sequence { get; set; }
         public decimal? UnitPrice { get; set; }
@@ -126,18 +101,10 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string MetadataContent
-        {
-            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
-            set { metadataContentText = value; metadataContentObjs = null; }
-        }
+        public string MetadataContent { get => metadataContentStore.Text; set => metadataContentStore.Text = value; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataContentObjs
-        {
-            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
-            set { metadataContentObjs = value; metadataContentText = null; }
-        }
+        public List<MetadataValue> MetadataContentObjs { get => metadataContentStore.Value; set => metadataContentStore.Value = value; }
 
         public Guid? CreatedByUserId { get; set; }
         public DateTime CreatedOnDate { get; set; }

@@ -16,12 +16,9 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockPicking : IMetadataContentObjs, IMetadataContent
     {
-        private string stateText = StateName(default);
-        private StockStateEnum stateValue;
-        private List<MetadataValue> metadataContentObjs;
-        private string metadataContentText;
-        private ACLObject aclObject;
-        private string aclText;
+        private readonly StockStateText stateStore = new(lowerCase: true);
+        private readonly JsonText<List<MetadataValue>> metadataContentStore = new();
+        private readonly JsonText<ACLObject> aclStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -37,35 +34,12 @@ namespace GALREVAN.SWarehouse.Entities
         /// <c>StateObj.ToString().ToLower()</c>). Text written here in any case sets <see cref="StateObj"/>;
         /// empty text keeps the current state.
         /// </summary>
-        public string State
-        {
-            get => stateText;
-            set
-            {
-                if (StockStateText.TryParse(value, out var state))
-                {
-                    stateValue = state;
-                    stateText = StateName(state);
-                }
-                else
-                {
-                    stateText = string.IsNullOrWhiteSpace(value) ? StateName(stateValue) : value;
-                }
-            }
-        }
+        public string State { get => stateStore.Text; set => stateStore.Text = value; }
 
         /// <summary>
         /// State; also stored. Setting it rewrites <see cref="State"/>.
         /// </summary>
-        public StockStateEnum StateObj
-        {
-            get => stateValue;
-            set
-            {
-                stateValue = value;
-                stateText = StateName(value);
-            }
-        }
+        public StockStateEnum StateObj { get => stateStore.Value; set => stateStore.Value = value; }
 
         public int? Order { get; set; }
         public DateTime? EffectiveDate { get; set; }
@@ -101,43 +75,22 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string MetadataContent
-        {
-            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
-            set { metadataContentText = value; metadataContentObjs = null; }
-        }
+        public string MetadataContent { get => metadataContentStore.Text; set => metadataContentStore.Text = value; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataContentObjs
-        {
-            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
-            set { metadataContentObjs = value; metadataContentText = null; }
-        }
+        public List<MetadataValue> MetadataContentObjs { get => metadataContentStore.Value; set => metadataContentStore.Value = value; }
 
         /// <summary>
         /// Stored text of <see cref="ACLObject"/> (queried with Contains); rebuilt from the object while it is loaded.
         /// </summary>
-        public string ACL
-        {
-            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
-            set { aclText = value; aclObject = null; }
-        }
+        public string ACL { get => aclStore.Text; set => aclStore.Text = value; }
 
         [NotMapped]
-        public ACLObject ACLObject
-        {
-            get => aclObject ??= EntityJson.Read<ACLObject>(aclText);
-            set { aclObject = value; aclText = null; }
-        }
+        public ACLObject ACLObject { get => aclStore.Value; set => aclStore.Value = value; }
 
         public Guid? CreatedByUserId { get; set; }
         public DateTime CreatedOnDate { get; set; }
         public Guid? LastModifiedByUserId { get; set; }
         public DateTime LastModifiedOnDate { get; set; }
-
-        private static string StateName(StockStateEnum state)
-        {
-            return state.ToString().ToLowerInvariant();
-        }
     }
 }

@@ -13,10 +13,8 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockQuantPackage : IMetadataContentObjs, IMetadataContent
     {
-        private List<MetadataValue> metadataContentObjs;
-        private string metadataContentText;
-        private List<string> labelsObjs;
-        private string labelsText;
+        private readonly JsonText<List<MetadataValue>> metadataContentStore = new();
+        private readonly JsonText<List<string>> labelsStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -32,34 +30,18 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string MetadataContent
-        {
-            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
-            set { metadataContentText = value; metadataContentObjs = null; }
-        }
+        public string MetadataContent { get => metadataContentStore.Text; set => metadataContentStore.Text = value; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataContentObjs
-        {
-            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
-            set { metadataContentObjs = value; metadataContentText = null; }
-        }
+        public List<MetadataValue> MetadataContentObjs { get => metadataContentStore.Value; set => metadataContentStore.Value = value; }
 
         /// <summary>
         /// Stored text of <see cref="LabelsObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string LabelsJson
-        {
-            get => labelsObjs != null ? EntityJson.Write(labelsObjs) : labelsText;
-            set { labelsText = value; labelsObjs = null; }
-        }
+        public string LabelsJson { get => labelsStore.Text; set => labelsStore.Text = value; }
 
         [NotMapped]
-        public List<string> LabelsObjs
-        {
-            get => labelsObjs ??= EntityJson.Read<List<string>>(labelsText);
-            set { labelsObjs = value; labelsText = null; }
-        }
+        public List<string> LabelsObjs { get => labelsStore.Value; set => labelsStore.Value = value; }
 
         public Guid? CreatedByUserId { get; set; }
         public DateTime CreatedOnDate { get; set; }

@@ -6,22 +6,49 @@ using GALREVAN.SWarehouse.Entities.Enums;
 namespace GALREVAN.SWarehouse.Entities
 {
     /// <summary>
-    /// Text form of <see cref="StockStateEnum"/> kept in the entities' <c>State</c> columns beside <c>StateObj</c>.
+    /// The state of an entity, stored twice (queries filter on either member): <c>State</c>, its name, and
+    /// <c>StateObj</c>. Setting either rewrites the other. A name written in any case ("done", copied from a picking)
+    /// sets the state and is kept in the entity's own form; empty text keeps the current state.
     /// </summary>
-    internal static class StockStateText
+    internal class StockStateText
     {
-        /// <summary>
-        /// Reads a state name in any case ("done", "Done"); false for empty or unknown text.
-        /// </summary>
-        public static bool TryParse(string text, out StockStateEnum state)
-        {
-            state = default;
-            if (string.IsNullOrWhiteSpace(text))
-            {
-                return false;
-            }
+        private readonly bool lowerCase;
+        private string text;
+        private StockStateEnum value;
 
-            return Enum.TryParse(text.Trim(), true, out state) && Enum.IsDefined(state);
+        /// <param name="lowerCase">names stored in lower case ("done") rather than as the member name ("Done")</param>
+        public StockStateText(bool lowerCase = false)
+        {
+            this.lowerCase = lowerCase;
+            text = Name(default);
         }
+
+        public string Text
+        {
+            get => text;
+            set
+            {
+                if (!string.IsNullOrWhiteSpace(value) && Enum.TryParse(value.Trim(), true, out StockStateEnum state) && Enum.IsDefined(state))
+                {
+                    Value = state;
+                }
+                else
+                {
+                    text = string.IsNullOrWhiteSpace(value) ? Name(this.value) : value;
+                }
+            }
+        }
+
+        public StockStateEnum Value
+        {
+            get => value;
+            set
+            {
+                this.value = value;
+                text = Name(value);
+            }
+        }
+
+        private string Name(StockStateEnum state) => lowerCase ? state.ToString().ToLower() : state.ToString();
     }
 }

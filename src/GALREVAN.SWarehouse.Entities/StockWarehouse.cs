@@ -13,8 +13,7 @@ namespace GALREVAN.SWarehouse.Entities
     /// </summary>
     public class StockWarehouse : IMetadataContentObjs, IMetadataContent
     {
-        private List<MetadataValue> metadataContentObjs;
-        private string metadataContentText;
+        private readonly JsonText<List<MetadataValue>> metadataContentStore = new();
 
         [Key]
         public Guid Id { get; set; }
@@ -39,18 +38,10 @@ namespace GALREVAN.SWarehouse.Entities
         /// <summary>
         /// Stored text of <see cref="MetadataContentObjs"/>; rebuilt from the list while it is loaded.
         /// </summary>
-        public string MetadataContent
-        {
-            get => metadataContentObjs != null ? EntityJson.Write(metadataContentObjs) : metadataContentText;
-            set { metadataContentText = value; metadataContentObjs = null; }
-        }
+        public string MetadataContent { get => metadataContentStore.Text; set => metadataContentStore.Text = value; }
 
         [NotMapped]
-        public List<MetadataValue> MetadataContentObjs
-        {
-            get => metadataContentObjs ??= EntityJson.Read<List<MetadataValue>>(metadataContentText);
-            set { metadataContentObjs = value; metadataContentText = null; }
-        }
+        public List<MetadataValue> MetadataContentObjs { get => metadataContentStore.Value; set => metadataContentStore.Value = value; }
 
         public Guid? CreatedByUserId { get; set; }
         public DateTime CreatedOnDate { get; set; }
