@@ -2,8 +2,7 @@
 # Starts the local PostgreSQL 15 that stands in for SQL Server (tests and example).
 # Installs Debian's postgresql if missing, starts cluster 15/main, sets the postgres role's password.
 set -euo pipefail
-PGPASSWORD_VALUE="${WAREHOUSE_DB_PASSWORD:-postgres}"
-if ! command -v pg_ctlcluster >/dev/null 2>&1 || [ ! -d /usr/lib/postgresql/15 ]; then
+if [ ! -x /usr/lib/postgresql/15/bin/postgres ] || ! command -v pg_ctlcluster >/dev/null 2>&1; then
     apt-get update -qq
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
 fi
@@ -15,4 +14,4 @@ for _ in $(seq 1 30); do
     pg_isready -h localhost -q && break
     sleep 1
 done
-su postgres -c "psql -q -c \"ALTER ROLE postgres PASSWORD '${PGPASSWORD_VALUE}';\""
+su postgres -c "psql -q -c \"ALTER ROLE postgres PASSWORD 'postgres';\""
