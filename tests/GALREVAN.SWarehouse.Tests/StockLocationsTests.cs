@@ -183,6 +183,7 @@ public class StockLocationsTests : WarehouseTest
         Assert.Equal((2, "HN"), (page.TotalRecords, Assert.Single(page.Content).Code));
         Assert.Equal("HN", Assert.Single((await service.GetFilterAsync(_app, new StockWarehouseQueryModel { ListTextSearch = new() { "ha noi" } })).Content).Code);
         Assert.Equal("HCM", Assert.Single((await service.GetFilterAsync(_app, new StockWarehouseQueryModel { FullTextSearch = "sai gon" })).Content).Code);
+        Assert.Equal("HN", Assert.Single((await service.GetFilterAsync(_app, new StockWarehouseQueryModel { FullTextSearch = "ha noi" })).Content).Code);
         Assert.False(await service.IsCodeAvailable(_app, "HN", null));
         Assert.True(await service.IsCodeAvailable(_app, "HN", a.Id));
         Assert.True(await service.IsCodeAvailable(_app, "DN", null));

@@ -205,7 +205,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockWarehouse
 
             if (!string.IsNullOrEmpty(query.FullTextSearch))
             {
-                expression = expression.And(x => x.Code.ToLower().Contains(query.FullTextSearch.ToLower()) || x.Name.ToLower().Contains(query.FullTextSearch.ToLower()) || x.Address.ToLower().Contains(query.FullTextSearch.ToLower()));
+                expression = expression.And(x => x.Code.ToLower().Contains(query.FullTextSearch.ToLower()) || x.Name.ToLower().Contains(query.FullTextSearch.ToLower()) || (x.Address ?? "").ToLower().Contains(query.FullTextSearch.ToLower()));
             }
 
             if (query.IsActive.HasValue)
