@@ -153,7 +153,7 @@ public class StockInventoriesTests : WarehouseTest
         Assert.Equal((3, 2), (page.TotalRecords, page.TotalPages));
         Assert.Equal(new[] { "Sach Ly", "Sach Toan" }, page.Content.Select(x => x.ObjectName));
 
-        var red = new MetadataFilterQuery { LinkCombineOperators = "AND", Filters = new() { new() { FieldName = "Color", Compare = new() { new() { FieldOperator = "EQ", DataType = "TEXT", FieldValues = "Red" } } } } };
+        var red = new MetadataFilterQuery { LinkCombineOperators = "AND", Filters = new() { new() { FieldName = "color", Compare = new() { new() { FieldOperator = "EQ", DataType = "TEXT", FieldValues = "red" } } } } };
         var byMetadata = await service.GetFilterAsync(_app, new StockInventoryLineQueryModel { MetaDataQueries = new() { red }, Sort = "+ObjectName" });
         Assert.Equal(new[] { "Sach Ly", "Sach Toan", "Sach Van" }, byMetadata.Content.Select(x => x.ObjectName));
         byMetadata = await service.GetFilterAsync(_app, new StockInventoryLineQueryModel { MetaDataQueries = new() { red }, ReferenceId = new[] { inventory.Id }, Sort = "+ObjectName" });

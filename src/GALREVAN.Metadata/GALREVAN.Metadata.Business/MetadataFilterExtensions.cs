@@ -36,7 +36,7 @@ namespace GALREVAN.SWarehouse.Business
 
                 strTableDataUnion =
                     @$"{strTableDataUnion}UNION SELECT ""{"FieldName"}"",""{"FieldValues"}"" FROM jsonb_to_recordset(""{column}""::text::jsonb) " +
-                    @$"AS x(""{"FieldName"}"" text, ""{"FieldValues"}"" text) ";
+                    @$"AS x(""{"FieldName"}"" citext, ""{"FieldValues"}"" citext) ";
             }
 
             var strQueryWhere = string.Empty;
@@ -115,7 +115,7 @@ namespace GALREVAN.SWarehouse.Business
             var strFieldName = $"@{"FieldName"}_{indexText}";
             var strFieldValues = $"@{"FieldValues"}_{indexText}";
             var fieldOperator = GetOperator(metadataFilter.Compare[indexCompare].FieldOperator);
-            var strFilterFieldName = $"\"{"FieldName"}\" = {strFieldName}";
+            var strFilterFieldName = $"\"{"FieldName"}\" = CAST({strFieldName} AS citext)";
 
             conditionParameters.Add(strFieldName, metadataFilter.FieldName);
             string strCompare;
@@ -123,11 +123,11 @@ namespace GALREVAN.SWarehouse.Business
             {
                 case "DATE":
                     conditionParameters.Add(strFieldValues, Convert.ToDateTime(metadataFilter.Compare[indexCompare].FieldValues));
-                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(\"{"FieldValues"}\" AS date) END) {fieldOperator} {strFieldValues})";
+                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(NULLIF(\"{"FieldValues"}\", '') AS date) END) {fieldOperator} {strFieldValues})";
                     break;
                 case "NUMBER":
                     conditionParameters.Add(strFieldValues, Convert.ToInt32(metadataFilter.Compare[indexCompare].FieldValues));
-                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(\"{"FieldValues"}\" AS int) END) {fieldOperator} {strFieldValues})";
+                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(NULLIF(\"{"FieldValues"}\", '') AS int) END) {fieldOperator} {strFieldValues})";
                     break;
                 default:
                     conditionParameters.Add(strFieldValues, metadataFilter.Compare[indexCompare].FieldValues);
@@ -137,7 +137,7 @@ namespace GALREVAN.SWarehouse.Business
                     }
                     else
                     {
-                        strCompare = $"({strFilterFieldName} AND \"{"FieldValues"}\" {fieldOperator} {strFieldValues})";
+                        strCompare = $"({strFilterFieldName} AND \"{"FieldValues"}\" {fieldOperator} CAST({strFieldValues} AS citext))";
 
                     }
                     break;
