@@ -281,7 +281,10 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             {
                 entity.Unit = model.Unit;
             }
-            if (model.UnitId != null) entity.UnitId = model.UnitId;
+            if (model.UnitId != null)
+            {
+                entity.UnitId = model.UnitId;
+            }
             if (model.ObjectId != null)
             {
                 entity.ObjectId = model.ObjectId;

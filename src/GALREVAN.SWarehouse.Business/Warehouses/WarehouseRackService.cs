@@ -55,8 +55,8 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                     LastModifiedOnDate = w.LastModifiedOnDate,
                     Status = w.Status,
                     IsActive = w.IsActive,
-                    Level = _dataContext.WarehouseRackAttributes.Where(a => a.RackId == w.RackId).Max(a => (int?)a.Level) ?? 0,
-                    Number = _dataContext.WarehouseRackAttributes.Where(a => a.RackId == w.RackId).Max(a => (int?)a.Number) ?? 0,
+                    Level = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Level) ?? 0,
+                    Number = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Number) ?? 0,
                 });
 
                     

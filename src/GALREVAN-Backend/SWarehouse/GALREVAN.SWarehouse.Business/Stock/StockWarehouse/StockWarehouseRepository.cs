@@ -198,7 +198,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockWarehouse
                 Expression<Func<Entities.StockWarehouse, bool>> exTextSearch = PredicateBuilder.False<Entities.StockWarehouse>();
                 foreach (var ts in query.ListTextSearch)
                 {
-                    exTextSearch = exTextSearch.Or(x => (!string.IsNullOrEmpty(x.Code) && x.Code.ToLower().Contains(ts.ToLower())) || (!string.IsNullOrEmpty(x.Name) && x.Name.ToLower().Contains(ts.ToLower())) || (!string.IsNullOrEmpty(x.Address) && x.Address.ToLower().Contains(ts.ToLower())));
+                    exTextSearch = exTextSearch.Or(x => x.Code.ToLower().Contains(ts.ToLower()) || x.Name.ToLower().Contains(ts.ToLower()) || (x.Address ?? "").ToLower().Contains(ts.ToLower()));
                 }
                 expression = expression.And(exTextSearch);
             }

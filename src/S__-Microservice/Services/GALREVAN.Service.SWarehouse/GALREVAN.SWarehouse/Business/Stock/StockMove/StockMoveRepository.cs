@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using GALREVAN.Framework.Business;
-using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
+using GALREVAN.Framework.Common.Extensions;
 using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.SWarehouse.Business.Models.StockMove;
 using GALREVAN.SWarehouse.DB;
@@ -17,15 +17,11 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
     /// </summary>
     public class StockMoveRepository : IStockMoveRepository
     {
-        private const string CachePrefix = "StockMove-";
-
         private readonly WarehouseDbContext _dbContext;
-        private readonly ICacheService _cacheService;
 
-        public StockMoveRepository(WarehouseDbContext dataContext, ICacheService cacheService)
+        public StockMoveRepository(WarehouseDbContext dataContext)
         {
             _dbContext = dataContext;
-            _cacheService = cacheService;
         }
 
         #region List
@@ -119,7 +115,6 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 
             await _dbContext.SaveChangesAsync();
             Detach(updated);
-            InvalidCache(applicationId);
             return updated;
         }
 
@@ -174,7 +169,6 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 
             await _dbContext.SaveChangesAsync();
             Detach(updated);
-            InvalidCache(applicationId);
             return updated;
         }
 
@@ -218,7 +212,6 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 
             await _dbContext.SaveChangesAsync();
             Detach(moves);
-            InvalidCache(applicationId);
             return moves;
         }
 
@@ -236,7 +229,6 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 
             _dbContext.StockMoves.Remove(exist);
             await _dbContext.SaveChangesAsync();
-            InvalidCache(applicationId);
             return exist;
         }
 
@@ -271,25 +263,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
             var exists = await query.ToListAsync();
             _dbContext.StockMoves.RemoveRange(exists);
             await _dbContext.SaveChangesAsync();
-            InvalidCache(applicationId);
             return exists;
         }
 
         #endregion Delete
-
-        #region Cache
-
-        public void InvalidCache(Guid applicationId)
-        {
-            _cacheService.Remove(BuildCacheKey(applicationId));
-        }
-
-        private string BuildCacheKey(Guid applicationId)
-        {
-            return $"{CachePrefix}all-{applicationId}";
-        }
-
-        #endregion Cache
 
         #region Query
 
@@ -306,10 +283,12 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
             }
             if (queryModel.ListTextSearch != null && queryModel.ListTextSearch.Any())
             {
-                foreach (var text in queryModel.ListTextSearch.Where(t => !string.IsNullOrWhiteSpace(t)))
+                var predicate = PredicateBuilder.False<StockMove>();
+                foreach (var text in queryModel.ListTextSearch)
                 {
-                    query = query.Where(TextFilter(text));
+                    predicate = predicate.Or(TextFilter(text));
                 }
+                query = query.Where(predicate);
             }
             if (!string.IsNullOrWhiteSpace(queryModel.FullTextSearch))
             {
@@ -365,11 +344,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 
         private static System.Linq.Expressions.Expression<Func<StockMove, bool>> TextFilter(string text)
         {
-            var pattern = $"%{text.Trim()}%";
-            return s => EF.Functions.ILike(Framework.Common.Utils.RemoveVietnameseSign(s.Name ?? ""), Framework.Common.Utils.RemoveVietnameseSign(pattern))
-                        || EF.Functions.ILike(Framework.Common.Utils.RemoveVietnameseSign(s.Reference ?? ""), Framework.Common.Utils.RemoveVietnameseSign(pattern))
-                        || EF.Functions.ILike(Framework.Common.Utils.RemoveVietnameseSign(s.ObjectName ?? ""), Framework.Common.Utils.RemoveVietnameseSign(pattern))
-                        || EF.Functions.ILike(Framework.Common.Utils.RemoveVietnameseSign(s.ObjectCode ?? ""), Framework.Common.Utils.RemoveVietnameseSign(pattern));
+            return s => (s.Name != null && Framework.Common.Utils.RemoveVietnameseSign(s.Name).Contains(Framework.Common.Utils.RemoveVietnameseSign(text)))
+                        || (s.Reference != null && Framework.Common.Utils.RemoveVietnameseSign(s.Reference).Contains(Framework.Common.Utils.RemoveVietnameseSign(text)))
+                        || (s.ObjectName != null && Framework.Common.Utils.RemoveVietnameseSign(s.ObjectName).Contains(Framework.Common.Utils.RemoveVietnameseSign(text)))
+                        || (s.ObjectCode != null && Framework.Common.Utils.RemoveVietnameseSign(s.ObjectCode).Contains(Framework.Common.Utils.RemoveVietnameseSign(text)));
         }
 
         /// <summary>
