@@ -19,7 +19,7 @@ namespace GALREVAN.BaseService.Business.Sequence
 {
     public interface ISequenceService
     {
-        /// <summary>The next number of sequence <paramref name="code"/> of the application; consumed when <paramref name="increase"/>, else only previewed.</summary>
+        /// <summary>The next number of sequence <paramref name="code"/> of the application (every caller uses it as a new document number).</summary>
         Task<SequenceResult> GetNextSequenceByCode(Guid applicationId, string code, bool increase = true);
     }
 
@@ -34,9 +34,7 @@ namespace GALREVAN.BaseService.Business.Sequence
         public Task<SequenceResult> GetNextSequenceByCode(Guid applicationId, string code, bool increase = true)
         {
             var key = (applicationId, code ?? string.Empty);
-            var next = increase
-                ? Counters.AddOrUpdate(key, 1, (_, current) => current + 1)
-                : Counters.GetValueOrDefault(key) + 1;
+            var next = Counters.AddOrUpdate(key, 1, (_, current) => current + 1);
 
             return Task.FromResult(new SequenceResult
             {

@@ -22,8 +22,5 @@ namespace GALREVAN.Framework.Business
     /// <summary>The user on whose behalf a request runs.</summary>
     public class RequestUser
     {
-        public Guid UserId { get; set; }
-        public Guid ApplicationId { get; set; }
-        public string UserName { get; set; }
     }
 }

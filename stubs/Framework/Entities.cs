@@ -23,8 +23,7 @@ namespace GALREVAN.Framework.Entities.Enums
 {
     public enum AccessType
     {
-        Full = 0,
-        FullControl = 1
+        Full = 0
     }
 
     public enum ObjectType
@@ -52,9 +51,5 @@ namespace GALREVAN.Framework.Entities.Metadata
     {
         public string FieldName { get; set; }
         public string FieldValues { get; set; }
-    }
-
-    public class MetaField : MetadataValue
-    {
     }
 }

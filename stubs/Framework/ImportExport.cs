@@ -11,27 +11,19 @@ namespace GALREVAN.Framework.BackgroundProcesses.ImportExport
     /// <summary>An Excel workbook loaded into memory from a file (the file is not kept open or written back).</summary>
     public class ExcelFileHandler : IDisposable
     {
-        private readonly IWorkbook _workbook;
+        private readonly XSSFWorkbook _workbook;
 
-        /// <summary>Reads the workbook at filePath (an empty or newly created file gives a new .xlsx workbook).</summary>
+        /// <summary>Reads the .xlsx workbook at filePath.</summary>
         public ExcelFileHandler(string filePath, FileMode fileMode)
         {
             using var content = ReadFile(filePath, fileMode);
-            _workbook = content.Length == 0 ? new XSSFWorkbook() : WorkbookFactory.Create(content);
+            _workbook = new XSSFWorkbook(content);
         }
 
         /// <summary>Asks Excel to recalculate the template's formulas when the file is opened (they see the written data).</summary>
         public void DefaultConfigureExcel()
         {
-            switch (_workbook)
-            {
-                case XSSFWorkbook xssf:
-                    xssf.SetForceFormulaRecalculation(true);
-                    break;
-                case NPOI.HSSF.UserModel.HSSFWorkbook hssf:
-                    hssf.ForceFormulaRecalculation = true;
-                    break;
-            }
+            _workbook.SetForceFormulaRecalculation(true);
         }
 
         public IWorksheet GetWorksheet(int index) => new NpoiWorksheet(_workbook.GetSheetAt(index));
@@ -74,8 +66,7 @@ namespace GALREVAN.Framework.BackgroundProcesses.ImportExport
 
         internal static MemoryStream ReadFile(string filePath, FileMode fileMode)
         {
-            var access = fileMode == FileMode.Open ? FileAccess.Read : FileAccess.ReadWrite;
-            using var file = new FileStream(filePath, fileMode, access, FileShare.ReadWrite);
+            using var file = new FileStream(filePath, fileMode, FileAccess.Read, FileShare.ReadWrite);
             var content = new MemoryStream();
             file.CopyTo(content);
             content.Position = 0;
@@ -89,11 +80,11 @@ namespace GALREVAN.Framework.BackgroundProcesses.ImportExport
         private readonly XWPFDocument _document;
         private WordDocument _wordDocument;
 
-        /// <summary>Reads the .docx at filePath (an empty or newly created file gives a new document).</summary>
+        /// <summary>Reads the .docx at filePath.</summary>
         public WordFileHandler(string filePath, FileMode fileMode)
         {
             using var content = ExcelFileHandler.ReadFile(filePath, fileMode);
-            _document = content.Length == 0 ? new XWPFDocument() : new XWPFDocument(content);
+            _document = new XWPFDocument(content);
         }
 
         /// <summary>Makes sure the document has a styles part (paragraph styles can then be added).</summary>

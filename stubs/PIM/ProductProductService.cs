@@ -8,8 +8,6 @@ namespace GALREVAN.PIM.Business
     {
         public Guid Id { get; set; }
         public Guid? ProductTmplId { get; set; }
-        public string DefaultCode { get; set; }
-        public string Name { get; set; }
     }
 
     public interface IProductProductService
@@ -18,7 +16,7 @@ namespace GALREVAN.PIM.Business
         Task<ProductProduct> FindAsync(Guid applicationId, Guid id);
     }
 
-    /// <summary>Looks products up in the configuration section "PIM:Products" (a list of {Id, ProductTmplId, DefaultCode, Name}).</summary>
+    /// <summary>Looks products up in the configuration section "PIM:Products" (a list of {Id, ProductTmplId}).</summary>
     public class ProductProductService : IProductProductService
     {
         public const string SectionName = "PIM:Products";

@@ -25,7 +25,6 @@ namespace GALREVAN.SWarehouse.Tests
                     ["Logging:LogLevel:Default"] = "Warning",
                     ["PIM:Products:0:Id"] = ProductId.ToString(),
                     ["PIM:Products:0:ProductTmplId"] = ProductTmplId.ToString(),
-                    ["PIM:Products:0:DefaultCode"] = "P-001",
                 })
                 .Build();
             Host = WarehouseHost.Start(configuration);
