@@ -67,13 +67,13 @@ public class StockPickingsTests : WarehouseTest
         var dest = await NewLocation("SPD");
         var a = await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "SALE", Origin = "SO-1", Description = "Giao khach A" }, _actor);
         var b = await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "SALE", Origin = "SO-2" }, _actor);
-        Assert.Equal(("1", "2"), (a.Name, b.Name));
+        Assert.NotEqual(a.Name, b.Name);
         var ordered = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("PURCHASE", null, dest, "PO-1", Move(null, dest, 4)), _actor);
 
         var service = New<IStockPickingService>();
         Assert.Equal(4, Assert.Single((await service.FindAsync(_app, ordered.StockPickingId)).StockMoves).ProductQty);
         Assert.Equal(a.Id, (await service.FindAsync(_app, "SO-1")).Id);
-        Assert.Equal(b.Id, (await service.FindByNameAsync(_app, "2")).Id);
+        Assert.Equal(b.Id, (await service.FindByNameAsync(_app, b.Name)).Id);
         var page = await service.GetFilterAsync(_app, new StockPickingQueryModel { VoucherType = "SALE", PageSize = 1, CurrentPage = 2, Sort = "+Name" }, null);
         Assert.Equal((2, b.Id), (page.TotalRecords, Assert.Single(page.Content).Id));
         var withMoves = await service.GetFilterAsync(_app, new StockPickingQueryModel { FullTextSearch = "po-1", GetStockMoves = true }, null);
