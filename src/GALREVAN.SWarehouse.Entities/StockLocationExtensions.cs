@@ -1,3 +1,4 @@
+// Stand-in for the GALREVAN framework's FillCompletePathInfo (GALREVAN.Framework.Entities.Extensions), kept beside the entity it extends; not the maker's code.
 using System.Collections.Generic;
 using GALREVAN.SWarehouse.Entities;
 
