@@ -69,8 +69,8 @@ public class StockInventoriesTests : WarehouseTest
         var update = Request("KK-01", "Inventory", Line(_book, "Sach Toan", 5), Line(_pen, "But bi", 3));
         update.Id = saved.Id;
         await V1.SaveAsync(_app, update, Guid.NewGuid());
-        var second = await SaveV1("KK-02");
-        var third = await SaveV1("KK-03");
+        var second = await SaveV1("KK-02", Line(_pen, "But bi", 1));
+        var third = await SaveV1("KK-03", Line(_pen, "But bi", 1));
         var service = V1;
 
         var found = await service.FindAsync(_app, saved.Id);
@@ -94,6 +94,7 @@ public class StockInventoriesTests : WarehouseTest
         Assert.Equal("KK-02", (await service.DeleteAsync(_app, second.Id)).Name);
         Assert.Equal(third.Id, Assert.Single(await service.DeleteManyAsync(_app, new DeleteStockInventoryRequestModel { DeleteIds = new[] { third.Id } })).Id);
         Assert.Equal(1, (await service.GetFilterAsync(_app, new StockInventoryQueryModel())).TotalRecords);
+        Assert.Empty((await New<IStockInventoryLineService>().GetFilterAsync(_app, new StockInventoryLineQueryModel { ReferenceId = new[] { second.Id, third.Id } })).Content);
     }
 
     [Fact]
@@ -254,5 +255,9 @@ public class StockInventoriesTests : WarehouseTest
         var error = await Assert.ThrowsAsync<ArgumentException>(() => V2.SaveAsync(_app, RequestV2("KK2-D", _book, _book), _actor));
         Assert.Equal("DuplicateObjectStockMove", error.Message);
         Assert.Empty(await New<IStockMoveService>().ListAllAsync(_app, new StockMoveQueryModel { Reference = "KK2-D" }));
+        var again = RequestV2("KK2-D", _book, _book);
+        again.Id = (await V2.SaveAsync(_app, RequestV2("KK2-D", _book), _actor)).Id;
+        await Assert.ThrowsAsync<ArgumentException>(() => V2.SaveAsync(_app, again, _actor));
+        Assert.Single(await New<IStockMoveService>().ListAllAsync(_app, new StockMoveQueryModel { Reference = "KK2-D" }));
     }
 }

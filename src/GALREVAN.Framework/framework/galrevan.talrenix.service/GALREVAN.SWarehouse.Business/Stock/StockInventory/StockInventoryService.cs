@@ -169,12 +169,16 @@ public class StockInventoryService(
 
     public virtual async Task<Entities.StockInventory> DeleteAsync(Guid applicationId, Guid id)
     {
-        return await _stockInventoryRepository.DeleteAsync(applicationId, id);
+        var res = await _stockInventoryRepository.DeleteAsync(applicationId, id);
+        await _stockInventoryLineRepository.DeleteByStockInventoryAsync(applicationId, res.Id);
+        return res;
     }
 
     public virtual async Task<List<Entities.StockInventory>> DeleteManyAsync(Guid applicationId,
         DeleteStockInventoryRequestModel req)
     {
-        return await _stockInventoryRepository.DeleteManyAsync(applicationId, req);
+        var result = await _stockInventoryRepository.DeleteManyAsync(applicationId, req);
+        await _stockInventoryLineRepository.DeleteManyByStockInventoryAsync(applicationId, result.Select(x => x.Id));
+        return result;
     }
 }

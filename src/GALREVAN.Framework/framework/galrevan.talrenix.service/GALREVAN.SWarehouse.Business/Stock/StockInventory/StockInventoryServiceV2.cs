@@ -94,6 +94,12 @@ public class StockInventoryServiceV2(
     {
         var stockInventory = AutoMapperUtils.AutoMap<StockInventoryRequestModelV2, Entities.StockInventory>(model);
 
+        if (model.StockMoves != null && model.StockMoves.GroupBy(x => new { x.ObjectId, x.ObjectCode })
+                .Where(x => x.Count() > 1).Any())
+        {
+            throw new ArgumentException("DuplicateObjectStockMove");
+        }
+
         //save
         var updated = await _stockInventoryRepository.SaveAsync(applicationId, stockInventory, actorId);
 
@@ -129,12 +135,6 @@ public class StockInventoryServiceV2(
 
         if (model.StockMoves != null)
         {
-            if (model.StockMoves.GroupBy(x => new { x.ObjectId, x.ObjectCode })
-                .Where(x => x.Count() > 1).Any())
-            {
-                throw new ArgumentException("DuplicateObjectStockMove");
-            }
-
             foreach (var stockMove in model.StockMoves)
             {
                 if (stockMove.Id == Guid.Empty)
