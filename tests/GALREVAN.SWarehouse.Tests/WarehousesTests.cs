@@ -34,7 +34,7 @@ namespace GALREVAN.SWarehouse.Tests
         {
             var a = await NewWarehouse("HN01", "Kho Ha Noi");
             var b = await NewWarehouse("HCM01", "Kho Sai Gon");
-            await NewRack(a.WarehouseId, "Rack A", 1, 1);
+            foreach (var i in Enumerable.Range(0, 21)) await NewRack(a.WarehouseId, "Rack A", 1, 1);
 
             using var scope = _fixture.Scope();
             var service = _fixture.Get<IWarehouseService>(scope);
@@ -45,7 +45,7 @@ namespace GALREVAN.SWarehouse.Tests
 
             var page = await service.GetAllAsync(_app, new WarehouseQueryModel { FullTextSearch = "ha noi", PageSize = 10 });
             var found = Assert.Single(page.Content);
-            Assert.Equal("Rack A", Assert.Single(found.WarehouseRacks).Name);
+            Assert.Equal(21, found.WarehouseRacks.Count(x => x.Name == "Rack A"));
             var sorted = await service.GetAllAsync(_app, new WarehouseQueryModel { Sort = "+code", PageSize = 1, CurrentPage = 2 });
             Assert.Equal(2, sorted.TotalRecords);
             Assert.Equal("HN01", Assert.Single(sorted.Content).Code);
@@ -129,6 +129,7 @@ namespace GALREVAN.SWarehouse.Tests
             first.Name = "Rack 1b";
             await service.UpdateAsync(_actor, _app, first.RackId, warehouse.WarehouseId, first, new List<WarehouseRackAttribute> { new() { Level = 1, Number = 1 } });
             Assert.Single(await service.GetListAttributesByRackIdAsync(_app, first.RackId));
+            Assert.Equal("Rack 1b", (await service.GetAsync(_app, first.RackId)).Name);
 
             var page = await service.GetFilterAsync(_app, new WarehouseRackQueryModel { WarehouseId = warehouse.WarehouseId, Code = "WR.00", Sort = "+code" });
             Assert.Equal(new[] { "Rack 1b", "Rack 2" }, page.Content.Select(x => x.Name));
@@ -137,6 +138,7 @@ namespace GALREVAN.SWarehouse.Tests
             Assert.Equal(second.RackId, Assert.Single(search.Content).RackId);
 
             Assert.True(await service.DeleteManyAsync(_app, new[] { first.RackId, second.RackId }));
+            Assert.Null(await service.GetAsync(_app, first.RackId));
             Assert.Empty(await service.GetListAttributesByRackIdAsync(_app, first.RackId));
             var error = await Assert.ThrowsAsync<ArgumentException>(() => service.DeleteManyAsync(_app, new[] { first.RackId }));
             Assert.Equal("WarehouseRackNotFound", error.Message);
@@ -150,20 +152,22 @@ namespace GALREVAN.SWarehouse.Tests
             var rack = await NewRack(warehouse.WarehouseId, "Rack P", 1, 2);
             var record1 = Guid.NewGuid();
             var record2 = Guid.NewGuid();
+            var record3 = Guid.NewGuid();
             using var scope = _fixture.Scope();
             var service = _fixture.Get<IPackageService>(scope);
             var cell = await _fixture.Get<IWarehouseRackService>(scope).GetAttributeByRackIdAsync(_app, rack.RackId, 1, 2);
 
-            var p1 = await service.SaveAsync(_actor, _app, new Package { Code = "PK1", Name = "One", ItemObjects = new List<ItemObject> { new() { RecordId = record1 }, new() { RecordId = record2 } } });
-            var p2 = await service.SaveAsync(_actor, _app, new Package { Code = "PK2", Name = "Two", ItemObjects = new List<ItemObject> { new() { RecordId = record2 } } });
+            var p1 = await service.SaveAsync(_actor, _app, new Package { Code = "PK1", Name = "One", ItemObjects = new List<ItemObject> { new() { RecordId = record1 }, new() { RecordId = record2 }, new() { RecordId = record3 } } });
+            var p2 = await service.SaveAsync(_actor, _app, new Package { Code = "PK2", Name = "Two", ItemObjects = new List<ItemObject> { new() { RecordId = record2 }, new() { RecordId = record3 } } });
             Assert.Equal(p2.PackageId, (await service.CheckItemExistAsync(_app, record2)).PackageId);
             Assert.Equal(p1.PackageId, (await service.CheckItemExistAsync(_app, record1)).PackageId);
             Assert.Equal(new[] { record1 }, (await service.GetAsync(_app, p1.PackageId)).ItemObjects.Select(x => x.RecordId));
             Assert.True(service.CheckCodeExist(_app, "PK1"));
             Assert.False(service.CheckCodeExist(_app, "PK9"));
 
-            var locations = await service.GetRecordLocationAsync(_app, new[] { record1, record2 });
-            Assert.Equal(new[] { "PK1", "PK2" }, locations.Select(x => x.PackageCode));
+            var locations = await service.GetRecordLocationAsync(_app, new[] { record1, record2, record3 });
+            Assert.Equal(new[] { "PK1", "PK2", "PK2" }, locations.Select(x => x.PackageCode));
+            Assert.Equal(new[] { record1, record2, record3 }, locations.Select(x => x.RecordId));
             Assert.Null((await service.GetLocationAsync(_app, p1.PackageId)).RackAttributeId);
 
             var rackService = _fixture.Get<IPackageRackService>(scope);
@@ -180,7 +184,9 @@ namespace GALREVAN.SWarehouse.Tests
             Assert.Null(await rackService.GetByRackAttributeIdAsync(_app, cell.RackAttributeId));
 
             var empty = await service.SaveAsync(_actor, _app, new Package { Code = "PK3", Name = "Empty" });
+            Assert.Equal("Empty", (await service.GetAsync(_app, empty.PackageId)).Name);
             Assert.True(await service.DeleteManyAsync(_app, new[] { empty.PackageId, p2.PackageId }));
+            Assert.Null(await service.GetAsync(_app, empty.PackageId));
             Assert.Equal(new[] { "PK1", "PK2" }, (await service.GetFilterAsync(_app, new PackageQueryModel { Sort = "+code" })).Content.Select(x => x.Code));
             await Assert.ThrowsAsync<ArgumentException>(() => service.DeleteManyAsync(_app, new[] { Guid.NewGuid() }));
         }

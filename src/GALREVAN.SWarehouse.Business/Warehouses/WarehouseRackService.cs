@@ -241,6 +241,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                 _dataContext.WarehouseRackAttributes.RemoveRange(attributes);
 
                 _dataContext.WarehouseRacks.Remove(warehouseRack);
+                InvalidCache(warehouseRack.RackId);
  
             }
 

@@ -70,7 +70,7 @@ public class PackageService : IPackageService
 
         foreach (Guid item in recordIds)
         {
-            var entity =result.Where(x=>x.ItemObjects.Any(y=>y.RecordId == item)).FirstOrDefault();
+            var entity =AutoMapperUtils.AutoMap<RecordLocationViewModel, RecordLocationViewModel>(result.Where(x=>x.ItemObjects.Any(y=>y.RecordId == item)).FirstOrDefault());
 
             if (entity != null)
             {
@@ -203,6 +203,7 @@ public class PackageService : IPackageService
             if (entityToDelete.ItemObjects.Count == 0)
             {
                 _dataContext.Packages.Remove(entityToDelete);
+                InvalidCache(applicationId, id);
             }
         }
             
@@ -239,7 +240,7 @@ public class PackageService : IPackageService
                 var item =entityToDelete.ItemObjects.FirstOrDefault(x => recordIds.Contains(x.RecordId));
                 if (item!=null)
                 {
-                    entityToDelete.ItemObjects.Remove(item); 
+                    entityToDelete.ItemObjects.RemoveAll(x => recordIds.Contains(x.RecordId)); 
                     _dataContext.Packages.Update(entityToDelete);
                 }
                 

@@ -48,7 +48,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             foreach (var p in data.Content)
             {
                 var warehouseViewModel = AutoMapperUtils.AutoMap<Warehouse, WarehouseViewModel>(p);
-                var warehouseRackResult = await _warehouseRackService.GetFilterAsync(applicationId, new WarehouseRackQueryModel { WarehouseId = p.WarehouseId });
+                var warehouseRackResult = await _warehouseRackService.GetFilterAsync(applicationId, new WarehouseRackQueryModel { WarehouseId = p.WarehouseId, PageSize = int.MaxValue });
                 warehouseViewModel.WarehouseRacks = warehouseRackResult.Content.Select(q => new WarehouseRackModel { Name = q.Name, RackId = q.RackId }).ToList();
                 warehouseViewModels.Add(warehouseViewModel);
             }
