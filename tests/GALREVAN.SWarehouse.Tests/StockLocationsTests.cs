@@ -55,6 +55,7 @@ public class StockLocationsTests : WarehouseTest
         await New<IStockLocationService>().SaveAsync(_app, update, _actor);
         var saved = await New<IStockLocationService>().FindAsync(_app, update.Id);
         Assert.Equal(("Ke 1 moi", "Kho/Ke 1 moi"), (saved.Name, saved.CompleteName));
+        Assert.InRange(saved.CreatedOnDate, DateTime.Now.AddHours(-1), DateTime.Now);
     }
 
     [Fact]
@@ -93,11 +94,16 @@ public class StockLocationsTests : WarehouseTest
     {
         var root = await Tree();
         var a1 = await ByCode("A1");
-        await Save(Loc("B1", "O B1", a1.Id));
+        var b1 = Loc("B1", "O B1", a1.Id);
+        b1.LabelsObjs = new() { "lanh" };
+        var c1 = Loc("C1", "O C1", (await Save(b1))[0].Id);
+        c1.LabelsObjs = new() { "lanh" };
+        await Save(c1);
         var repository = New<IStockLocationRepository>();
         Assert.Equal(new[] { "A1", "A2" }, (await repository.ListByParentAsync(_app, root.Id)).Select(x => x.Code).OrderBy(x => x));
-        Assert.Equal(new[] { "WH1/A1/B1" }, (await repository.GetDescendents(_app, a1.Id, false)).Select(x => x.CompleteCode));
-        Assert.Equal(4, (await repository.GetDescendents(_app, root.Id, true)).Count());
+        Assert.Equal(new[] { "WH1/A1/B1", "WH1/A1/B1/C1" }, (await repository.GetDescendents(_app, a1.Id, false)).Select(x => x.CompleteCode));
+        Assert.Equal(5, (await repository.GetDescendents(_app, root.Id, true)).Count());
+        Assert.Equal(new[] { "B1", "C1" }, (await New<IStockLocationService>().FindByParentId(_app, a1.Id, "lanh")).Select(x => x.Code).OrderBy(x => x));
     }
 
     [Fact]
@@ -144,6 +150,12 @@ public class StockLocationsTests : WarehouseTest
         await New<IStockLocationService>().PatchUpdateAsync(_app, new StockLocationPatchUpdateRequest { Id = root.Id, Code = "WH9", Name = "Kho chinh" }, _actor);
         var moved = await Eventually(b1.Id, x => x.CompleteCode == "WH9/A1/B1");
         Assert.Equal(("WH9/A1/B1", "Kho chinh/Ke A1/O B1", $"{root.Id}/{a1.Id}/{b1.Id}"), (moved.CompleteCode, moved.CompleteName, moved.CompletePath));
+
+        var p1 = Guid.NewGuid();
+        var created = await New<IStockLocationService>().PatchUpdateAsync(_app, new[] { new StockLocationPatchUpdateRequest { Id = p1, Code = "P1", Name = "Ke P1" }, new StockLocationPatchUpdateRequest { Id = b1.Id, ParentId = p1 } }, _actor);
+        Assert.InRange(created.First().CreatedOnDate, DateTime.Now.AddHours(-1), DateTime.Now);
+        moved = await Eventually(b1.Id, x => x.CompleteCode == "P1/B1");
+        Assert.Equal(("P1/B1", "Ke P1/O B1", $"{p1}/{b1.Id}"), (moved.CompleteCode, moved.CompleteName, moved.CompletePath));
     }
 
     private Task<StockWarehouse> NewWarehouse(string code, string name, string address = null) =>
@@ -155,8 +167,8 @@ public class StockLocationsTests : WarehouseTest
         var warehouse = await NewWarehouse("KHO1", "Kho1");
         var view = await Eventually(warehouse.ViewLocationId.Value, x => true);
         var stock = await Eventually(warehouse.LotStockId.Value, x => x.CompleteCode == "ViewLocations-Kho1/Kho1-Internal");
-        Assert.Equal(("ViewLocations-Kho1", "KHO1-view"), (view.Code, view.Name));
-        Assert.Equal((view.Id, "Kho1-Internal", "KHO1-view/KHO1-Internal"), (stock.ParentId.Value, stock.Code, stock.CompleteName));
+        Assert.Equal(("ViewLocations-Kho1", "KHO1-view", "View"), (view.Code, view.Name, view.Usage));
+        Assert.Equal((view.Id, "Kho1-Internal", "KHO1-view/KHO1-Internal", "Internal"), (stock.ParentId.Value, stock.Code, stock.CompleteName, stock.Usage));
         Assert.Equal("ViewLocations-Kho1/Kho1-Internal", stock.CompleteCode);
     }
 

@@ -123,7 +123,7 @@ public class StockLocationRepository : IStockLocationRepository
             // Lọc ghi chép thuộc khu vực
             int? c_right = parentRecord.c_right;
             int? c_left = parentRecord.c_left;
-            var list = q.Where(x => c_left < x.c_left && c_right > x.c_right && x.LabelsJson.Contains(code)).ToList();
+            var list = q.Where(x => x.CompletePath.StartsWith(parentRecord.CompletePath + "/") && x.LabelsJson.Contains(code)).ToList();
             return list;
         }
 
@@ -206,6 +206,7 @@ public class StockLocationRepository : IStockLocationRepository
                 createNew = true;
                 exist.ApplicationId = applicationId;
                 exist.CreatedByUserId = actorId;
+                exist.CreatedOnDate = DateTime.Now;
                 exist.Id = model.Id == Guid.Empty ? Guid.NewGuid() : model.Id;
             }
 
@@ -327,6 +328,7 @@ public class StockLocationRepository : IStockLocationRepository
                 exist = new Entities.StockLocation();
                 createNew = true;
                 exist.ApplicationId = applicationId;
+                exist.CreatedOnDate = DateTime.Now;
                 exist.Id = model.Id == Guid.Empty ? Guid.NewGuid() : model.Id;
             }
 
@@ -408,18 +410,19 @@ public class StockLocationRepository : IStockLocationRepository
             }
 
             updated.Add(exist);
-
-            if (reorder && loopUpdateChildrenPath)
-            {
-                // Cập nhật lại quan hệ cha -> con theo dường dẫn và theo thuật toán nhánh
-                BackgroundJob.Enqueue(() => UpdateParentPathJob(applicationId, exist, actorId));
-            }
         }
 
         await _dbContext.SaveChangesAsync();
 
         if(refreshCache)
             InvalidCache(applicationId);
+
+        foreach (var exist in updated)
+            if (reorder && loopUpdateChildrenPath)
+            {
+                // Cập nhật lại quan hệ cha -> con theo dường dẫn và theo thuật toán nhánh
+                BackgroundJob.Enqueue(() => UpdateParentPathJob(applicationId, exist, actorId));
+            }
 
         return updated;
     }

@@ -27,6 +27,7 @@ namespace GALREVAN.SWarehouse.Business.Utils
                     : GuidUtils.GenerateGuidFromString($"{warehouse.Id}-{usage.ToString()}"),
                 Name = usage == StockLocationUsage.View ? warehouse.Code + "-view" : warehouse.Code + "-" + usage.ToString(),
                 Code = usage == StockLocationUsage.View ? "ViewLocations-" + warehouse.Name : warehouse.Name + "-" + usage.ToString(),
+                UsageObj = usage,
                 IsActive = true,
                 PosX = 0,
                 PosY = 0,
