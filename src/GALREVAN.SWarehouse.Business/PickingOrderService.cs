@@ -93,6 +93,7 @@ namespace GALREVAN.SWarehouse.Business
                         for (var i = 0; i < detail.ProductQty; i++)
                         {
                             var item = AutoMapperUtils.AutoMap<StockMoveModel, StockMoveLine>(detail);
+                            item.ProductQty = 1;
                             movelines.Add(item);
                         }
                     }
@@ -424,7 +425,7 @@ namespace GALREVAN.SWarehouse.Business
             {
                 //add if not exists
                 var stockOnhandDest = await _stockOnHandRepository.FindAsync(applicationId, move.ObjectId, model.LocationDestId.Value);
-                if ((await _stockOnHandRepository.FindAsync(applicationId, move.ObjectId, model.LocationSrcId.Value)).Quantity < move.ProductQty)
+                if (((await _stockOnHandRepository.FindAsync(applicationId, move.ObjectId, model.LocationSrcId.Value))?.Quantity ?? 0) < move.ProductQty)
                     throw new System.Exception("ProductNotEnoughInStock");
                 if (stockOnhandDest == null)
                 {

@@ -1,5 +1,5 @@
-// Stand-in for the BaseService module's document-number sequences (GALREVAN.BaseService.Business.Sequence); counters in memory; not the maker's code.
-using System.Collections.Concurrent;
+// Stand-in for the BaseService module's document-number sequences (GALREVAN.BaseService.Business.Sequence); counters in a file beside the program; not the maker's code.
+using System.Text.Json;
 using GALREVAN.BaseService.Business.Sequence.Models;
 
 namespace GALREVAN.BaseService.Business.Sequence.Models
@@ -24,22 +24,30 @@ namespace GALREVAN.BaseService.Business.Sequence
     }
 
     /// <summary>
-    /// Counters per (application, code) held in memory for the life of the process (shared by all scopes; they restart at 1
-    /// with the process).
+    /// Counters per (application, code) kept in sequences.json beside the program (AppContext.BaseDirectory), read and
+    /// written under a lock, so they outlive the process. The number is the code followed by the counter padded to 5 digits
+    /// (a real sequence: Prefix + NumberNext.PadLeft(Padding ?? 5, '0') + Suffix; the stand-in has no prefixes configured).
     /// </summary>
     public class SequenceService : ISequenceService
     {
-        private static readonly ConcurrentDictionary<(Guid ApplicationId, string Code), long> Counters = new();
+        private static readonly string FilePath = Path.Combine(AppContext.BaseDirectory, "sequences.json");
+        private static readonly object FileLock = new();
 
         public Task<SequenceResult> GetNextSequenceByCode(Guid applicationId, string code, bool increase = true)
         {
-            var key = (applicationId, code ?? string.Empty);
-            var next = Counters.AddOrUpdate(key, 1, (_, current) => current + 1);
+            long next;
+            lock (FileLock)
+            {
+                var counters = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, long>>(File.ReadAllText(FilePath)) : new();
+                var key = $"{applicationId}/{code}";
+                counters[key] = next = counters.GetValueOrDefault(key) + 1;
+                File.WriteAllText(FilePath, JsonSerializer.Serialize(counters));
+            }
 
             return Task.FromResult(new SequenceResult
             {
                 Code = code,
-                Value = next.ToString(System.Globalization.CultureInfo.InvariantCulture)
+                Value = code + next.ToString(System.Globalization.CultureInfo.InvariantCulture).PadLeft(5, '0')
             });
         }
     }

@@ -105,6 +105,9 @@ public class StockPickingsTests : WarehouseTest
         var error = await Assert.ThrowsAsync<ArgumentException>(() => New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Name = "px-01" }, _actor));
         Assert.Equal(IStockPickingRepository.Message_StockPickingNameExist, error.Message);
         await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Id = a.Id, Name = "PX-01", Origin = "SO-7", Description = "Sua" }, _actor);
+        await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "PURCHASE" }, _actor);
+        var sale = await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "SALE" }, _actor);
+        Assert.Matches(@"^sale\.order\.delivery\d{5}$", (await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Id = sale.Id, Name = sale.Name, VoucherType = "SALE" }, _actor)).Name);
 
         await New<IStockPickingService>().UpdateState(_app, new[] { a.Id }, StockStateEnum.Approved, _actor);
         var byId = await Assert.ThrowsAsync<Exception>(() => New<IStockPickingService>().DeleteManyAsync(_app, new DeleteStockPickingRequestModel { DeleteIds = new[] { a.Id } }));
@@ -117,24 +120,28 @@ public class StockPickingsTests : WarehouseTest
     public async Task Picking_orders_are_created_found_edited_and_confirmed_partially_then_done()
     {
         var dest = await NewLocation("POD");
-        var created = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("PURCHASE", null, dest, "PO-100", Move(null, dest, 5)), _actor);
+        var boxes = Move(null, dest, 2, null, "Thung");
+        boxes.IsAutoGenerateLine = true;
+        var created = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("PURCHASE", null, dest, "PO-100", Move(null, dest, 5), boxes), _actor);
         var last = await New<IPickingOrderService>().GetLastPickingOrder(_app, "PO-100");
         Assert.Equal((created.StockPickingId, created.StockPickingName), (last.Id.Value, last.Name));
-        Assert.Equal(5, Assert.Single(await Lines(last.Id.Value)).ProductQty);
+        Assert.Equal(new decimal?[] { 1, 1, 5 }, (await Lines(last.Id.Value)).Select(x => x.ProductQty).Order());
         Assert.Equal(WarehouseFixture.ProductTmplId, (await New<IStockOnHandRepository>().FindAsync(_app, Product, dest.Id)).ProductTmpId);
 
-        var detail = Assert.Single((await New<IPickingOrderService>().FindAsync(_app, last.Id.Value)).StockPickingDetails);
-        detail.QtyDone = 2;
-        await New<IPickingOrderService>().EditPickingOrder(_app, new EditPickingOrderModel { Id = last.Id.Value, StockPickingDetails = new() { detail } }, _actor);
+        var details = (await New<IPickingOrderService>().FindAsync(_app, last.Id.Value)).StockPickingDetails;
+        details.ForEach(x => x.QtyDone = x.ProductQty == 5 ? 2 : x.ProductQty);
+        await New<IPickingOrderService>().EditPickingOrder(_app, new EditPickingOrderModel { Id = last.Id.Value, Description = "Nhan mot phan", StockPickingDetails = details }, _actor);
         Assert.False((await New<IPickingOrderService>().ConfirmPicking(_app, last.Id.Value, StockStateEnum.PartiallyDone, _actor)).isComplete);
 
         var pickings = (await New<IStockPickingService>().GetFilterAsync(_app, new StockPickingQueryModel { GetStockMoves = true }, null)).Content;
-        Assert.Equal(StockStateEnum.PartiallyDone, pickings.Single(x => x.Id == last.Id).StateObj);
+        var first = pickings.Single(x => x.Id == last.Id);
+        Assert.Equal((StockStateEnum.PartiallyDone, "Nhan mot phan"), (first.StateObj, first.Description));
         var backOrder = pickings.Single(x => x.Id != last.Id);
         var left = Assert.Single(backOrder.StockMoves);
         Assert.Equal((StockStateEnum.Draft, 3m, 0m), (backOrder.StateObj, left.ProductQty, left.QtyDone ?? 0));
+        Assert.Equal(backOrder.Id, (await New<IPickingOrderService>().GetLastPickingOrder(_app, "PO-100")).Id);
 
-        detail = Assert.Single((await New<IPickingOrderService>().FindAsync(_app, backOrder.Id)).StockPickingDetails);
+        var detail = Assert.Single((await New<IPickingOrderService>().FindAsync(_app, backOrder.Id)).StockPickingDetails);
         detail.QtyDone = 3;
         await New<IPickingOrderService>().EditPickingOrder(_app, new EditPickingOrderModel { Id = backOrder.Id, StockPickingDetails = new() { detail } }, _actor);
         Assert.True((await New<IPickingOrderService>().ConfirmPicking(_app, backOrder.Id, StockStateEnum.Done, _actor)).isComplete);
@@ -160,10 +167,12 @@ public class StockPickingsTests : WarehouseTest
         var edit = Picking("STOCK_TRANSFER", src, dest, "TR-1", Move(src, dest, 3));
         edit.Id = created.StockPickingId;
         edit.Description = "Chuyen 3";
+        edit.EffectiveDate = new DateTime(2026, 6, 1);
         await ((PickingOrderService)New<IPickingOrderService>()).EditStockTransfer(_app, edit, _actor);
         line = Assert.Single(await Lines(created.StockPickingId));
         Assert.Equal((lot.Id, 3m), (line.LotId.Value, line.ProductQty.Value));
-        Assert.Equal("Chuyen 3", (await New<IPickingOrderService>().FindAsync(_app, created.StockPickingId)).Description);
+        var edited = await New<IPickingOrderService>().FindAsync(_app, created.StockPickingId);
+        Assert.Equal(("Chuyen 3", new DateTime(2026, 6, 1)), (edited.Description, edited.EffectiveDate));
     }
 
     [Fact]
@@ -171,7 +180,8 @@ public class StockPickingsTests : WarehouseTest
     {
         var (src, dest, _) = await Stocked(5);
         var error = await Assert.ThrowsAsync<Exception>(() => New<IPickingOrderService>().CreateStockTransfer(_app, Picking("STOCK_TRANSFER", src, dest, "TR-2", Move(src, dest, 6)), _actor));
-        Assert.Equal("ProductNotEnoughInStock", error.Message);
+        var none = await Assert.ThrowsAsync<Exception>(() => New<IPickingOrderService>().CreateStockTransfer(_app, Picking("STOCK_TRANSFER", dest, src, "TR-3", Move(dest, src, 2)), _actor));
+        Assert.Equal(("ProductNotEnoughInStock", "ProductNotEnoughInStock"), (error.Message, none.Message));
         Assert.Empty((await New<IStockPickingService>().GetFilterAsync(_app, new StockPickingQueryModel(), null)).Content);
     }
 

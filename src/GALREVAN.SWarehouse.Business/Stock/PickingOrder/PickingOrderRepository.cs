@@ -98,7 +98,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
 
         public virtual async Task<StockModel> GetLastPickingOrder(Guid applicationId, string origin)
         {
-            var stockPicking = await _stockPickingRepository.FindAsync(applicationId, origin);
+            var stockPicking = await _dbContext.StockPickings.Where(s => s.ApplicationId == applicationId && s.Origin == origin).OrderByDescending(s => s.CreatedOnDate).FirstOrDefaultAsync();
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
             var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
@@ -208,6 +208,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                         switch (stateObj)
                         {
                             case StockStateEnum.PartiallyDone:
+                                if (item.QtyDone.GetValueOrDefault() < item.ProductQty)
                                 {
                                     var stockMoveNew = AutoMapperUtils.AutoMap<Entities.StockMove, Entities.StockMove>(item);
                                     stockMoveNew.Id = Guid.NewGuid();
@@ -396,6 +397,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                         picking.LocationSrcId = model.LocationSrcId;
                         picking.LocationSrcName = model.LocationSrcName;
                     }
+                    picking.Description = model.Description;
                     picking.TotalAmount = model.StockPickingDetails.Sum(s => s.TotalAmount);
                     var stockmoveForDelete = _dbContext.StockMoves.Where(s => s.PickingId == picking.Id);
                     var stockmoveLineForDelete = _dbContext.StockMoveLines.Where(s => s.PickingId == picking.Id);
@@ -487,7 +489,6 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                     picking.LocationDestId = model.LocationDestId;
                     picking.LocationDestName = model.LocationDestName;
                     picking.Description = model.Description;
-                    picking.EffectiveDate = DateTime.UtcNow;
                     var stockmoveForDelete = _dbContext.StockMoves.Where(s => s.PickingId == picking.Id);
                     var stockmoveLineForDelete = _dbContext.StockMoveLines.Where(s => s.PickingId == picking.Id);
                     _dbContext.StockMoves.RemoveRange(stockmoveForDelete);
