@@ -103,7 +103,7 @@ public class StockLocationsTests : WarehouseTest
         Assert.Equal(new[] { "A1", "A2" }, (await repository.ListByParentAsync(_app, root.Id)).Select(x => x.Code).OrderBy(x => x));
         Assert.Equal(new[] { "WH1/A1/B1", "WH1/A1/B1/C1" }, (await repository.GetDescendents(_app, a1.Id, false)).Select(x => x.CompleteCode));
         Assert.Equal(5, (await repository.GetDescendents(_app, root.Id, true)).Count());
-        Assert.Equal(new[] { "B1", "C1" }, (await New<IStockLocationService>().FindByParentId(_app, a1.Id, "lanh")).Select(x => x.Code).OrderBy(x => x));
+        Assert.Equal(new[] { "B1", "C1" }, (await New<IStockLocationService>().FindByParentId(_app, root.Id, "lanh")).Select(x => x.Code).OrderBy(x => x));
     }
 
     [Fact]

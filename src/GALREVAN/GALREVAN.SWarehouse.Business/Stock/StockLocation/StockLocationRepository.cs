@@ -123,7 +123,7 @@ public class StockLocationRepository : IStockLocationRepository
             // Lọc ghi chép thuộc khu vực
             int? c_right = parentRecord.c_right;
             int? c_left = parentRecord.c_left;
-            var list = q.Where(x => x.CompletePath.StartsWith(parentRecord.CompletePath + "/") && x.LabelsJson.Contains(code)).ToList();
+            var list = q.Where(x => x.CompletePath.StartsWith(parentRecord.CompletePath + "/") && x.LabelsJson != null && x.LabelsJson.Contains(code)).ToList();
             return list;
         }
 
