@@ -16,6 +16,7 @@ namespace GALREVAN.SWarehouse.Tests;
 
 public class StockQuantsTests : WarehouseTest
 {
+    private readonly (Guid Package, Guid Lot, Guid Unit) _held = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
 
     public StockQuantsTests(WarehouseFixture fixture) : base(fixture) { }
 
@@ -27,15 +28,15 @@ public class StockQuantsTests : WarehouseTest
     private static StockQuant Quant(string name, string objectId, Guid? locationId, decimal quantity, Guid? packageId = null) =>
         new() { Name = name, ObjectId = objectId, ObjectCode = "C-" + objectId, ObjectName = "Cay " + objectId, ObjectType = "product", LocationId = locationId, Quantity = quantity, PackageId = packageId, IsActive = true };
 
-    private Task Post(decimal qty, Guid? src, Guid? dest, string type = null, Guid? picking = null) =>
-        New<IStockQuantService>().SaveQuantityStockQuant(_app, new SaveQuantityStockQuantRequestModel
+    private Task Post(decimal qty, Guid? src, Guid? dest, string type = null, Guid? picking = null, bool intoDest = false) =>
+        New<IStockQuantService>().SaveQuantityStockQuant(_app, new[] { new SaveQuantityStockQuantRequestModel
         {
-            ObjectId = "T1", ObjectCode = "C-T1", ObjectName = "Cay T1", ObjectType = "product",
+            ObjectId = "T1", ObjectCode = "C-T1", ObjectName = "Cay T1", ObjectType = "product", PackageId = _held.Package, LotId = _held.Lot, UnitId = _held.Unit,
             LocationSrcId = src, LocationDestId = dest, Quantity = qty, ReferenceType = type, PickingId = picking
-        }, _actor);
+        } }, _actor, intoDest);
 
     private async Task<decimal?> OnHand(Guid locationId) =>
-        (await New<IStockQuantService>().FindAsync(_app, "T1", locationId, null, null, null))?.Quantity;
+        (await New<IStockQuantService>().FindAsync(_app, "T1", locationId, _held.Package, _held.Lot, _held.Unit))?.Quantity;
 
     [Fact]
     public async Task Packagings_are_saved_found_and_deleted()
@@ -93,10 +94,11 @@ public class StockQuantsTests : WarehouseTest
         var service = New<IStockQuantPackageService>();
         var box = await service.SaveAsync(_app, new StockQuantPackage { Code = "BOX1", Name = "Thung 1", LocationId = location.Id }, _actor);
         await service.SaveAsync(_app, new StockQuantPackage[] { new() { Code = "BOX2", Name = "Thung 2" }, new() { Code = "BAG1", Name = "Bao 1" } }, _actor);
-        await New<IStockQuantService>().SaveAsync(_app, Quant("Q1", "P-1", location.Id, 5, box.Id), _actor);
+        await New<IStockQuantService>().SaveAsync(_app, box.Id, Quant("Q1", "P-1", null, 5), _actor);
 
         var found = await New<IStockQuantPackageService>().FindAsync(_app, box.Id, true);
-        Assert.Equal(("Thung 1", "P1", 5m), (found.Name, found.StockLocation?.Code, Assert.Single(found.StockQuants).Quantity));
+        var quant = Assert.Single(found.StockQuants);
+        Assert.Equal(("Thung 1", "P1", 5m, "Thung 1", (Guid?)location.Id), (found.Name, found.StockLocation?.Code, quant.Quantity, quant.PackageName, quant.LocationId));
         Assert.Null((await service.FindAsync(_app, box.Id)).StockQuants);
         var page = await service.GetAllAsync(_app, new StockQuantPackageQueryModel { PageSize = 2, CurrentPage = 1, Sort = "+Code" });
         Assert.Equal((3, "BAG1,BOX1"), (page.TotalRecords, string.Join(",", page.Content.Select(x => x.Code))));
@@ -155,7 +157,10 @@ public class StockQuantsTests : WarehouseTest
         Assert.Equal("StockQuantExportGreaterThanStockQuantInWarehouse", await Refused(() => Post(100, a, null, "export")));
         await Post(6, a, null, "export");
         Assert.Null(await OnHand(a));
-        Assert.Equal(6m, Assert.Single(await New<IStockQuantService>().ListAllAsync(_app, new StockQuantQueryModel { ObjectId = "T1" })).Quantity);
+        Assert.Equal(6m, Assert.Single(await New<IStockQuantService>().ListAllAsync(_app, new StockQuantQueryModel())).Quantity);
+        await Post(1, null, a, picking: Guid.NewGuid(), intoDest: true);
+        await Post(2, null, a, picking: Guid.NewGuid(), intoDest: true);
+        Assert.Equal(3m, await OnHand(a));
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using GALREVAN.Framework.Common;
 using GALREVAN.SWarehouse.Business.Stock.StockLocation;
+using GALREVAN.SWarehouse.Business.Stock.StockQuantPackage;
 using GALREVAN.SWarehouse.Models.Stock;
 using GALREVAN.SWarehouse.Models.Stock.StockQuant;
 using GALREVAN.SWarehouse.Models.Stock.StockQuantPackage;
@@ -14,12 +15,15 @@ public class StockQuantService : IStockQuantService
 {
     private readonly IStockQuantRepository _stockQuantRepository;
     private readonly IStockLocationRepository _stockLocationRepository;
+    private readonly IStockQuantPackageRepository _stockQuantPackageRepository;
     public StockQuantService(
         IStockQuantRepository stockQuantRepository,
-        IStockLocationRepository stockLocationRepository)
+        IStockLocationRepository stockLocationRepository,
+        IStockQuantPackageRepository stockQuantPackageRepository)
     {
         _stockQuantRepository = stockQuantRepository;
         _stockLocationRepository = stockLocationRepository;
+        _stockQuantPackageRepository = stockQuantPackageRepository;
     }
 
     public virtual Task<IEnumerable<GALREVAN.SWarehouse.Entities.StockQuant>> ListAllAsync(Guid applicationId, StockQuantQueryModel model)
@@ -78,6 +82,11 @@ public class StockQuantService : IStockQuantService
         IEnumerable<GALREVAN.SWarehouse.Entities.StockQuant> stockQuants,
         Guid actorId)
     {
+        if (stockQuantPackageId != Guid.Empty)
+        {
+            var stockQuantPackage = (await _stockQuantPackageRepository.FindAsync(applicationId, stockQuantPackageId)).AutoMap<GALREVAN.SWarehouse.Entities.StockQuantPackage, StockQuantPackageResponseModel>();
+            stockQuants = stockQuants.Select(x => SetStockQuantFromPackage(x, stockQuantPackage)).ToList();
+        }
         foreach (var stockQuant in stockQuants)
         {
             await this.IsValidCode(applicationId, new StockQuantPatchUpdateRequestModel
@@ -198,7 +207,7 @@ public class StockQuantService : IStockQuantService
             {
                 if (isCreateStockQuantInDestLocation)
                 {
-                    var stockQuant = await FindAsync(applicationId, model.ObjectId, model.LocationDestId, default, default, default);
+                    var stockQuant = await FindAsync(applicationId, model.ObjectId, model.LocationDestId, model.PackageId, model.LotId, model.UnitId);
                     if (stockQuant == null)
                     {
                         stockQuantPatchUpdateModel.Name = model.ObjectName;
@@ -207,6 +216,10 @@ public class StockQuantService : IStockQuantService
                         stockQuantPatchUpdateModel.ObjectType = model.ObjectType;
                         stockQuantPatchUpdateModel.UnitId = model.UnitId;
                         stockQuantPatchUpdateModel.Unit = model.Unit;
+                        stockQuantPatchUpdateModel.PackageId = model.PackageId;
+                        stockQuantPatchUpdateModel.PackageName = model.PackageName;
+                        stockQuantPatchUpdateModel.LotId = model.LotId;
+                        stockQuantPatchUpdateModel.LotName = model.LotName;
                         stockQuantPatchUpdateModel.LocationId = model.LocationDestId;
                         stockQuantPatchUpdateModel.LocationName = model.LocationDestName;
                         stockQuantPatchUpdateModel.Quantity = model.Quantity;
@@ -219,13 +232,13 @@ public class StockQuantService : IStockQuantService
                 }
                 else
                 {
-                    var _stockQuant = await FindAsync(applicationId, model.ObjectId, model.LocationSrcId, default, default, default);
+                    var _stockQuant = await FindAsync(applicationId, model.ObjectId, model.LocationSrcId, model.PackageId, model.LotId, model.UnitId);
                     if (_stockQuant != null)
                     {
                         stockQuantPatchUpdateModel.Quantity = _stockQuant.Quantity - model.Quantity.Value;
                         stockQuantPatchUpdateModel.Id = _stockQuant.Id;
 
-                        var stockQuantInDestLocation = await FindAsync(applicationId, model.ObjectId, model.LocationDestId, default, default, default);
+                        var stockQuantInDestLocation = await FindAsync(applicationId, model.ObjectId, model.LocationDestId, model.PackageId, model.LotId, model.UnitId);
                         if (stockQuantInDestLocation != null)
                         {
                             listUpdateStockQuant.Add(new StockQuantPatchUpdateRequestModel
@@ -245,6 +258,10 @@ public class StockQuantService : IStockQuantService
                             stockQuantPatchUpdateModel.ObjectType = model.ObjectType;
                             stockQuantPatchUpdateModel.UnitId = model.UnitId;
                             stockQuantPatchUpdateModel.Unit = model.Unit;
+                            stockQuantPatchUpdateModel.PackageId = model.PackageId;
+                            stockQuantPatchUpdateModel.PackageName = model.PackageName;
+                            stockQuantPatchUpdateModel.LotId = model.LotId;
+                            stockQuantPatchUpdateModel.LotName = model.LotName;
                             stockQuantPatchUpdateModel.LocationId = model.LocationDestId;
                             stockQuantPatchUpdateModel.LocationName = model.LocationDestName;
                             stockQuantPatchUpdateModel.Quantity = model.Quantity;
@@ -371,8 +388,8 @@ public class StockQuantService : IStockQuantService
     }
 
     #region private func
-    private StockQuantRequestModel SetStockQuantFromPackage(
-        StockQuantRequestModel m,
+    private GALREVAN.SWarehouse.Entities.StockQuant SetStockQuantFromPackage(
+        GALREVAN.SWarehouse.Entities.StockQuant m,
         StockQuantPackageResponseModel stockQuantPackage)
     {
         m.PackageId = stockQuantPackage.Id;
