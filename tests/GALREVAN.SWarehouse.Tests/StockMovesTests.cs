@@ -110,7 +110,8 @@ namespace GALREVAN.SWarehouse.Tests
             Assert.Equal(2, result.Count);
             Assert.All(result, m => Assert.True(m.StateObj == StockStateEnum.Done && m.Origin == "KK01" && m.LocationDestId == _stockA));
             Assert.Equal(new[] { plain.ObjectId.ToString(), withLines.ObjectId.ToString() }, result.Select(m => m.ObjectId));
-            Assert.Equal(StockStateEnum.Done, Assert.Single(result[0].Movelines).StateObj);
+            var line = Assert.Single(result[0].Movelines);
+            Assert.Equal((StockStateEnum.Done, plain.ObjectId.ToString(), plain.LocationDestId, plain.ProductQty, plain.Unit), (line.StateObj, line.ObjectId, line.LocationDestId, line.ProductQty, line.Unit));
             Assert.Equal(2, Assert.Single(result[1].Movelines).ProductQty);
         }
 
@@ -163,18 +164,20 @@ namespace GALREVAN.SWarehouse.Tests
             using var scope = _fixture.Scope();
             var service = _fixture.Get<IStockMoveLineService>(scope);
             var receipt = Line(item, "Bàn", 10, null, _stockA, "PN08");
-            var delivery = Line(item, "Bàn", 4, _stockA, null, "PX08");
+            var delivery = Line(item, "Bàn", 4, _stockA, null, "PN08");
+            (receipt.LotId, receipt.LotName) = (Guid.NewGuid(), "LOT-8");
             delivery.ReferenceType = "export";
-            delivery.UnitId = receipt.UnitId;
+            (delivery.UnitId, delivery.LotId) = (receipt.UnitId, receipt.LotId);
             await service.PatchUpdateAsync(_app, new[] { receipt, delivery }, _actor);
 
-            var done = await service.UpdateState(_app, new StockMoveLineUpdateStateRequestModel { Reference = "PN08" }, StockStateEnum.Done, _actor);
+            var done = await service.UpdateState(_app, new StockMoveLineUpdateStateRequestModel { Reference = "PN08", ReferenceType = "import" }, StockStateEnum.Done, _actor);
             Assert.True(Assert.Single(done).IsDone);
             var quants = _fixture.Get<IStockQuantService>(scope);
-            Assert.Equal(10, (await quants.FindAsync(_app, item, _stockA, null, null, receipt.UnitId)).Quantity);
+            var quant = await quants.FindAsync(_app, item, _stockA, null, receipt.LotId, receipt.UnitId);
+            Assert.Equal((10m, "LOT-8"), (quant.Quantity, quant.LotName));
 
-            await service.UpdateState(_app, new StockMoveLineUpdateStateRequestModel { Reference = "PX08" }, StockStateEnum.Done, true, _actor);
-            Assert.Equal(6, (await quants.FindAsync(_app, item, _stockA, null, null, receipt.UnitId)).Quantity);
+            await service.UpdateState(_app, new StockMoveLineUpdateStateRequestModel { Reference = "PN08", ReferenceType = "export" }, StockStateEnum.Done, true, _actor);
+            Assert.Equal(6, (await quants.FindAsync(_app, item, _stockA, null, receipt.LotId, receipt.UnitId)).Quantity);
             Assert.All(await service.ListAllAsync(_app, new StockMoveLineQueryModel()), l => Assert.Equal((StockStateEnum.Done, "Done"), (l.StateObj, l.State)));
         }
 

@@ -178,6 +178,18 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 				{
 					var itemDetails = new StockMoveLineRequestModel
 					{
+						ObjectId = item.ObjectId?.ToString(),
+						ObjectCode = item.ObjectCode,
+						ObjectName = item.ObjectName,
+						ObjectType = item.ObjectType,
+						LocationSrcId = item.LocationSrcId,
+						LocationSrcName = item.LocationSrcName,
+						LocationDestId = item.LocationDestId,
+						LocationDestName = item.LocationDestName,
+						ProductQty = item.ProductQty,
+						QtyDone = item.QtyDone,
+						UnitId = item.UnitId,
+						Unit = item.Unit,
 						StateObj = StockStateEnum.Done,
 						LotProducedQty = item.QtyDone,
 					};

@@ -191,6 +191,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMoveLine
                 PickingId = model.PickingId,
                 MoveId = model.MoveId,
                 Reference = model.Reference,
+                ReferenceType = model.ReferenceType,
                 IsDistinctObject = stateObj == StockStateEnum.Done
             });
             
@@ -213,6 +214,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMoveLine
                         PackageId = x.PackageId,
                         PackageName = x.PackageName,
                         LotId = x.LotId,
+                        LotName = x.LotName,
                         Unit = x.Unit,
                         UnitId = x.UnitId,
                         PickingId = x.PickingId,
