@@ -102,6 +102,7 @@ namespace GALREVAN.SWarehouse.Tests
             var page = await service.GetFilterAsync(_app, new PackageTypeQueryModel { ListTextSearch = new List<string> { "Thung" } });
             Assert.Equal(1, Assert.Single(page.Content).Package_Sum);
             Assert.Equal("Tui", (await service.GetAsync(_app, bag.PackageTypeId)).Name);
+            Assert.Null(await service.GetAsync(Guid.NewGuid(), bag.PackageTypeId));
             Assert.True(service.CheckCodeExist(_app, "BAG"));
             Assert.False(service.CheckCodeExist(_app, "NONE"));
 

@@ -73,7 +73,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
         public async Task<PackageType> GetAsync(Guid applicationId, Guid id)
         {
-            string cacheKey     = BuildCacheKey(id);
+            string cacheKey     = BuildCacheKey(applicationId, id);
             var results = await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.PackageTypes.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.PackageTypeId == id));
              
             return results;
@@ -116,7 +116,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             }
 
             await _dataContext.SaveChangesAsync();
-            InvalidCache(packageType.PackageTypeId);
+            InvalidCache(applicationId, packageType.PackageTypeId);
             return packageType;
         }
 
@@ -129,7 +129,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             }
             _dataContext.PackageTypes.Remove(obj);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(obj.PackageTypeId);
+            InvalidCache(applicationId, obj.PackageTypeId);
             return obj;
         }
 
@@ -147,22 +147,22 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             await _dataContext.SaveChangesAsync();
             foreach (var id in deleteIds)
             {
-                InvalidCache(id);
+                InvalidCache(applicationId, id);
             }
             return true;
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            string cacheKey = BuildCacheKey(id);
+            string cacheKey = BuildCacheKey(applicationId, id);
             string masterKey = BuildCacheMasterKey();
 
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(masterKey);
         }
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return $"{CachePrefix}{id}";
+            return $"{CachePrefix}{applicationId}-{id}";
         }
 
         private string BuildCacheMasterKey()

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
 using LinqKit;
+using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Common.Responses;
 using GALREVAN.Framework.DB;
 using GALREVAN.Framework.Services;
@@ -30,7 +31,7 @@ namespace SWarehouse.Business.Implementations
 
         public async Task<Package> GetAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(cacheKey, async () =>
              {
                  return await _dataContext.Packages.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.PackageId == id);
@@ -69,7 +70,7 @@ namespace SWarehouse.Business.Implementations
                 }).ToListAsync();
             foreach (var item in recordIds)
             {
-                var recordFind = selected.Where(x => x.ItemObjects.Any(y => y.RecordId == item)).FirstOrDefault();
+                var recordFind = AutoMapperUtils.AutoMap<RecordLocationViewModel, RecordLocationViewModel>(selected.Where(x => x.ItemObjects.Any(y => y.RecordId == item)).FirstOrDefault());
                 if (recordFind != null)
                 {
                     recordFind.RecordId = item;
@@ -199,7 +200,7 @@ namespace SWarehouse.Business.Implementations
             }
 
             await this._dataContext.SaveChangesAsync();
-            this.InvalidCache(package.PackageId);
+            this.InvalidCache(applicationId, package.PackageId);
             return package;
         }
 
@@ -216,6 +217,7 @@ namespace SWarehouse.Business.Implementations
                 if (container.ItemObjects.Count == 0)
                 {
                     _dataContext.Packages.Remove(container);
+                    this.InvalidCache(applicationId, id);
                 }
             }
             await this._dataContext.SaveChangesAsync();
@@ -251,23 +253,23 @@ namespace SWarehouse.Business.Implementations
                     var itemObject = item.ItemObjects.FirstOrDefault(x => recordIds.Contains(x.RecordId));
                     if (itemObject != null)
                     {
-                        item.ItemObjects.Remove(itemObject);
+                        item.ItemObjects.RemoveAll(x => recordIds.Contains(x.RecordId));
                         _dataContext.Packages.Update(item);
                     }
-                    this.InvalidCache(item.PackageId);
+                    this.InvalidCache(applicationId, item.PackageId);
                 }
             }
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var key = BuildCacheKey(id);
+            var key = BuildCacheKey(applicationId, id);
             var keyMaster = this.BuildCacheMasterKey();
             _cacheService.Remove(key);
             _cacheService.Remove(keyMaster);
         }
 
-        private string BuildCacheKey(Guid id) => $"{CachePrefix}{id}";
+        private string BuildCacheKey(Guid applicationId, Guid id) => $"{CachePrefix}{applicationId}-{id}";
         private string BuildCacheMasterKey() => $"package-*";
 
         private string FormatSortInput(string sort)

@@ -85,7 +85,7 @@ namespace GALREVAN.SWarehouse.Business
 
             foreach (var model in productPackagings)
             {
-                if (await IsCodeExist(applicationId, model.Barcode, model.Id))
+                if (model.Barcode != null && await IsCodeExist(applicationId, model.Barcode, model.Id))
                 {
                     throw new ArgumentException("ProductPackagingBarCodeExist");
                 }

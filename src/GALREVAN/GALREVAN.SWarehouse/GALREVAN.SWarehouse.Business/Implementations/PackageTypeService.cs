@@ -64,7 +64,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         }
         public async Task<PackageType> GetAsync(Guid applicationId, Guid id)
         {
-            var key = BuildCacheKey(id);
+            var key = BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(key, async () =>
             {
                 return await _dataContext.PackageTypes
@@ -113,7 +113,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                 _dataContext.PackageTypes.Update(packageType);
             }
             await _dataContext.SaveChangesAsync();
-            InvalidCache(packageType.PackageTypeId);
+            InvalidCache(applicationId, packageType.PackageTypeId);
             return packageType;
         }
         public async Task<PackageType> DeleteAsync(Guid applicationId, Guid id)
@@ -128,7 +128,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
             _dataContext.PackageTypes.Remove(packageTypes);
             await _dataContext.SaveChangesAsync();
-            InvalidCache(packageTypes.PackageTypeId);
+            InvalidCache(applicationId, packageTypes.PackageTypeId);
             return packageTypes;
         }
 
@@ -147,20 +147,24 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             };
 
             await _dataContext.SaveChangesAsync();
+            foreach (var id in deleteIds)
+            {
+                InvalidCache(applicationId, id);
+            }
             return true;
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var key = BuildCacheKey(id);
+            var key = BuildCacheKey(applicationId, id);
             var culture = BuildCacheMasterKey();
             _cacheService.Remove(key);
             _cacheService.Remove(culture);
         }
 
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return $"{CachePrefix}{id}";
+            return $"{CachePrefix}{applicationId}-{id}";
         }
 
         private string BuildCacheMasterKey()

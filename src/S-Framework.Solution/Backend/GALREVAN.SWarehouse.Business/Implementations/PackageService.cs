@@ -32,7 +32,7 @@ public class PackageService : IPackageService
     /// <returns></returns>
     public async Task<Package> GetAsync(Guid applicationId, Guid id)
     {
-        var cacheKey = BuildCacheKey(id);
+        var cacheKey = BuildCacheKey(applicationId, id);
         return await _cacheService.GetOrCreate(cacheKey, async () =>
             await _dataContext.Packages.FirstOrDefaultAsync(
                 x=> x.ApplicationId == applicationId && x.PackageId == id));
@@ -78,7 +78,7 @@ public class PackageService : IPackageService
         var model = new List<RecordLocationViewModel>();
         foreach (var item in recordIds)
         {
-            var row = result.Where(x => x.ItemObjects.Any(y => y.RecordId == item)).FirstOrDefault();
+            var row = AutoMapperUtils.AutoMap<RecordLocationViewModel, RecordLocationViewModel>(result.Where(x => x.ItemObjects.Any(y => y.RecordId == item)).FirstOrDefault());
             if (row != null)
             {
                 row.RecordId = item;
@@ -201,7 +201,7 @@ public class PackageService : IPackageService
         }
       
         await _dataContext.SaveChangesAsync();
-        InvalidCache(package.PackageId);
+        InvalidCache(applicationId, package.PackageId);
         return package;
     }
 
@@ -221,6 +221,7 @@ public class PackageService : IPackageService
             if (entity.ItemObjects.Count == 0)
             {
                 _dataContext.Packages.Remove(entity);
+                InvalidCache(applicationId, id);
             }
         }
 
@@ -265,18 +266,18 @@ public class PackageService : IPackageService
                 var check = item.ItemObjects.FirstOrDefault(x=> recordIds.Contains(x.RecordId));
                 if (check != null)
                 {
-                    item.ItemObjects.Remove(check);
+                    item.ItemObjects.RemoveAll(x=> recordIds.Contains(x.RecordId));
                     _dataContext.Packages.Update(item);
                 }
-                InvalidCache(item.PackageId);
+                InvalidCache(applicationId, item.PackageId);
             }
 
         }
     }
 
-    private void InvalidCache(Guid id)
+    private void InvalidCache(Guid applicationId, Guid id)
     {
-        var cacheKey = BuildCacheKey(id);
+        var cacheKey = BuildCacheKey(applicationId, id);
         var masterCacheKey = BuildCacheMasterKey();
         _cacheService.Remove(cacheKey);
         _cacheService.Remove(masterCacheKey); 
@@ -284,9 +285,9 @@ public class PackageService : IPackageService
     
     #region Private methods
 
-    private string BuildCacheKey(Guid id)
+    private string BuildCacheKey(Guid applicationId, Guid id)
     {
-        return $"{CachePrefix}{id}";
+        return $"{CachePrefix}{applicationId}-{id}";
     }
 
     private string BuildCacheMasterKey()
