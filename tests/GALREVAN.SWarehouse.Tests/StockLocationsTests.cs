@@ -199,6 +199,10 @@ public class StockLocationsTests : WarehouseTest
         Assert.False(await service.IsCodeAvailable(_app, "HN", null));
         Assert.True(await service.IsCodeAvailable(_app, "HN", a.Id));
         Assert.True(await service.IsCodeAvailable(_app, "DN", null));
+        Assert.Equal(a.Id, (await service.UpdateAsync(_app, new StockWarehouse { Code = "HN", Name = "Kho Ha Noi 2" }, _actor)).Id);
+        await NewWarehouse("DN", null);
+        foreach (var q in new[] { new StockWarehouseQueryModel { FullTextSearch = "ha noi" }, new StockWarehouseQueryModel { ListTextSearch = new() { "ha noi" } } })
+            Assert.Equal("HN", Assert.Single((await service.GetFilterAsync(_app, q)).Content).Code);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using GALREVAN.Framework.Entities;
 using GALREVAN.SWarehouse.Business.WarehouseMapBranch;
 using GALREVAN.SWarehouse.Business.WarehouseMapBranch.Models;
 using GALREVAN.SWarehouse.Business.Warehouses;
@@ -39,6 +40,7 @@ namespace GALREVAN.SWarehouse.Tests
             using var scope = _fixture.Scope();
             var service = _fixture.Get<IWarehouseService>(scope);
             a.Name = "Kho Ha Noi 2";
+            a.ManagerName = "Nguyen Van An";
             await service.SaveAsync(_app, a, _actor);
             Assert.Equal("Kho Ha Noi 2", (await service.GetAsync(_app, a.WarehouseId)).Name);
             Assert.Equal(b.WarehouseId, (await service.GetAsync(_app, "HCM01")).WarehouseId);
@@ -49,6 +51,8 @@ namespace GALREVAN.SWarehouse.Tests
             var sorted = await service.GetAllAsync(_app, new WarehouseQueryModel { Sort = "+code", PageSize = 1, CurrentPage = 2 });
             Assert.Equal(2, sorted.TotalRecords);
             Assert.Equal("HN01", Assert.Single(sorted.Content).Code);
+            Assert.Equal(2, (await service.GetAllAsync(_app, new WarehouseQueryModel { Sort = null })).TotalRecords);
+            Assert.Equal("HN01", Assert.Single((await service.GetAllAsync(_app, new WarehouseQueryModel { ManagerName = "An" })).Content).Code);
 
             Assert.Equal(a.WarehouseId, (await service.DeleteAsync(_app, a.WarehouseId)).WarehouseId);
             Assert.True(await service.DeleteManyAsync(_app, new[] { b.WarehouseId }));
@@ -75,14 +79,17 @@ namespace GALREVAN.SWarehouse.Tests
         {
             var a = await NewWarehouse("U1");
             var b = await NewWarehouse("U2");
-            var c = await NewWarehouse("U3");
             var user = Guid.NewGuid();
             using var scope = _fixture.Scope();
             var service = _fixture.Get<IWarehouseService>(scope);
+            var c = await service.SaveAsync(_app, new Warehouse { Code = "U3", Name = "Kho", ACLObject = new ACLObject { ACLItems = null } }, _actor);
+            var d = await service.SaveAsync(_app, new Warehouse { Code = "U4", Name = "Kho", ACLObject = new ACLObject { ACLItems = null } }, _actor);
 
-            await service.AddWarehousesToAnUser(_app, user, new List<Guid> { a.WarehouseId, b.WarehouseId }, _actor);
+            await service.AddWarehousesToAnUser(_app, user, new List<Guid> { a.WarehouseId, b.WarehouseId, d.WarehouseId }, _actor);
+            await service.AddWarehousesToAnUser(_app, user, new List<Guid> { a.WarehouseId }, _actor);
+            Assert.Single((await _fixture.Get<IWarehouseRepository>(scope).FindAsync(_app, a.WarehouseId)).ACLObject.ACLItems);
             var mine = await service.GetAllWarehouseByAnUser(_app, user);
-            Assert.Equal(new[] { "U1", "U2" }, mine.Content.Select(x => x.Code).OrderBy(x => x));
+            Assert.Equal(new[] { "U1", "U2", "U4" }, mine.Content.Select(x => x.Code).OrderBy(x => x));
 
             await service.UpdateWarehousesOfAnUser(_app, user, new List<Guid> { b.WarehouseId, c.WarehouseId }, _actor);
             mine = await service.GetAllWarehouseByAnUser(_app, user);
@@ -130,10 +137,12 @@ namespace GALREVAN.SWarehouse.Tests
             await service.UpdateAsync(_actor, _app, first.RackId, warehouse.WarehouseId, first, new List<WarehouseRackAttribute> { new() { Level = 1, Number = 1 } });
             Assert.Single(await service.GetListAttributesByRackIdAsync(_app, first.RackId));
             Assert.Equal("Rack 1b", (await service.GetAsync(_app, first.RackId)).Name);
+            Assert.Null(await service.GetAsync(Guid.NewGuid(), first.RackId));
 
             var page = await service.GetFilterAsync(_app, new WarehouseRackQueryModel { WarehouseId = warehouse.WarehouseId, Code = "WR.00", Sort = "+code" });
             Assert.Equal(new[] { "Rack 1b", "Rack 2" }, page.Content.Select(x => x.Name));
             Assert.Equal("WR", page.Content.First().WarehouseCode);
+            Assert.Equal(2, (await service.GetFilterAsync(_app, new WarehouseRackQueryModel { WarehouseId = warehouse.WarehouseId, Sort = null })).TotalRecords);
             var search = await service.GetFilterAsync(_app, new WarehouseRackQueryModel { ListTextSearch = new List<string> { "Rack 2" } });
             Assert.Equal(second.RackId, Assert.Single(search.Content).RackId);
 
@@ -206,6 +215,9 @@ namespace GALREVAN.SWarehouse.Tests
             Assert.All(await service.GetListMappingByWarehouseAsync(_app, warehouse.WarehouseId), x => Assert.Equal("WM", x.WarehouseCode));
             Assert.Equal("WM", await service.MapStoreWarehouse(_app, "K01", "CN2"));
             Assert.Equal("K02", await service.MapStoreWarehouse(_app, "K02", "CN2"));
+            await service.SaveAsync(_app, (await NewWarehouse("WM2")).WarehouseId, new[] { new WarehouseMapBranchModel { BranchCode = "CN3" } }, _actor);
+            var mapped = await ((WarehouseMapBranchService)service).GetAllAsync(_app, new WarehouseMapBranchQueryModel { WarehouseId = warehouse.WarehouseId });
+            Assert.Equal(new[] { "CN2", "CN1" }, mapped.Content.Select(x => x.BranchCode));
             await Assert.ThrowsAnyAsync<Exception>(() => service.SaveAsync(_app, Guid.NewGuid(), new WarehouseMapBranchModel[0], _actor));
         }
     }

@@ -197,7 +197,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                 var predicateAcl = PredicateBuilder.False<Warehouse>();
                 foreach (var aclFilter in q.ACLFilters)
                 {
-                    predicateAcl = predicateAcl.Or(x => x.ACL.Contains(aclFilter));
+                    predicateAcl = predicateAcl.Or(x => (x.ACL ?? "").Contains(aclFilter));
                 }
                 filter = filter.And(predicateAcl);
             }
@@ -209,7 +209,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
             if (!string.IsNullOrEmpty(q.ManagerName))
             {
-                filter = filter.And(x => x.ManagerName.Contains(q.ManagerName));
+                filter = filter.And(x => (x.ManagerName ?? "").Contains(q.ManagerName));
             }
 
 

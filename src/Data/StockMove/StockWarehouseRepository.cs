@@ -123,7 +123,7 @@ namespace GALREVAN.SWarehouse.Business
                     queryWarehouseText = queryWarehouseText.Or(x => 
                     x.Code.ToLower().Contains(ts.ToLower())
                     || x.Name.ToLower().Contains(ts.ToLower())
-                    || x.PartnerName.ToLower().Contains(ts.ToLower())
+                    || (x.PartnerName ?? "").ToLower().Contains(ts.ToLower())
                     );
                 }
                 query = query.And(queryWarehouseText);
@@ -132,7 +132,7 @@ namespace GALREVAN.SWarehouse.Business
             {
                 query = query.And(x => x.Code.ToLower().Contains(q.FullTextSearch.ToLower())
                     || x.Name.ToLower().Contains(q.FullTextSearch.ToLower())
-                    || x.PartnerName.ToLower().Contains(q.FullTextSearch.ToLower())
+                    || (x.PartnerName ?? "").ToLower().Contains(q.FullTextSearch.ToLower())
                     );
             }
 

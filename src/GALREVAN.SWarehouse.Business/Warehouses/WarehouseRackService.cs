@@ -121,7 +121,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
         public async Task<WarehouseRack> GetAsync(Guid applicationId,Guid id)
         {
-            var cacheKey = this.BuildCacheKey(id);
+            var cacheKey = this.BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(cacheKey, async () => await _dataContext.WarehouseRacks
                 .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.RackId == id));
         }
@@ -218,7 +218,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                 
             }
 
-            InvalidCache(rack.RackId);
+            InvalidCache(applicationId, rack.RackId);
             await _dataContext.SaveChangesAsync();
 
             return rack;
@@ -241,7 +241,7 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
                 _dataContext.WarehouseRackAttributes.RemoveRange(attributes);
 
                 _dataContext.WarehouseRacks.Remove(warehouseRack);
-                InvalidCache(warehouseRack.RackId);
+                InvalidCache(applicationId, warehouseRack.RackId);
  
             }
 
@@ -250,18 +250,18 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             return true;
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             var cacheMasterKey = BuildCacheMasterKey();
 
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
 
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return $"{CachePrefix}{id}";
+            return $"{CachePrefix}{applicationId}-{id}";
         }
 
         private string BuildCacheMasterKey()
@@ -271,6 +271,8 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = (sort.IndexOf(" ") == 0) ? sort.Replace(" ", "+") : sort;
 
             var sortChar = sort[1].ToString().ToUpper();

@@ -31,7 +31,7 @@ namespace GALREVAN.SWarehouse.Entities.OldWarehouses
         /// </summary>
         public string ACL
         {
-            get => EntityJson.Write(ACLObject);
+            get => aclObject != null ? EntityJson.Write(aclObject) : aclText;
             set { aclText = value; aclObject = null; }
         }
 

@@ -41,6 +41,8 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                                                                  LastModifiedOnDate = w.LastModifiedOnDate,
                                                                  Status = w.Status,
                                                                  IsActive = w.IsActive,
+                                                                 Level = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Level) ?? 0,
+                                                                 Number = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Number) ?? 0,
                                                              });
             if (queryModel.WarehouseId.HasValue)
             {
@@ -185,6 +187,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
                 // rack
                 _dataContext.WarehouseRacks.Remove(warehouseRack);
+                InvalidCache(applicationId, warehouseRack.RackId);
             }
             await _dataContext.SaveChangesAsync();
             return true;
@@ -216,6 +219,8 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = (sort.IndexOf(" ") == 0) ? sort.Replace(" ", "+") : sort;
 
             var subSortFormat = sort[1].ToString().ToUpper();

@@ -43,7 +43,9 @@ namespace SWarehouse.Business.Implementations
                     Name = w.Name,
                     LastModifiedOnDate = w.LastModifiedOnDate,
                     Status = w.Status,
-                    IsActive = w.IsActive
+                    IsActive = w.IsActive,
+                    Level = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Level) ?? 0,
+                    Number = _dataContext.WarehouseRackAttributes.Where(a => a.ApplicationId == applicationId && a.RackId == w.RackId).Max(a => (int?)a.Number) ?? 0
                 });
 
             if (queryModel.WarehouseId.HasValue)
@@ -86,7 +88,7 @@ namespace SWarehouse.Business.Implementations
 
         public async Task<WarehouseRack> GetAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.WarehouseRacks.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.RackId == id);
@@ -155,7 +157,7 @@ namespace SWarehouse.Business.Implementations
                 item.LastModifiedOnDate = DateTime.Now;
                 await _dataContext.WarehouseRackAttributes.AddAsync(item);
             }
-            InvalidCache(rack.RackId);
+            InvalidCache(applicationId, rack.RackId);
             await _dataContext.SaveChangesAsync();
             return rack;
         }
@@ -174,24 +176,25 @@ namespace SWarehouse.Business.Implementations
 
                 _dataContext.WarehouseRackAttributes.RemoveRange(locations);
                 _dataContext.WarehouseRacks.Remove(rack);
+                InvalidCache(applicationId, rack.RackId);
             }
                                    
             await _dataContext.SaveChangesAsync();
             return true;
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
             // Invalid cache item
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             var cacheMasterKey = BuildCacheMasterKey();
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
 
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return $"{CachePrefix}{id}";
+            return $"{CachePrefix}{applicationId}-{id}";
         }
 
         private string BuildCacheMasterKey()
@@ -201,6 +204,8 @@ namespace SWarehouse.Business.Implementations
 
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
             string UpFirstSort = sort[1].ToString().ToUpper();
             sort = sort.Remove(1, 1);

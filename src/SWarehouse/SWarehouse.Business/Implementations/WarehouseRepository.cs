@@ -67,7 +67,7 @@ namespace SWarehouse.Business.Implementations
 
         public async Task<Warehouse> GetAsync(Guid applicationId, Guid id)
         {
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
                 return await _dataContext.Warehouses.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.WarehouseId == id);
@@ -108,7 +108,7 @@ namespace SWarehouse.Business.Implementations
                 _dataContext.Warehouses.Update(warehouse);
             }
             await _dataContext.SaveChangesAsync();
-            InvalidCache(warehouse.WarehouseId);
+            InvalidCache(applicationId, warehouse.WarehouseId);
             return warehouse;
         }
 
@@ -122,7 +122,7 @@ namespace SWarehouse.Business.Implementations
             _dataContext.Warehouses.Remove(Warehouse);
             await _dataContext.SaveChangesAsync();
             // Invalid cache item
-            InvalidCache(Warehouse.WarehouseId);
+            InvalidCache(applicationId, Warehouse.WarehouseId);
             return Warehouse;
         }
 
@@ -136,23 +136,24 @@ namespace SWarehouse.Business.Implementations
                     throw new ArgumentException("WarehouseNotFound");
                 }
                 _dataContext.Warehouses.Remove(Warehouse);
+                InvalidCache(applicationId, Warehouse.WarehouseId);
             }
             await _dataContext.SaveChangesAsync();
             return true;
         }
 
-        private void InvalidCache(Guid id)
+        private void InvalidCache(Guid applicationId, Guid id)
         {
             // Invalid cache item
-            var cacheKey = BuildCacheKey(id);
+            var cacheKey = BuildCacheKey(applicationId, id);
             var cacheMasterKey = BuildCacheMasterKey();
             _cacheService.Remove(cacheKey);
             _cacheService.Remove(cacheMasterKey);
         }
 
-        private string BuildCacheKey(Guid id)
+        private string BuildCacheKey(Guid applicationId, Guid id)
         {
-            return $"{CachePrefix}{id}";
+            return $"{CachePrefix}{applicationId}-{id}";
         }
 
         private string BuildCacheMasterKey()
@@ -162,6 +163,8 @@ namespace SWarehouse.Business.Implementations
 
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
             string UpFirstSort = sort[1].ToString().ToUpper();
             sort = sort.Remove(1, 1);

@@ -44,6 +44,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                 var dataRack = await _warehouseRackService.GetFilterAsync(applicationId,new WarehouseRackQueryModel()
                 {
                     WarehouseId = item.WarehouseId,
+                    PageSize = int.MaxValue,
                 });
                 viewModel.WarehouseRacks = dataRack.Content.Select(q =>
                 {
@@ -92,6 +93,8 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         }
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
             string firststringToUpper = sort[1].ToString().ToUpper();
             sort = sort.Remove(1, 1);
@@ -124,14 +127,22 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             var result = await _warehouseRepository.GetAllAsync(applicationId, queryModel);
             foreach(var w in result.Content)
             {
-                w.ACLObject.ACLItems.Add(new Framework.Entities.ACLItem()
+                if (w.ACLObject == null || w.ACLObject.ACLItems == null)
                 {
-                    ObjectId = userId.ToString(),
-                    ObjectName = userId.ToString(),
-                    AccessType = Framework.Entities.Enums.AccessType.FullControl,
-                    ObjectType = Framework.Entities.Enums.ObjectType.User,
-                });
-                await _warehouseRepository.SaveAsync(applicationId, w, actorId);
+                    w.ACLObject = new Framework.Entities.ACLObject();
+                    w.ACLObject.ACLItems = new List<Framework.Entities.ACLItem>();
+                }
+                if (!w.ACLObject.ACLItems.Any(x => x.ObjectId == userId.ToString()))
+                {
+                    w.ACLObject.ACLItems.Add(new Framework.Entities.ACLItem()
+                    {
+                        ObjectId = userId.ToString(),
+                        ObjectName = userId.ToString(),
+                        AccessType = Framework.Entities.Enums.AccessType.FullControl,
+                        ObjectType = Framework.Entities.Enums.ObjectType.User,
+                    });
+                    await _warehouseRepository.SaveAsync(applicationId, w, actorId);
+                }
             }
             return result.AutoMap<Warehouse, WarehouseViewModel>();
         }
@@ -173,7 +184,12 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             result = await _warehouseRepository.GetAllAsync(applicationId, queryModel2);
             foreach (var w in result.Content)
             {
-                if (!w.ACL.Contains(userId.ToString()))
+                if (w.ACLObject == null || w.ACLObject.ACLItems == null)
+                {
+                    w.ACLObject = new Framework.Entities.ACLObject();
+                    w.ACLObject.ACLItems = new List<Framework.Entities.ACLItem>();
+                }
+                if (!w.ACLObject.ACLItems.Any(x => x.ObjectId == userId.ToString()))
                 {
                     w.ACLObject.ACLItems.Add(new Framework.Entities.ACLItem()
                     {

@@ -122,7 +122,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             }
             await _dbContext.SaveChangesAsync();
             InvalidCache(applicationId);
-            return warehouse;
+            return result ?? warehouse;
         }
 
 
@@ -190,9 +190,9 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
             if (!string.IsNullOrEmpty(query.FullTextSearch))
             {
-                predicate = predicate.And(x => x.Code.ToLower().Contains(query.FullTextSearch.ToLower())
-                                            || x.Name.ToLower().Contains(query.FullTextSearch.ToLower())
-                                            || x.Address.ToLower().Contains(query.FullTextSearch.ToLower())
+                predicate = predicate.And(x => (!string.IsNullOrEmpty(x.Code) && x.Code.ToLower().Contains(query.FullTextSearch.ToLower()))
+                                            || (!string.IsNullOrEmpty(x.Name) && x.Name.ToLower().Contains(query.FullTextSearch.ToLower()))
+                                            || (!string.IsNullOrEmpty(x.Address) && x.Address.ToLower().Contains(query.FullTextSearch.ToLower()))
                                              );
             }
             if (query.IsActive.HasValue)

@@ -137,7 +137,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockWarehouse
 
             await _dbContext.SaveChangesAsync();
             InvalidCache(applicationId);
-            return warehouse;
+            return curWarehouse ?? warehouse;
         }
 
         public virtual async Task<Entities.StockWarehouse> DeleteAsync(Guid applicationId, Guid id)
@@ -198,14 +198,14 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockWarehouse
                 Expression<Func<Entities.StockWarehouse, bool>> exTextSearch = PredicateBuilder.False<Entities.StockWarehouse>();
                 foreach (var ts in query.ListTextSearch)
                 {
-                    exTextSearch = exTextSearch.Or(x => x.Code.ToLower().Contains(ts.ToLower()) || x.Name.ToLower().Contains(ts.ToLower()) || (x.Address ?? "").ToLower().Contains(ts.ToLower()));
+                    exTextSearch = exTextSearch.Or(x => x.Code.ToLower().Contains(ts.ToLower()) || (x.Name ?? "").ToLower().Contains(ts.ToLower()) || (x.Address ?? "").ToLower().Contains(ts.ToLower()));
                 }
                 expression = expression.And(exTextSearch);
             }
 
             if (!string.IsNullOrEmpty(query.FullTextSearch))
             {
-                expression = expression.And(x => x.Code.ToLower().Contains(query.FullTextSearch.ToLower()) || x.Name.ToLower().Contains(query.FullTextSearch.ToLower()) || (x.Address ?? "").ToLower().Contains(query.FullTextSearch.ToLower()));
+                expression = expression.And(x => x.Code.ToLower().Contains(query.FullTextSearch.ToLower()) || (x.Name ?? "").ToLower().Contains(query.FullTextSearch.ToLower()) || (x.Address ?? "").ToLower().Contains(query.FullTextSearch.ToLower()));
             }
 
             if (query.IsActive.HasValue)

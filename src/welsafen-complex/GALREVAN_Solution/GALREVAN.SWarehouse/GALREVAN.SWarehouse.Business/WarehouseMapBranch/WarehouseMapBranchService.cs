@@ -33,6 +33,10 @@ namespace GALREVAN.SWarehouse.Business.WarehouseMapBranch
             queryModel.CurrentPage = queryModel.CurrentPage ?? 1;
             var data = _dataContext.WarehouseMapBranches
                 .Where(q => q.ApplicationId == applicationId);
+            if (queryModel.WarehouseId.HasValue)
+            {
+                data = data.Where(q => q.WarehouseId == queryModel.WarehouseId);
+            }
             var strSort = string.Empty;
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
             {

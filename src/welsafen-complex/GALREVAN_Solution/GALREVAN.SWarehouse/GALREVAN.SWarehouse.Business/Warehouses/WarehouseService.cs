@@ -93,6 +93,8 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
         private string FormatSortInput(string sort)
         {
+            if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+                return sort;
             sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
             var firstBegin = sort[1].ToString().ToUpper();
             sort = sort.Remove(1, 1);
@@ -125,8 +127,16 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             var data = await this._warehouseRepository.GetAllAsync(applicationId, queryModel);
             foreach (var x in data.Content)
             {
-                x.ACLObject.ACLItems.Add(new ACLItem { ObjectId = userId.ToString(), ObjectName = userId.ToString(), AccessType = AccessType.Full, ObjectType = ObjectType.User });
-                await this._warehouseRepository.SaveAsync(applicationId, x, actorId);
+                if (x.ACLObject == null || x.ACLObject.ACLItems == null)
+                {
+                    x.ACLObject = new ACLObject();
+                    x.ACLObject.ACLItems = new List<ACLItem>();
+                }
+                if (!x.ACL.Contains(userId.ToString()))
+                {
+                    x.ACLObject.ACLItems.Add(new ACLItem { ObjectId = userId.ToString(), ObjectName = userId.ToString(), AccessType = AccessType.Full, ObjectType = ObjectType.User });
+                    await this._warehouseRepository.SaveAsync(applicationId, x, actorId);
+                }
             }
             return AutoMapperUtils.AutoMap<Warehouse, WarehouseViewModel>(data);
         }
@@ -162,6 +172,11 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
             data = await this._warehouseRepository.GetAllAsync(applicationId, queryModel);
             foreach (var z in data.Content)
             {
+                if (z.ACLObject == null || z.ACLObject.ACLItems == null)
+                {
+                    z.ACLObject = new ACLObject();
+                    z.ACLObject.ACLItems = new List<ACLItem>();
+                }
                 if (!z.ACL.Contains(userId.ToString()))
                 {
                     z.ACLObject.ACLItems.Add(new ACLItem { ObjectId = userId.ToString(), ObjectName = userId.ToString(), AccessType = AccessType.Full, ObjectType = ObjectType.User });
