@@ -8,7 +8,7 @@ namespace GALREVAN.SWarehouse.Entities
     /// <summary>
     /// The state of an entity, stored twice (queries filter on either member): <c>State</c>, its name, and
     /// <c>StateObj</c>. Setting either rewrites the other. A name written in any case ("done", copied from a picking)
-    /// sets the state and is kept in the entity's own form; empty text keeps the current state.
+    /// sets the state and is kept in the entity's own form; empty text, or text that names no state, keeps the current state.
     /// </summary>
     internal class StockStateText
     {
@@ -34,7 +34,7 @@ namespace GALREVAN.SWarehouse.Entities
                 }
                 else
                 {
-                    text = string.IsNullOrWhiteSpace(value) ? Name(this.value) : value;
+                    text = Name(this.value);
                 }
             }
         }

@@ -56,6 +56,7 @@ public class StockLocationsTests : WarehouseTest
         var saved = await New<IStockLocationService>().FindAsync(_app, update.Id);
         Assert.Equal(("Ke 1 moi", "Kho/Ke 1 moi"), (saved.Name, saved.CompleteName));
         Assert.InRange(saved.CreatedOnDate, DateTime.Now.AddHours(-1), DateTime.Now);
+        Assert.Equal("Khu", (await New<IStockLocationService>().SaveAsync(_app, Loc(null, "Khu"), _actor)).Name);
     }
 
     [Fact]

@@ -66,6 +66,10 @@ namespace GALREVAN.SWarehouse.Tests
             Assert.Equal(2, page.TotalRecords);
             Assert.Equal(2, page.TotalPages);
             Assert.Single(page.Content);
+
+            var bare = Move(Guid.NewGuid(), "Tủ", 1, "PN01B");
+            bare.Movelines = null;
+            Assert.Equal("Tủ", (await service.SaveAsync(_app, bare, _actor)).ObjectName);
         }
 
         [Fact]
@@ -216,13 +220,17 @@ namespace GALREVAN.SWarehouse.Tests
             var item = Guid.NewGuid().ToString();
             var lines = new[] { Line(item, "Bàn", 10, null, _stockA), Line(item, "Bàn", 4, _stockA, _stockB) };
             foreach (var l in lines) (l.LotId, l.UnitId, l.StateObj, l.QtyDone) = (lot.Id, lines[0].UnitId, StockStateEnum.Done, l.ProductQty);
-            await _fixture.Get<IStockMoveLineService>(scope).PatchUpdateAsync(_app, lines, _actor);
+            var loose = Line(Guid.NewGuid().ToString(), "Ghế", 2, null, _stockB);
+            (loose.UnitId, loose.StateObj, loose.QtyDone) = (null, StockStateEnum.Done, 2);
+            await _fixture.Get<IStockMoveLineService>(scope).PatchUpdateAsync(_app, lines.Append(loose), _actor);
 
             var repository = _fixture.Get<IStockMoveLineRepository>(scope);
             var inA = Assert.Single(await repository.GetListTreeInLocation(_app, new StockMoveLineQueryModel { LocationDestId = _stockA }));
             Assert.Equal((6m, "LOT-1", lot.Id), (inA.ProductQty.Value, inA.LotName, inA.LotId.Value));
             var inB = Assert.Single(await repository.GetListTreeInLocation(_app, new StockMoveLineQueryModel { LocationDestId = _stockB, ObjectId = item }));
             Assert.Equal(4, inB.ProductQty);
+            var noLot = Assert.Single(await repository.GetListTreeInLocation(_app, new StockMoveLineQueryModel { LocationDestId = _stockB, ObjectId = loose.ObjectId }));
+            Assert.Equal((2m, (string)null, (Guid?)null), (noLot.ProductQty.Value, noLot.LotName, noLot.UnitId));
         }
     }
 }

@@ -197,4 +197,23 @@ public class StockQuantsTests : WarehouseTest
         var owned = await New<IStockOnHandRepository>().GetFilterAsync(_app, new StockOnHandQueryModel { Owner = "nguyen van a" });
         Assert.Equal("Nguyen Van A", Assert.Single(Assert.Single(owned).MetadataContentObjs).FieldValues);
     }
+
+    [Fact]
+    public async Task A_transfer_from_a_location_without_stock_books_its_destination()
+    {
+        var empty = (await NewLocation("SE")).Id;
+        var b = (await NewLocation("SF")).Id;
+        await Post(4, empty, b, picking: Guid.NewGuid());
+        Assert.Equal(b, Assert.Single(await New<IStockQuantService>().ListAllAsync(_app, new StockQuantQueryModel())).LocationId);
+        Assert.Equal(4m, await OnHand(b));
+    }
+
+    [Fact]
+    public async Task Quants_without_object_names_are_counted()
+    {
+        var quant = Quant("Q5", "P5", null, 3);
+        (quant.ObjectCode, quant.ObjectName, quant.ObjectType) = (null, null, null);
+        await New<IStockQuantService>().SaveAsync(_app, quant, _actor);
+        Assert.Equal(3m, Assert.Single(await New<IStockQuantService>().CountByObjectIdAsync(_app, new List<string> { "P5" })).Quantity);
+    }
 }

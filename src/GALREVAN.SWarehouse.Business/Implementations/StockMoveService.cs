@@ -96,7 +96,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             {
                 var updatedmodel = AutoMapperUtils.AutoMap<StockMove, StockMoveModel>(updated);
                 var reqmodel = model.FirstOrDefault(x => x.Id == updated.Id);
-                if (reqmodel != null)
+                if (reqmodel != null && reqmodel.Movelines != null)
                 {
                     // update Move id for stock move lines
                     foreach (var p in reqmodel.Movelines)
@@ -147,6 +147,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                     Sequence = 1,
                     Name = item.Name,
                     Origin = item.Reference,
+                    Movelines = item.Movelines,
                     IsDone = true,
                     ToRefund = false,
                     StateObj = StockStateEnum.Done,
@@ -165,8 +166,8 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                         LotProducedQty = item.QtyDone,
                     };
                     stockmoveobj.Movelines = new List<StockMoveLineRequestModel>() {lineobj };
-                    order++;
                 }
+                order++;
 
                 reqStockMoveCreate.Add(stockmoveobj);
             }

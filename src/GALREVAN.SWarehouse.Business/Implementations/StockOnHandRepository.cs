@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
+using GALREVAN.Framework.DB.Extensions;
 using GALREVAN.SWarehouse.Business.Stock.StockOnHand;
 using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
@@ -116,9 +117,9 @@ namespace GALREVAN.SWarehouse.Business
             }
 
             //setup sort collumn
-            QueryUtils.FormatSortInput(model.Sort);
+            var sort = QueryUtils.FormatSortInput(model.Sort);
 
-            return await query.ToListAsync();
+            return (await query.GetPagedAsync(1, int.MaxValue, sort)).Content.ToList();
         }
 
         public void InvalidCache(Guid applicationId)

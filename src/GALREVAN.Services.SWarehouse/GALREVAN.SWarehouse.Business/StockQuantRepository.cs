@@ -82,22 +82,28 @@ namespace GALREVAN.SWarehouse.Business
                 }
 
                 await _dbContext.Database.OpenConnectionAsync();
-
-                using (var result = command.ExecuteReader())
+                try
                 {
-                    while (result.Read())
+                    using (var result = command.ExecuteReader())
                     {
-                        var d = new StockQuantCountByObjectIdModel
+                        while (result.Read())
                         {
-                            ObjectId = (string)result["ObjectId"],
-                            ObjectName = (string)result["ObjectName"],
-                            ObjectCode = (string)result["ObjectCode"],
-                            ObjectType = (string)result["ObjectType"],
-                            Quantity = (decimal)result["Quantity"]
-                        };
-                        res.Add(d);
-                    }
+                            var d = new StockQuantCountByObjectIdModel
+                            {
+                                ObjectId = (string)result["ObjectId"],
+                                ObjectName = result["ObjectName"] as string,
+                                ObjectCode = result["ObjectCode"] as string,
+                                ObjectType = result["ObjectType"] as string,
+                                Quantity = (decimal)result["Quantity"]
+                            };
+                            res.Add(d);
+                        }
 
+                    }
+                }
+                finally
+                {
+                    await _dbContext.Database.CloseConnectionAsync();
                 }
             }
 

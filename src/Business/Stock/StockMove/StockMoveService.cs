@@ -101,7 +101,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 			{
 				var stockMove = updated.AutoMap<StockMove, StockMoveModel>();
 				var modelIput = model.FirstOrDefault(x => x.Id == updated.Id);
-				if (modelIput != null)
+				if (modelIput != null && modelIput.Movelines != null)
 				{
 					foreach (var item in modelIput.Movelines)
 					{
@@ -194,8 +194,8 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
 						LotProducedQty = item.QtyDone,
 					};
 					itemResult.Movelines = new List<StockMoveLineRequestModel> { itemDetails };
-					order++;
 				}
+				order++;
 				lstRes.Add(itemResult);
 			}
 			return await SaveAsync(applicationId, lstRes, actorId);

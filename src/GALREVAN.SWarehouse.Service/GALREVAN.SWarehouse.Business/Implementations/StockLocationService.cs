@@ -41,7 +41,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         {
             foreach (var item in stockLocations)
             {
-                await IsValidCode(applicationId, new StockLocationPatchUpdateRequest { Id = item.Id, Code = item.Code });
+                if (item.Code != null) await IsValidCode(applicationId, new StockLocationPatchUpdateRequest { Id = item.Id, Code = item.Code });
             }
             return await _stockLocationRepository.SaveAsync(applicationId, stockLocations, actorId);
         }
@@ -55,7 +55,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         {
             foreach (var item in models)
             {
-                await IsValidCode(applicationId, item);
+                if (item.Code != null) await IsValidCode(applicationId, item);
             }
             return await _stockLocationRepository.PatchUpdateAsync(applicationId, models, actorId);
         }

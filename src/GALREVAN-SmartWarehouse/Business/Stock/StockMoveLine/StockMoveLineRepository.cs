@@ -94,7 +94,7 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             query = query.Where(predicate);
         }
 
-        var data = query.ToList().GroupBy(s => new { s.LotId, s.ObjectCode, s.ObjectId, s.ObjectType }).Select(s => new Entities.StockMoveLine
+        var data = query.OrderByDescending(s => s.LocationDestId == model.LocationDestId).ToList().GroupBy(s => new { s.LotId, s.ObjectCode, s.ObjectId, s.ObjectType }).Select(s => new Entities.StockMoveLine
         {
             Id = s.Select(x => x.Id).FirstOrDefault(),
             ObjectId = s.Key.ObjectId,
@@ -124,15 +124,15 @@ public class StockMoveLineRepository : IStockMoveLineRepository
                 ObjectId = item.ObjectId,
                 ObjectType = item.ObjectType,
                 LotId = item.LotId,
-                LocationDestId = item.LocationDestId.Value,
+                LocationDestId = item.LocationDestId,
                 LocationDestName = item.LocationDestName,
-                LotName = lot.Name,
-                UnitId = item.UnitId.Value,
+                LotName = lot?.Name,
+                UnitId = item.UnitId,
                 Unit = item.Unit,
                 ObjectCode = item.ObjectCode,
                 ProductQty = item.ProductQty,
-                IsMark = lot.IsMark,
-                Description = lot.Description,
+                IsMark = lot?.IsMark ?? false,
+                Description = lot?.Description,
                 PickingId = item.PickingId,
                 MetadataContentObjs = item.MetadataContentObjs
             };
@@ -172,7 +172,7 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             bool createNew = false;
             if (model.Id == Guid.Empty)
             {
-                if (ignoreIfNotExist)
+                // a line without Id is new, whatever ignoreIfNotExist says (it skips only unknown Ids)
                 {
                     item = new Entities.StockMoveLine();
                     item.Id = Guid.NewGuid();
@@ -250,6 +250,8 @@ public class StockMoveLineRepository : IStockMoveLineRepository
                 item.LocationSrcName = model.LocationSrcName;
             if (model.Unit is not null)
                 item.Unit = model.Unit;
+            if (model.UnitId.HasValue)
+                item.UnitId = model.UnitId;
 
             if (model.ObjectId is not null)
                 item.ObjectId = model.ObjectId;
@@ -354,9 +356,9 @@ public class StockMoveLineRepository : IStockMoveLineRepository
             foreach (var textSearch in queryModel.ListTextSearch)
             {
                 filter = filter.Or(x => x.Reference != null && Utils.RemoveVietnameseSign(x.Reference)
-                              .Contains(Utils.RemoveVietnameseSign(textSearch), StringComparison.OrdinalIgnoreCase)
+                              .Contains(Utils.RemoveVietnameseSign(textSearch))
                               || x.ObjectName != null && Utils.RemoveVietnameseSign(x.ObjectName)
-                              .Contains(Utils.RemoveVietnameseSign(textSearch), StringComparison.OrdinalIgnoreCase));
+                              .Contains(Utils.RemoveVietnameseSign(textSearch)));
             }
             query = query.Where(filter);
         }
@@ -365,9 +367,9 @@ public class StockMoveLineRepository : IStockMoveLineRepository
         {
             var textSearch = queryModel.FullTextSearch;
             query = query.Where(x => x.Reference != null && Utils.RemoveVietnameseSign(x.Reference)
-                              .Contains(Utils.RemoveVietnameseSign(textSearch), StringComparison.OrdinalIgnoreCase)
+                              .Contains(Utils.RemoveVietnameseSign(textSearch))
                               || x.ObjectName != null && Utils.RemoveVietnameseSign(x.ObjectName)
-                              .Contains(Utils.RemoveVietnameseSign(textSearch), StringComparison.OrdinalIgnoreCase));
+                              .Contains(Utils.RemoveVietnameseSign(textSearch)));
         }
 
 

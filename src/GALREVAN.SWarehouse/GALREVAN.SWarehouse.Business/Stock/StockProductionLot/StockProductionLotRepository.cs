@@ -63,6 +63,8 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockProductionLot
                 model.LastModifiedOnDate = DateTime.Now;
                 model.LastModifiedByUserId = actorId;
                 model.ApplicationId = applicationId;
+                model.CreatedByUserId = exist.CreatedByUserId;
+                model.CreatedOnDate = exist.CreatedOnDate;
 
                 _dbContext.Entry(exist).State = EntityState.Detached;
                 _dbContext.StockProductionLots.Update(model);

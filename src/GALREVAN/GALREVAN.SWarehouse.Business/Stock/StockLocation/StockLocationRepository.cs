@@ -389,9 +389,9 @@ public class StockLocationRepository : IStockLocationRepository
                                    new Entities.StockLocation()
                                    {
                                        Id = x.Id,
-                                       CompletePath = model.CompletePath,
-                                       CompleteCode = model.CompleteCode,
-                                       CompleteName = model.CompleteName,
+                                       CompletePath = x.CompletePath,
+                                       CompleteCode = x.CompleteCode,
+                                       CompleteName = x.CompleteName,
                                    }
                                )
                 );

@@ -205,7 +205,8 @@ public class StockQuantService : IStockQuantService
             }
             else
             {
-                if (isCreateStockQuantInDestLocation)
+                // with no stock at the source to move, the transfer books its destination as a receipt does
+                if (isCreateStockQuantInDestLocation || await FindAsync(applicationId, model.ObjectId, model.LocationSrcId, model.PackageId, model.LotId, model.UnitId) == null)
                 {
                     var stockQuant = await FindAsync(applicationId, model.ObjectId, model.LocationDestId, model.PackageId, model.LotId, model.UnitId);
                     if (stockQuant == null)

@@ -50,7 +50,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockLocation
         {
             foreach (StockLocationEntity entity in stockLocations)
             {
-                await IsValidCode(applicationId, new StockLocationPatchUpdateRequest() { Id = entity.Id, Code = entity.Code });
+                if (entity.Code != null) await IsValidCode(applicationId, new StockLocationPatchUpdateRequest() { Id = entity.Id, Code = entity.Code });
             }
             return await _stockLocationRepository.SaveAsync(applicationId, stockLocations, actorId);
         }
