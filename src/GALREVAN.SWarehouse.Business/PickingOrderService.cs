@@ -47,7 +47,7 @@ namespace GALREVAN.SWarehouse.Business
         public virtual async Task<CreateStockResponseModel> CreatePickingOrder(System.Guid applicationId, StockPickingModel model, System.Guid actorId)
         {
             //lấy tên phiếu dưa vào picking type
-            var name = GetNamePicking(model.VoucherType, applicationId);
+            model.Name = await GetNamePicking(model.VoucherType, applicationId);
 
             if (model.StockMoves != null && model.StockMoves.Count > 0)
             {
@@ -121,7 +121,7 @@ namespace GALREVAN.SWarehouse.Business
             var stream = new MemoryStream();
             var webRootPath = _environment.WebRootPath;
             var sourcePath = Path.Combine(webRootPath, "TeamplateFile", "QT12.BM13.xlsx");
-            var filename = System.IO.Path.Combine(webRootPath, "TeamplateFile", "Export_QT12_BM13.xlsx");
+            var filename = System.IO.Path.Combine(webRootPath, "TeamplateFile", "Export_QT12_BM13_" + Guid.NewGuid() + ".xlsx");
             System.IO.File.Copy(sourcePath, filename, true);
             XSSFWorkbook workbook = new XSSFWorkbook(filename);
             //khai báo các style
@@ -232,11 +232,11 @@ namespace GALREVAN.SWarehouse.Business
                     sheet.GetRow(4).GetCell(0).SetCellValue("Ngày………tháng…….năm 20...….");
                 }
                 sheet.GetRow(5).CreateCell(0);
-                sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: " + model.MetadataContentObjs.Find(s => s.FieldName == "ContactName").FieldValues);
+                sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: " + model.MetadataContentObjs.Find(s => s.FieldName == "ContactName")?.FieldValues);
                 sheet.GetRow(6).CreateCell(0);
                 sheet.GetRow(6).GetCell(0).SetCellValue("Tên công ty:  " + model.CompanyName);
                 sheet.GetRow(7).CreateCell(0);
-                sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  " + model.MetadataContentObjs.Find(s => s.FieldName == "Address").FieldValues);
+                sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  " + model.MetadataContentObjs.Find(s => s.FieldName == "Address")?.FieldValues);
                 sheet.GetRow(4).GetCell(0).CellStyle = styleConfigTitle;
                 sheet.GetRow(5).GetCell(0).CellStyle = timeNormalStyle;
                 sheet.GetRow(6).GetCell(0).CellStyle = timeNormalStyle;
@@ -261,9 +261,9 @@ namespace GALREVAN.SWarehouse.Business
                     sheet.GetRow(dong).GetCell(index + 3).SetCellValue(decimal.ToDouble((decimal)item.ProductQty));
                     sheet.GetRow(dong).GetCell(index + 4).SetCellValue(decimal.ToDouble((decimal)item.QtyDone));
                     sheet.GetRow(dong).GetCell(index + 5).SetCellValue(item.Color);
-                    sheet.GetRow(dong).GetCell(index + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot").FieldValues);
-                    sheet.GetRow(dong).GetCell(index + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo").FieldValues);
-                    sheet.GetRow(dong).GetCell(index + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo").FieldValues);
+                    sheet.GetRow(dong).GetCell(index + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot")?.FieldValues);
+                    sheet.GetRow(dong).GetCell(index + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo")?.FieldValues);
+                    sheet.GetRow(dong).GetCell(index + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo")?.FieldValues);
                     sheet.GetRow(dong).GetCell(index + 9).SetCellValue(item.Description);
                     sheet.GetRow(dong).GetCell(index).CellStyle = styleShowRow2;
                     sheet.GetRow(dong).GetCell(index + 1).CellStyle = styleConfig;

@@ -104,7 +104,8 @@ public class StockPickingsTests : WarehouseTest
         var a = await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Name = "PX-01", Origin = "SO-7" }, _actor);
         var error = await Assert.ThrowsAsync<ArgumentException>(() => New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Name = "px-01" }, _actor));
         Assert.Equal(IStockPickingRepository.Message_StockPickingNameExist, error.Message);
-        await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Id = a.Id, Name = "PX-01", Origin = "SO-7", Description = "Sua" }, _actor);
+        Guid? src = Guid.NewGuid();
+        await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Id = a.Id, Name = "PX-01", Origin = "SO-7", Description = "Sua", LocationSrcId = src, DateDone = new DateTime(2026, 5, 2) }, _actor);
         await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "PURCHASE" }, _actor);
         var sale = await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { VoucherType = "SALE" }, _actor);
         Assert.Matches(@"^sale\.order\.delivery\d{5}$", (await New<IStockPickingService>().SaveAsync(_app, new StockPickingRequestModel { Id = sale.Id, Name = sale.Name, VoucherType = "SALE" }, _actor)).Name);
@@ -113,7 +114,8 @@ public class StockPickingsTests : WarehouseTest
         var byId = await Assert.ThrowsAsync<Exception>(() => New<IStockPickingService>().DeleteManyAsync(_app, new DeleteStockPickingRequestModel { DeleteIds = new[] { a.Id } }));
         var byOrigin = await Assert.ThrowsAsync<Exception>(() => New<IStockPickingService>().DeleteManyAsync(_app, new DeleteStockPickingRequestModel { Origin = "SO-7" }));
         Assert.Equal((IStockPickingRepository.Message_CantDelete, IStockPickingRepository.Message_CantDelete), (byId.Message, byOrigin.Message));
-        Assert.Equal("Sua", (await New<IStockPickingService>().FindAsync(_app, a.Id)).Description);
+        var found = await New<IStockPickingService>().FindAsync(_app, a.Id);
+        Assert.Equal(("Sua", src, new DateTime(2026, 5, 2)), (found.Description, found.LocationSrcId, found.DateDone));
     }
 
     [Fact]
@@ -208,5 +210,69 @@ public class StockPickingsTests : WarehouseTest
         Assert.Equal(("Tổng cộng", "SUM(D12:D13)"), (total.GetCell(0).StringCellValue, total.GetCell(3).CellFormula));
         var evaluator = workbook.GetCreationHelper().CreateFormulaEvaluator();
         Assert.Equal((8.0, 7.0), (evaluator.Evaluate(total.GetCell(3)).NumberValue, evaluator.Evaluate(total.GetCell(4)).NumberValue));
+    }
+
+    [Fact]
+    public async Task Picking_orders_take_consecutive_numbers_are_found_by_object_and_a_missing_one_is_not_found()
+    {
+        var src = await NewLocation("PNS");
+        var dest = await NewLocation("PND");
+        var first = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("SALE", src, dest, "SO-20", Move(src, dest, 1)), _actor);
+        var other = Move(src, dest, 2);
+        other.ObjectId = Guid.NewGuid().ToString();
+        var second = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("SALE", src, dest, "SO-21", other), _actor);
+        Assert.Equal(int.Parse(first.StockPickingName[^5..]) + 1, int.Parse(second.StockPickingName[^5..]));
+
+        var repository = (PickingOrderRepository)New<IPickingOrderRepository>();
+        Assert.Equal(second.StockPickingId, (await repository.FindAsync(_app, dest.Id, src.Id, Guid.Parse(other.ObjectId))).Id);
+        await New<IPickingOrderService>().EditPickingOrder(_app, new EditPickingOrderModel { Id = second.StockPickingId, Description = "Huy" }, _actor);
+        Assert.Equal("Huy", (await New<IPickingOrderService>().FindAsync(_app, second.StockPickingId)).Description);
+
+        var missing = new Func<Task>[]
+        {
+            () => New<IPickingOrderService>().GetLastPickingOrder(_app, "SO-404"),
+            () => New<IPickingOrderService>().FindAsync(_app, Guid.NewGuid()),
+            () => repository.FindAsync(_app, dest.Id, src.Id, Guid.NewGuid())
+        };
+        foreach (var call in missing)
+        {
+            Assert.Equal("PickingNotFound", (await Assert.ThrowsAsync<Exception>(call)).Message);
+        }
+    }
+
+    [Fact]
+    public async Task A_failed_state_change_leaves_the_pickings_as_they_were()
+    {
+        var dest = await NewLocation("SFD");
+        var approved = Picking("PURCHASE", null, dest, "PO-30", Move(null, dest, 4, 4));
+        approved.StateObj = StockStateEnum.Approved;
+        var first = await New<IPickingOrderService>().CreatePickingOrder(_app, approved, _actor);
+        var unquantified = Move(null, dest, 0);
+        unquantified.ProductQty = null;
+        var second = await New<IPickingOrderService>().CreatePickingOrder(_app, Picking("PURCHASE", null, dest, "PO-31", unquantified), _actor);
+
+        await Assert.ThrowsAsync<ArgumentException>(() => New<IStockPickingService>().UpdateState(_app, new[] { first.StockPickingId, second.StockPickingId }, StockStateEnum.Done, true, _actor));
+        Assert.Equal(StockStateEnum.Approved, (await New<IStockPickingService>().FindAsync(_app, first.StockPickingId)).StateObj);
+        Assert.Null(await New<IStockQuantService>().FindAsync(_app, Product, dest.Id, null, null, Unit));
+    }
+
+    [Fact]
+    public async Task Delivery_notes_are_exported_side_by_side_and_without_optional_metadata()
+    {
+        var src = await NewLocation("DMS");
+        var customer = await NewLocation("DMC");
+        var move = Move(src, customer, 2, 2);
+        move.MetadataContentObjs = Meta("SONo", "SO-10");
+        var model = Picking("SALE", src, customer, "SO-10", move);
+        model.MetadataContentObjs = Meta("ContactName", "Tran Thi B");
+        var created = await New<IPickingOrderService>().CreatePickingOrder(_app, model, _actor);
+
+        var services = Enumerable.Range(0, 8).Select(_ => New<IPickingOrderService>()).ToList();
+        var streams = await Task.WhenAll(services.Select(x => Task.Run(() => x.ExportFileGoodDelivery(_app, created.StockPickingId))));
+        foreach (var stream in streams)
+        {
+            var sheet = new XSSFWorkbook(new MemoryStream(stream.ToArray())).GetSheetAt(0);
+            Assert.Equal(("Địa chỉ giao:  ", "SO-10"), (sheet.GetRow(7).GetCell(0).StringCellValue, sheet.GetRow(11).GetCell(7).StringCellValue));
+        }
     }
 }

@@ -42,7 +42,7 @@ namespace GALREVAN.SWarehouse.Business
             {
                 moveline.Reference = stockpicking.Name;
                 moveline.PickingId = stockpicking.Id;
-                moveline.MoveId = model.StockMove.FirstOrDefault(s => s.ProductId == moveline.ItemId).Id;
+                moveline.MoveId = model.StockMove.FirstOrDefault(s => s.ProductId == moveline.ItemId)?.Id;
                 await _StockMoveLineService.SaveAsync(applicationId, moveline, actorId);
             }
             return new CreateStockResponseModel()

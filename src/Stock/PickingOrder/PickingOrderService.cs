@@ -71,7 +71,7 @@ namespace GALREVAN.MitaLio.Business.Stock.PickingOrder
         /// 
         public virtual async Task<CreateStockResponseModel> CreatePickingOrder(Guid applicationId, StockPickingModel model, Guid actorId)
         {
-            _ = GetNamePicking(model.VoucherType, applicationId);
+            model.Name = await GetNamePicking(model.VoucherType, applicationId);
 
             if (model.StockMoves != null && model.StockMoves.Count > 0)
             {
@@ -147,7 +147,7 @@ namespace GALREVAN.MitaLio.Business.Stock.PickingOrder
 
             var path = _environment.WebRootPath;
             var templateExcel = Path.Combine(path, "TeamplateFile", "QT12.BM13.xlsx");
-            var templateExcelNew = Path.Combine(path, "TeamplateFile", "Export_QT12_BM13.xlsx");
+            var templateExcelNew = Path.Combine(path, "TeamplateFile", "Export_QT12_BM13_" + Guid.NewGuid() + ".xlsx");
             File.Copy(templateExcel, templateExcelNew, true);
             XSSFWorkbook wb = new XSSFWorkbook(templateExcelNew, false);
 
@@ -278,11 +278,11 @@ namespace GALREVAN.MitaLio.Business.Stock.PickingOrder
                     sheet.GetRow(4).GetCell(0).SetCellValue("Ngày………tháng…….năm 20...….");
                 }
                 sheet.GetRow(5).CreateCell(0);
-                sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: " + model.MetadataContentObjs.Find(s => s.FieldName == "ContactName").FieldValues);
+                sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: " + model.MetadataContentObjs.Find(s => s.FieldName == "ContactName")?.FieldValues);
                 sheet.GetRow(6).CreateCell(0);
                 sheet.GetRow(6).GetCell(0).SetCellValue("Tên công ty:  " + model.CompanyName);
                 sheet.GetRow(7).CreateCell(0);
-                sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  " + model.MetadataContentObjs.Find(s => s.FieldName == "Address").FieldValues);
+                sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  " + model.MetadataContentObjs.Find(s => s.FieldName == "Address")?.FieldValues);
 
                 sheet.GetRow(4).GetCell(0).CellStyle = styleHeard;
                 sheet.GetRow(5).GetCell(0).CellStyle = styleName;
@@ -310,9 +310,9 @@ namespace GALREVAN.MitaLio.Business.Stock.PickingOrder
                     sheet.GetRow(currentRow).GetCell(stt + 3).SetCellValue(System.Convert.ToDouble(item.ProductQty.Value));
                     sheet.GetRow(currentRow).GetCell(stt + 4).SetCellValue(System.Convert.ToDouble(item.QtyDone.Value));
                     sheet.GetRow(currentRow).GetCell(stt + 5).SetCellValue(item.Color);
-                    sheet.GetRow(currentRow).GetCell(stt + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot").FieldValues);
-                    sheet.GetRow(currentRow).GetCell(stt + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo").FieldValues);
-                    sheet.GetRow(currentRow).GetCell(stt + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo").FieldValues);
+                    sheet.GetRow(currentRow).GetCell(stt + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot")?.FieldValues);
+                    sheet.GetRow(currentRow).GetCell(stt + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo")?.FieldValues);
+                    sheet.GetRow(currentRow).GetCell(stt + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo")?.FieldValues);
                     sheet.GetRow(currentRow).GetCell(stt + 9).SetCellValue(item.Description);
                     sheet.GetRow(currentRow).GetCell(stt).CellStyle = style1;
                     sheet.GetRow(currentRow).GetCell(stt + 1).CellStyle = styleRow;

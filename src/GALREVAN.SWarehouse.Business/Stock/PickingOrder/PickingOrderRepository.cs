@@ -42,8 +42,8 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                 {
                     var stockPicking = AutoMapperUtils.AutoMap<StockPickingModel, Entities.StockPicking>(model);
                     stockPicking.Id = Guid.NewGuid();
-                    var pickingName = GetNamePicking(model.VoucherType, applicationId);
-                    stockPicking.Name = pickingName.Result;
+                    var pickingName = model.Name ?? await GetNamePicking(model.VoucherType, applicationId);
+                    stockPicking.Name = pickingName;
                     stockPicking.ApplicationId = applicationId;
                     stockPicking.CreatedByUserId = actorId;
                     stockPicking.CreatedOnDate = DateTime.Now;
@@ -99,6 +99,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
         public virtual async Task<StockModel> GetLastPickingOrder(Guid applicationId, string origin)
         {
             var stockPicking = await _dbContext.StockPickings.Where(s => s.ApplicationId == applicationId && s.Origin == origin).OrderByDescending(s => s.CreatedOnDate).FirstOrDefaultAsync();
+            if (stockPicking == null)
+            {
+                throw new Exception("PickingNotFound");
+            }
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
             var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
@@ -285,6 +289,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
         public virtual async Task<StockModel> FindAsync(Guid applicationId, Guid id)
         {
             var stockPicking = _dbContext.StockPickings.FirstOrDefault(s => s.Id == id && s.ApplicationId == applicationId);
+            if (stockPicking == null)
+            {
+                throw new Exception("PickingNotFound");
+            }
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
             var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
@@ -297,7 +305,11 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
         }
         public virtual async Task<StockModel> FindAsync(Guid applicationId, Guid locationDestId, Guid locationSrcId, Guid objectId)
         {
-            var stockPicking = _dbContext.StockPickings.FirstOrDefault(s => s.LocationDestId == locationDestId && s.LocationSrcId == locationSrcId && s.ApplicationId == applicationId);
+            var stockPicking = _dbContext.StockPickings.FirstOrDefault(s => s.LocationDestId == locationDestId && s.LocationSrcId == locationSrcId && s.ApplicationId == applicationId && _dbContext.StockMoves.Any(m => m.PickingId == s.Id && m.ObjectId == objectId.ToString()));
+            if (stockPicking == null)
+            {
+                throw new Exception("PickingNotFound");
+            }
             var stockmoves = _dbContext.StockMoves.Where(s => s.PickingId == stockPicking.Id && s.ApplicationId == applicationId).ToList();
             var stockpickingDetail = new List<StockPickingDetail>();
             foreach (var item in stockmoves)
@@ -387,6 +399,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                 try
                 {
                     var picking = _dbContext.StockPickings.Find(model.Id);
+                    if (picking == null)
+                    {
+                        throw new Exception("PickingNotFound");
+                    }
                     if (picking != null && picking.StateObj == StockStateEnum.Done)
                     {
                         throw new Exception("Tình trạng:hoàn thành");
@@ -398,7 +414,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                         picking.LocationSrcName = model.LocationSrcName;
                     }
                     picking.Description = model.Description;
-                    picking.TotalAmount = model.StockPickingDetails.Sum(s => s.TotalAmount);
+                    picking.TotalAmount = model.StockPickingDetails?.Sum(s => s.TotalAmount) ?? 0;
                     var stockmoveForDelete = _dbContext.StockMoves.Where(s => s.PickingId == picking.Id);
                     var stockmoveLineForDelete = _dbContext.StockMoveLines.Where(s => s.PickingId == picking.Id);
                     _dbContext.StockMoves.RemoveRange(stockmoveForDelete);
@@ -471,6 +487,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                 try
                 {
                     var picking = _dbContext.StockPickings.Find(model.Id);
+                    if (picking == null)
+                    {
+                        throw new Exception("PickingNotFound");
+                    }
                     if (picking != null && picking.StateObj == StockStateEnum.Done)
                     {
                         throw new Exception("Tình trạng:hoàn thành");

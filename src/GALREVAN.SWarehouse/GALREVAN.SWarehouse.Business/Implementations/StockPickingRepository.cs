@@ -232,7 +232,9 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockPicking
                     exist.StateObj = stockPicking.StateObj;
                     exist.Order = stockPicking.Order;
                     exist.EffectiveDate = stockPicking.EffectiveDate;
+                    exist.DateDone = stockPicking.DateDone;
 
+                    exist.LocationSrcId = stockPicking.LocationSrcId;
                     exist.LocationSrcName = stockPicking.LocationSrcName;
                     exist.LocationDestId = stockPicking.LocationDestId;
                     exist.LocationDestName = stockPicking.LocationDestName;

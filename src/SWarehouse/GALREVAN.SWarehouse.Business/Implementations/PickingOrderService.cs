@@ -52,7 +52,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         public virtual async Task<CreateStockResponseModel> CreatePickingOrder(Guid applicationId, StockPickingModel model, Guid actorId)
         {
         
-            var namePicking = GetNamePicking(model.VoucherType, applicationId);
+            model.Name = await GetNamePicking(model.VoucherType, applicationId);
             if (model.PickingDetail != null && model.PickingDetail.Count > 0)
             {
                 foreach(var detail in model.PickingDetail)
@@ -131,7 +131,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             MemoryStream outputStream = new MemoryStream();
             var rootPath = _environment.WebRootPath;
             var pathExcelFile = Path.Combine(rootPath, "TeamplateFile", "QT12.BM13.xlsx");
-            var tempExcelPath = Path.Combine(rootPath, "TeamplateFile", "Export_QT12_BM13.xlsx");
+            var tempExcelPath = Path.Combine(rootPath, "TeamplateFile", "Export_QT12_BM13_" + Guid.NewGuid() + ".xlsx");
             System.IO.File.Copy(pathExcelFile, tempExcelPath, true);
             #region Tạo file excel
             XSSFWorkbook wb = new XSSFWorkbook(tempExcelPath);
@@ -265,11 +265,11 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                     }    
                     
                     sheet.GetRow(5).CreateCell(0);
-                    sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: "+ model1.MetadataContentObjs.Find(s => s.FieldName == "ContactName").FieldValues);
+                    sheet.GetRow(5).GetCell(0).SetCellValue("Họ tên người nhận hàng: "+ model1.MetadataContentObjs.Find(s => s.FieldName == "ContactName")?.FieldValues);
                     sheet.GetRow(6).CreateCell(0);
                     sheet.GetRow(6).GetCell(0).SetCellValue("Tên công ty:  "+model1.CompanyName);
                     sheet.GetRow(7).CreateCell(0);
-                    sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  "+ model1.MetadataContentObjs.Find(s => s.FieldName == "Address").FieldValues);
+                    sheet.GetRow(7).GetCell(0).SetCellValue("Địa chỉ giao:  "+ model1.MetadataContentObjs.Find(s => s.FieldName == "Address")?.FieldValues);
                     sheet.GetRow(4).GetCell(0).CellStyle = cellStyleTitleTable;
                     sheet.GetRow(5).GetCell(0).CellStyle = cellStyleTitle;
                     sheet.GetRow(6).GetCell(0).CellStyle = cellStyleTitle;
@@ -295,9 +295,9 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                         sheet.GetRow(rowIndex).GetCell(unitColumn + 3).SetCellValue((double)item.ProductQty);
                         sheet.GetRow(rowIndex).GetCell(unitColumn + 4).SetCellValue((double)item.QtyDone);
                         sheet.GetRow(rowIndex).GetCell(unitColumn + 5).SetCellValue(item.Color);
-                        sheet.GetRow(rowIndex).GetCell(unitColumn + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot").FieldValues);
-                        sheet.GetRow(rowIndex).GetCell(unitColumn + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo").FieldValues);
-                        sheet.GetRow(rowIndex).GetCell(unitColumn + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo").FieldValues);
+                        sheet.GetRow(rowIndex).GetCell(unitColumn + 6).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SizeLot")?.FieldValues);
+                        sheet.GetRow(rowIndex).GetCell(unitColumn + 7).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "SONo")?.FieldValues);
+                        sheet.GetRow(rowIndex).GetCell(unitColumn + 8).SetCellValue(item.MetadataContentObjs.Find(s => s.FieldName == "PONo")?.FieldValues);
                         sheet.GetRow(rowIndex).GetCell(unitColumn + 9).SetCellValue(item.Description);
                         sheet.GetRow(rowIndex).GetCell(unitColumn).CellStyle = sumLastStyle;
                         sheet.GetRow(rowIndex).GetCell(unitColumn + 1).CellStyle = tableContentStyle;

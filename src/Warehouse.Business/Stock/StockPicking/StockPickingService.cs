@@ -5,6 +5,7 @@ using GALREVAN.SWarehouse.Business.Models.StockMoveLine;
 using GALREVAN.SWarehouse.Business.Stock.StockMove;
 using GALREVAN.SWarehouse.Business.Stock.StockMoveLine;
 using GALREVAN.SWarehouse.Business.Stock.StockPicking.Models;
+using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities.Enums;
 
 namespace GALREVAN.SWarehouse.Business.Stock.StockPicking;
@@ -18,15 +19,18 @@ public class StockPickingService : IStockPickingService
     private readonly IStockPickingRepository _stockPickingRepository;
     private readonly IStockMoveService _stockMoveService;
     private readonly IStockMoveLineService _stockMoveLineService;
+    private readonly WarehouseDbContext _dbContext;
 
     public StockPickingService(
         IStockPickingRepository stockPickingRepository,
         IStockMoveService stockMoveService,
-        IStockMoveLineService stockMoveLineService)
+        IStockMoveLineService stockMoveLineService,
+        WarehouseDbContext dbContext)
     {
         _stockPickingRepository = stockPickingRepository;
         _stockMoveService = stockMoveService;
         _stockMoveLineService = stockMoveLineService;
+        _dbContext = dbContext;
     }
 
     #region List
@@ -146,6 +150,7 @@ public class StockPickingService : IStockPickingService
     public virtual async Task<IEnumerable<StockPickingViewModel>> UpdateState(Guid applicationId, IEnumerable<Guid> ids,
         StockStateEnum stateObj, bool isCreateStockQuantInDestLocation, Guid actorId)
     {
+        using var transaction = _dbContext.Database.BeginTransaction();
         var stockPickings = await _stockPickingRepository.UpdateState(applicationId, ids, stateObj, actorId);
 
         try
@@ -163,10 +168,11 @@ public class StockPickingService : IStockPickingService
         }
         catch (Exception ex)
         {
-            await _stockPickingRepository.UpdateState(applicationId, ids, StockStateEnum.Draft, actorId);
+            transaction.Rollback();
             throw new ArgumentException(ex.Message);
         }
 
+        transaction.Commit();
         return stockPickings.Select(Map).ToList();
     }
     #endregion Create - Update

@@ -939,7 +939,7 @@ namespace GALREVAN.SWarehouse.Business
                     ReferenceDestId = model.ReferenceId
                 }
             );
-            if (listMoveline.ToList().Count == 0)
+            if (listMoveline.ToList().Count != model.LotIds.Count)
             {
                 throw new Exception("Some trees 're in another location");
             }
@@ -1360,7 +1360,7 @@ namespace GALREVAN.SWarehouse.Business
             var outputStream = new MemoryStream();
             string webRootPath = _environment.WebRootPath;
             var file = Path.Combine(webRootPath, "TemplateFile", $"1._Bao_cao_khu_vuc_kiem_ke.xlsx");
-            var copyfile = Path.Combine(webRootPath, "TemplateFile", $"Bao_cao_khu_vuc_kiem_ke.xlsx");
+            var copyfile = Path.Combine(webRootPath, "TemplateFile", $"Bao_cao_khu_vuc_kiem_ke_{Guid.NewGuid()}.xlsx");
             File.Copy(file, copyfile, true);
             var wb = new XSSFWorkbook(copyfile);
 
@@ -1604,7 +1604,7 @@ namespace GALREVAN.SWarehouse.Business
             var outputStream = new MemoryStream();
             string webRootPath = _environment.WebRootPath;
             var file = Path.Combine(webRootPath, "TemplateFile", $"2._Bao_cao_nhom_cay.xlsx");
-            var copyfile = Path.Combine(webRootPath, "TemplateFile", $"Bao_cao_nhom_cay.xlsx");
+            var copyfile = Path.Combine(webRootPath, "TemplateFile", $"Bao_cao_nhom_cay_{Guid.NewGuid()}.xlsx");
             File.Copy(file, copyfile, true);
             var wb = new XSSFWorkbook(copyfile);
 
@@ -1656,10 +1656,13 @@ namespace GALREVAN.SWarehouse.Business
                     Sheet.GetRow(row).GetCell(column).CellStyle = style1;
                     Sheet.GetRow(row).GetCell(column + 1).CellStyle = style1;
 
-                    CellRangeAddress region = new CellRangeAddress(row, row+item.ProductAttributeValueReports.Count-1, 0, 0);
-                    Sheet.AddMergedRegion(region);
-                    CellRangeAddress region1 = new CellRangeAddress(row, row + item.ProductAttributeValueReports.Count - 1, 1, 1);
-                    Sheet.AddMergedRegion(region1);
+                    if (item.ProductAttributeValueReports.Count > 1)
+                    {
+                        CellRangeAddress region = new CellRangeAddress(row, row+item.ProductAttributeValueReports.Count-1, 0, 0);
+                        Sheet.AddMergedRegion(region);
+                        CellRangeAddress region1 = new CellRangeAddress(row, row + item.ProductAttributeValueReports.Count - 1, 1, 1);
+                        Sheet.AddMergedRegion(region1);
+                    }
 
                     for (int i = 0; i < item.ProductAttributeValueReports.Count; i++)
                     {
@@ -1689,7 +1692,7 @@ namespace GALREVAN.SWarehouse.Business
                 }
                 Sheet.GetRow(1).CreateCell(1);
                 Sheet.GetRow(1).GetCell(3);
-                string formulaString1 = "SUM(B5:B"+row.ToString()+")";
+                string formulaString1 = "SUM(B5:B"+(row + 1).ToString()+")";
                 Sheet.GetRow(1).GetCell(1).SetCellFormula(formulaString1);
                 Sheet.GetRow(1).GetCell(3).SetCellValue((double)rootfile.Count);
                 Sheet.GetRow(1).GetCell(1).CellStyle = style2;
@@ -1945,7 +1948,7 @@ namespace GALREVAN.SWarehouse.Business
                         column = 2;
                         foreach (var item3 in allProductAttributeValue)
                         {
-                            var quantity = item.Details.FirstOrDefault(s => new Guid(s.ProductAttributeValue) == item3.Id);
+                            var quantity = item.Details.FirstOrDefault(s => s.Reference == item2.Reference && new Guid(s.ProductAttributeValue) == item3.Id);
                             Sheet.GetRow(row).CreateCell(column);
                             if (quantity != null)
                             {
@@ -2180,7 +2183,7 @@ namespace GALREVAN.SWarehouse.Business
                         column = 2;
                         foreach (var item3 in allProductAttributeValue)
                         {
-                            var quantity = item.Details.FirstOrDefault(s => new Guid(s.ProductAttributeValue) == item3.Id);
+                            var quantity = item.Details.FirstOrDefault(s => s.Reference == item2.Reference && new Guid(s.ProductAttributeValue) == item3.Id);
                             Sheet.GetRow(row).CreateCell(column);
                             if (quantity != null)
                             {
