@@ -260,4 +260,60 @@ public class StockInventoriesTests : WarehouseTest
         await Assert.ThrowsAsync<ArgumentException>(() => V2.SaveAsync(_app, again, _actor));
         Assert.Single(await New<IStockMoveService>().ListAllAsync(_app, new StockMoveQueryModel { Reference = "KK2-D" }));
     }
+
+    [Fact]
+    public async Task Inventory_lines_are_filtered_by_a_decimal_metadata_number()
+    {
+        StockInventoryLine Weighed(string objectId, string name, string weight)
+        {
+            var line = Line(objectId, name, 1);
+            line.MetadataContentObjs = new() { new() { FieldName = "Weight", FieldValues = weight } };
+            return line;
+        }
+        await SaveV1("KK-N", Weighed(_book, "Sach nang", "2.5"), Weighed(_pen, "Sach nhe", "0.75"));
+        var query = new MetadataFilterQuery { LinkCombineOperators = "AND", Filters = new() { new() { FieldName = "Weight", Compare = new() { new() { FieldOperator = "GT", DataType = "NUMBER", FieldValues = "1.5" } } } } };
+        Assert.Equal("Sach nang", Assert.Single(await Lines.ListAllAsync(_app, new StockInventoryLineQueryModel { MetaDataQueries = new() { query } })).ObjectName);
+    }
+
+    [Fact]
+    public async Task Inventory_plans_are_exported_at_the_same_time()
+    {
+        var saved = await SaveV1("KK-T", Line(_book, "Sach Toan", 5));
+        var exports = await Task.WhenAll(Enumerable.Range(0, 8).SelectMany(_ => new[]
+        {
+            Task.Run(() => Export.GetStockInventoryPlanExcel(_app, new StockInventoryQueryModel(), new RequestUser())),
+            Task.Run(() => Export.GetStockInventoryPlanWord(_app, new StockInventoryQueryModel(), new RequestUser())),
+            Task.Run(() => Export.GetStockInventoriesPlanExcel(_app, saved.Id, new RequestUser())),
+            Task.Run(() => Export.GetStockInventoriesPlanWord(_app, saved.Id, new RequestUser()))
+        }));
+        Assert.All(exports.Where((_, i) => i % 4 == 0), x => Assert.Equal("KK-T", Rows(x)[2][0]));
+        Assert.All(exports.Where((_, i) => i % 4 == 3), x => Assert.Equal(new[] { "KK-T", "Ke A" }, Table(x)[2]));
+    }
+
+    [Fact]
+    public async Task A_patch_of_an_unknown_id_creates_the_inventory_in_the_application()
+    {
+        var created = await New<IStockInventoryRepository>().PatchUpdateAsync(_app, new StockInventoryPatchUpdateModel { Id = Guid.NewGuid(), Name = "KK-P" }, _actor);
+        Assert.Equal("KK-P", (await New<IStockInventoryRepository>().FindAsync(_app, created.Id))?.Name);
+    }
+
+    [Fact]
+    public async Task A_failed_completion_is_reported_and_the_inventory_goes_back_to_draft()
+    {
+        var saved = await SaveV1("KK-F", Line("not-a-guid", "Sach Su", 2));
+        await Assert.ThrowsAsync<FormatException>(() => V1.UpdateState(_app, new[] { saved.Id }, StockStateEnum.Done, true, _actor));
+        Assert.Equal(StockStateEnum.Draft, (await New<IStockInventoryRepository>().FindAsync(_app, saved.Id)).StateObj);
+    }
+
+    [Fact]
+    public async Task Deleting_an_inventory_keeps_the_moves_of_other_documents_of_its_name()
+    {
+        var first = await V2.SaveAsync(_app, RequestV2("KK2-R", _book), _actor);
+        var second = await V2.SaveAsync(_app, RequestV2("KK2-S", _book), _actor);
+        foreach (var name in new[] { "KK2-R", "KK2-S" })
+            await New<IStockMoveService>().SaveAsync(_app, new StockMoveRequestModel { Name = name, Reference = name, ReferenceType = "import", ObjectId = Guid.Parse(_pen), ObjectCode = _pen, ObjectName = "But bi", LocationDestId = _shelf, ProductQty = 1, Movelines = new() }, _actor);
+        await V2.DeleteAsync(_app, first.Id);
+        await V2.DeleteManyAsync(_app, new DeleteStockInventoryRequestModel { DeleteIds = new[] { second.Id } });
+        Assert.Equal(new[] { "import", "import" }, (await New<IStockMoveService>().ListAllAsync(_app, new StockMoveQueryModel { ListTextSearch = new() { "KK2-" } })).Select(x => x.ReferenceType));
+    }
 }

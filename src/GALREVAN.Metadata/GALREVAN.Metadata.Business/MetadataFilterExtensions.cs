@@ -126,8 +126,8 @@ namespace GALREVAN.SWarehouse.Business
                     strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(NULLIF(\"{"FieldValues"}\", '') AS date) END) {fieldOperator} {strFieldValues})";
                     break;
                 case "NUMBER":
-                    conditionParameters.Add(strFieldValues, Convert.ToInt32(metadataFilter.Compare[indexCompare].FieldValues));
-                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(NULLIF(\"{"FieldValues"}\", '') AS int) END) {fieldOperator} {strFieldValues})";
+                    conditionParameters.Add(strFieldValues, Convert.ToDecimal(metadataFilter.Compare[indexCompare].FieldValues, System.Globalization.CultureInfo.InvariantCulture));
+                    strCompare = $"({strFilterFieldName} AND (CASE WHEN {strFilterFieldName} THEN CAST(NULLIF(\"{"FieldValues"}\", '') AS numeric) END) {fieldOperator} {strFieldValues})";
                     break;
                 default:
                     conditionParameters.Add(strFieldValues, metadataFilter.Compare[indexCompare].FieldValues);

@@ -97,7 +97,8 @@ public class StockInventoryRepository : IStockInventoryRepository
         }
         else
         {
-
+            model.CreatedByUserId = exist.CreatedByUserId;
+            model.CreatedOnDate = exist.CreatedOnDate;
             exist = model.AutoMap<Entities.StockInventory, Entities.StockInventory>();
             exist.LastModifiedOnDate = DateTime.Now;
             exist.LastModifiedByUserId = actorId;
@@ -131,6 +132,7 @@ public class StockInventoryRepository : IStockInventoryRepository
             {
                 createNew = true;
                 exist = new Entities.StockInventory();
+                exist.ApplicationId = applicationId;
                 exist.Id = stockInventory.Id == Guid.Empty ? Guid.NewGuid() : stockInventory.Id;
             }
 
@@ -299,7 +301,7 @@ public class StockInventoryRepository : IStockInventoryRepository
             throw new Exception("StockInventoryNotFound");
         }
 
-        if (stockInventory.StateObj != StockStateEnum.Approved)
+        if (stockInventory.StateObj == StockStateEnum.Approved)
         {
             throw new Exception("Có lỗi xảy ra");
         }
@@ -336,11 +338,14 @@ public class StockInventoryRepository : IStockInventoryRepository
         {
             Entities.StockInventory? stockInventories = await _dbContext
             .StockInventories.FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Origin == req.Origin);
-            if (stockInventories.StateObj == StockStateEnum.Approved)
+            if (stockInventories != null)
             {
-                throw new Exception("StockPickingApproved");
+                if (stockInventories.StateObj == StockStateEnum.Approved)
+                {
+                    throw new Exception("StockPickingApproved");
+                }
+                response.Add(stockInventories);
             }
-            response.Add(stockInventories);
         }
 
 

@@ -33,7 +33,7 @@ namespace GALREVAN.SWarehouse.Business.Export
             StockInventoryQueryModel queryModel, RequestUser actor)
         {
             string templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoryPlan.xlsx");
-            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "virtual_TemplateStockInventoryPlan.xlsx");
+            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateStockInventoryPlan.xlsx");
             Pagination<StockInventory> stockInventories = await _stockInventoryService.GetFilterAsync(applicationId, queryModel);
             ExcelFileHandler? templateHandler = null!;
             try
@@ -87,7 +87,7 @@ namespace GALREVAN.SWarehouse.Business.Export
             StockInventoryQueryModel queryModel, RequestUser actor)
         {
             string templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoryPlan.docx");
-            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "virtual_TemplateStockInventoryPlan.docx");
+            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateStockInventoryPlan.docx");
             Pagination<StockInventory> stockInventories = await _stockInventoryService.GetFilterAsync(applicationId, queryModel);
 
             if (stockInventories.Content is null) return await ExcelHepler.GetFileTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoryPlan.docx");
@@ -166,7 +166,7 @@ namespace GALREVAN.SWarehouse.Business.Export
             Guid id, RequestUser actor)
         {
             string templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoriesPlan.xlsx");
-            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "virtual_TemplateStockInventoriesPlan.xlsx");
+            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateStockInventoriesPlan.xlsx");
             StockInventoryResponseModel stockInventories = await _stockInventoryService.FindAsync(applicationId, id);
 
             ExcelFileHandler? templateHandler = null!;
@@ -230,7 +230,7 @@ namespace GALREVAN.SWarehouse.Business.Export
             Guid id, RequestUser actor)
         {
             string templateFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoryPlan.docx");
-            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "virtual_TemplateStockInventoryPlan.docx");
+            string virtualFile = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), $"virtual_{Guid.NewGuid()}_TemplateStockInventoryPlan.docx");
             StockInventoryResponseModel stockInventories = await _stockInventoryService.FindAsync(applicationId, id);
 
             if (stockInventories is null) return await ExcelHepler.GetFileTemplate(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExportFile"), "TemplateStockInventoryPlan.docx");

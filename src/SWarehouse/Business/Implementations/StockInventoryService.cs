@@ -155,6 +155,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                 catch (Exception ex)
                 {
                     updated = await _stockInventoryRepository.UpdateState(applicationId, ids, StockStateEnum.Draft, actorId);
+                    throw;
                 }
             }
             return updated;

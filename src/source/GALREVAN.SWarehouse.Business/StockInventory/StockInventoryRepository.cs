@@ -103,6 +103,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockInventory
                 {
                     result = true;
                     orginal = new Entities.StockInventory();
+                    orginal.ApplicationId = applicationId;
                     orginal.Id = (stockInventory.Id != Guid.Empty) ? stockInventory.Id : Guid.NewGuid();
                 }
                 if (!string.IsNullOrEmpty(stockInventory.Name))

@@ -162,6 +162,7 @@ public class StockInventoryService(
         {
             // Rollback to draft state if something fails
             updated = await _stockInventoryRepository.UpdateState(applicationId, ids, StockStateEnum.Draft, actorId);
+            throw;
         }
 
         return updated;

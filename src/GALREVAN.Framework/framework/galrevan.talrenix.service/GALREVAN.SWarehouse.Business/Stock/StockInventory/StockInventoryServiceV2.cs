@@ -211,7 +211,11 @@ public class StockInventoryServiceV2(
         await _stockInventoryLineRepository.DeleteByStockInventoryAsync(applicationId, res.Id);
         await _stockMoveService.DeleteManyAsync(applicationId, new DeleteStockMoveRequestModel
         {
-            Reference = res.Name
+            DeleteIds = (await _stockMoveService.ListAllAsync(applicationId, new StockMoveQueryModel
+            {
+                Reference = res.Name,
+                ReferenceType = res.VoucherType
+            })).Select(x => x.Id).ToArray()
         });
         return res;
     }
@@ -226,7 +230,11 @@ public class StockInventoryServiceV2(
         {
             await _stockMoveService.DeleteManyAsync(applicationId, new DeleteStockMoveRequestModel
             {
-                Reference = item.Name
+                DeleteIds = (await _stockMoveService.ListAllAsync(applicationId, new StockMoveQueryModel
+                {
+                    Reference = item.Name,
+                    ReferenceType = item.VoucherType
+                })).Select(x => x.Id).ToArray()
             });
         }
 
