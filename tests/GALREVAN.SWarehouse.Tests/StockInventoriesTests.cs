@@ -300,9 +300,12 @@ public class StockInventoriesTests : WarehouseTest
     [Fact]
     public async Task A_failed_completion_is_reported_and_the_inventory_goes_back_to_draft()
     {
+        var first = await SaveV1("KK-G", Line(_book, "Sach Van", 3));
         var saved = await SaveV1("KK-F", Line("not-a-guid", "Sach Su", 2));
-        await Assert.ThrowsAsync<FormatException>(() => V1.UpdateState(_app, new[] { saved.Id }, StockStateEnum.Done, true, _actor));
+        await Assert.ThrowsAsync<FormatException>(() => V1.UpdateState(_app, new[] { first.Id, saved.Id }, StockStateEnum.Done, true, _actor));
         Assert.Equal(StockStateEnum.Draft, (await New<IStockInventoryRepository>().FindAsync(_app, saved.Id)).StateObj);
+        Assert.False(Assert.Single((await V1.FindAsync(_app, first.Id)).StockInventoryLines).IsDone);
+        Assert.Null(await OnHand(_book));
     }
 
     [Fact]

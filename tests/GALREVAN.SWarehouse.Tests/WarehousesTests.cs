@@ -188,7 +188,7 @@ namespace GALREVAN.SWarehouse.Tests
 
             var page = await service.GetFilterAsync(_app, new PackageQueryModel { RackId = rack.RackId });
             Assert.Equal("PK1", Assert.Single(page.Content).Code);
-            Assert.Equal("PK2", Assert.Single((await service.GetFilterAsync(_app, new PackageQueryModel { IsMounted = false })).Content).Code);
+            Assert.Equal("PK2", Assert.Single((await service.GetFilterAsync(_app, new PackageQueryModel { IsMounted = false, Sort = null })).Content).Code);
 
             await rackService.DeleteManyAsync(_app, cell.RackAttributeId, new[] { p1.PackageId });
             Assert.Null(await rackService.GetByRackAttributeIdAsync(_app, cell.RackAttributeId));

@@ -188,7 +188,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                 {
                     queryTextSearch = queryTextSearch.Or(x => x.Code.ToLower().Contains(ts.ToLower())
                        || x.Name.ToLower().Contains(ts.ToLower())
-                       || x.Location.ToLower().Contains(ts.ToLower()));
+                       || (x.Location ?? "").ToLower().Contains(ts.ToLower()));
                 }
                 query = query.And(queryTextSearch);
             }
@@ -197,7 +197,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             {
                 query = query.And(x => x.Code.ToLower().Contains(q.FullTextSearch.ToLower())
                        || x.Name.ToLower().Contains(q.FullTextSearch.ToLower())
-                       || x.Location.ToLower().Contains(q.FullTextSearch.ToLower()));
+                       || (x.Location ?? "").ToLower().Contains(q.FullTextSearch.ToLower()));
             }
 
             if (q.IsActive.HasValue)
@@ -226,7 +226,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                 Expression<Func<Warehouse, bool>> queryIn = PredicateBuilder.False<Warehouse>();
                 foreach (var aclFilter in q.ACLFilters)
                 {
-                    queryIn = queryIn.Or(x => x.ACL.Contains(aclFilter));
+                    queryIn = queryIn.Or(x => (x.ACL ?? "").Contains(aclFilter));
                 }
                 query = query.And(queryIn);
             }
@@ -238,7 +238,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
             if (!String.IsNullOrEmpty(q.ManagerName))
             {
-                query = query.And(x => x.ManagerName.Contains(q.ManagerName));
+                query = query.And(x => (x.ManagerName ?? "").Contains(q.ManagerName));
             }
 
             return query;

@@ -11,6 +11,7 @@ using GALREVAN.SWarehouse.Business.Models;
 using GALREVAN.SWarehouse.Business.Models.StockInventoryLine;
 using GALREVAN.SWarehouse.Business.Services.Stock.StockInventory.Models;
 using GALREVAN.SWarehouse.Business.Services.Stock.StockQuant.Models;
+using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.DB.StoreProcedures.List;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.Enums;
@@ -27,15 +28,18 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         private readonly IStockInventoryLineRepository _stockInventoryLineRepository;
         private readonly IStockMoveRepository _stockMoveRepository;
         private readonly IStockMoveLineService _stockMoveLineService;
+        private readonly WarehouseDbContext _dbContext;
         public StockInventoryService(IStockInventoryRepository stockInventoryRepository,
             IStockInventoryLineRepository stockInventoryLineRepository,
             IStockMoveRepository stockMoveRepository,
-            IStockMoveLineService stockMoveLineService)
+            IStockMoveLineService stockMoveLineService,
+            WarehouseDbContext dbContext)
         {
             _stockInventoryRepository = stockInventoryRepository;
             _stockInventoryLineRepository = stockInventoryLineRepository;
             _stockMoveRepository = stockMoveRepository;
             _stockMoveLineService = stockMoveLineService;
+            _dbContext = dbContext;
         }
 
         public virtual async Task<IEnumerable<StockInventory>> ListAllAsync(Guid applicationId, StockInventoryQueryModel queryModel)
@@ -77,6 +81,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
             IEnumerable<StockInventory> updated = await _stockInventoryRepository.UpdateState(applicationId, ids, stateObj, actorId);
             if (stateObj == StockStateEnum.Done)
             {
+                using var transaction = _dbContext.Database.BeginTransaction();
                 try
                 {
                     var listSm = new List<StockMoveRequestModel>();
@@ -151,9 +156,11 @@ namespace GALREVAN.SWarehouse.Business.Implementations
                         }, StockStateEnum.Done, isCreateStockQuantInDestLocation, actorId);
                     }
                     var responses = await _stockMoveRepository.SaveAsync(applicationId, listSm, actorId);
+                    transaction.Commit();
                 }
                 catch (Exception ex)
                 {
+                    transaction.Rollback();
                     updated = await _stockInventoryRepository.UpdateState(applicationId, ids, StockStateEnum.Draft, actorId);
                     throw;
                 }

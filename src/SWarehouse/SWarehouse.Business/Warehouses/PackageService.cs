@@ -271,6 +271,8 @@ public class PackageService : IPackageService
 
     private string FormatSortInput(string sort)
     {
+        if (string.IsNullOrEmpty(sort) || sort.Length < 2)
+            return sort;
         sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
         var stringSort = sort[1].ToString().ToUpper();
         sort = sort.Remove(1, 1);

@@ -38,6 +38,10 @@ namespace GALREVAN.SWarehouse.Business.Services
             queryModel.CurrentPage = queryModel.CurrentPage.HasValue ? queryModel.CurrentPage.Value : 1;
 
             var tempQuery = _dataContext.WarehouseMapBranches.Where(q => q.ApplicationId == applicationId);
+            if (queryModel.WarehouseId.HasValue)
+            {
+                tempQuery = tempQuery.Where(q => q.WarehouseId == queryModel.WarehouseId);
+            }
             string sortModel = string.Empty;
             if (string.IsNullOrWhiteSpace(queryModel.Sort) || queryModel.Sort.Equals("-LastModifiedOnDate"))
             {

@@ -6,6 +6,7 @@ using GALREVAN.SWarehouse.Business.Models.StockMoveLine;
 using GALREVAN.SWarehouse.Business.Stock.StockInventoryLine;
 using GALREVAN.SWarehouse.Business.Stock.StockMove;
 using GALREVAN.SWarehouse.Business.Stock.StockMoveLine;
+using GALREVAN.SWarehouse.DB;
 using GALREVAN.SWarehouse.Entities;
 using GALREVAN.SWarehouse.Entities.Enums;
 
@@ -15,13 +16,15 @@ public class StockInventoryService(
     IStockInventoryRepository stockInventoryRepository,
     IStockInventoryLineRepository stockInventoryLineRepository,
     IStockMoveRepository stockMoveRepository,
-    IStockMoveLineService stockMoveLineService)
+    IStockMoveLineService stockMoveLineService,
+    WarehouseDbContext dbContext)
     : IStockInventoryService
 {
     private readonly IStockInventoryRepository _stockInventoryRepository = stockInventoryRepository;
     private readonly IStockInventoryLineRepository _stockInventoryLineRepository = stockInventoryLineRepository;
     private readonly IStockMoveRepository _stockMoveRepository = stockMoveRepository;
     private readonly IStockMoveLineService _stockMoveLineService = stockMoveLineService;
+    private readonly WarehouseDbContext _dbContext = dbContext;
 
     public virtual async Task<IEnumerable<Entities.StockInventory>> ListAllAsync(Guid applicationId,
         StockInventoryQueryModel queryModel)
@@ -67,6 +70,7 @@ public class StockInventoryService(
         var updated =
             await _stockInventoryRepository.UpdateState(applicationId, ids, stateObj, actorId);
 
+        using var transaction = _dbContext.Database.BeginTransaction();
         try
         {
             if (stateObj == StockStateEnum.Done)
@@ -157,9 +161,11 @@ public class StockInventoryService(
                 // Save stock moves
                 await _stockMoveRepository.SaveAsync(applicationId, listSm, actorId);
             }
+            transaction.Commit();
         }
         catch (Exception)
         {
+            transaction.Rollback();
             // Rollback to draft state if something fails
             updated = await _stockInventoryRepository.UpdateState(applicationId, ids, StockStateEnum.Draft, actorId);
             throw;

@@ -211,11 +211,8 @@ public class StockInventoryServiceV2(
         await _stockInventoryLineRepository.DeleteByStockInventoryAsync(applicationId, res.Id);
         await _stockMoveService.DeleteManyAsync(applicationId, new DeleteStockMoveRequestModel
         {
-            DeleteIds = (await _stockMoveService.ListAllAsync(applicationId, new StockMoveQueryModel
-            {
-                Reference = res.Name,
-                ReferenceType = res.VoucherType
-            })).Select(x => x.Id).ToArray()
+            Reference = res.Name,
+            ReferenceType = res.VoucherType
         });
         return res;
     }
@@ -230,11 +227,8 @@ public class StockInventoryServiceV2(
         {
             await _stockMoveService.DeleteManyAsync(applicationId, new DeleteStockMoveRequestModel
             {
-                DeleteIds = (await _stockMoveService.ListAllAsync(applicationId, new StockMoveQueryModel
-                {
-                    Reference = item.Name,
-                    ReferenceType = item.VoucherType
-                })).Select(x => x.Id).ToArray()
+                Reference = item.Name,
+                ReferenceType = item.VoucherType
             });
         }
 

@@ -251,6 +251,10 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockMove
             {
                 query = query.Where(s => s.Reference == request.Reference);
             }
+            if (!string.IsNullOrEmpty(request.ReferenceType))
+            {
+                query = query.Where(s => s.ReferenceType == request.ReferenceType);
+            }
             if (request.PickingId != null)
             {
                 query = query.Where(s => s.PickingId == request.PickingId);
