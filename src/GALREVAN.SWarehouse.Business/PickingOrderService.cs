@@ -410,6 +410,7 @@ namespace GALREVAN.SWarehouse.Business
         public virtual async Task<CreateStockResponseModel> CreateStockTransfer(System.Guid applicationId, StockPickingModel model, System.Guid actorId)
         {
             model.StateObj = StockStateEnum.Approved;
+            model.Name = await GetNamePicking(model.VoucherType, applicationId);
             await PreProcessStockTransfer(applicationId, model, actorId);
             return await _pickingOrderRepository.CreatePickingOrder(applicationId, model, actorId);
         }

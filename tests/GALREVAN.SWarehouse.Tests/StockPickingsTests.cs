@@ -158,7 +158,10 @@ public class StockPickingsTests : WarehouseTest
         var (src, dest, lot) = await Stocked(10);
         var move = Move(src, dest, 10);
         move.Movelines = new() { new StockMoveLine { LotId = lot.Id } };
-        var created = await New<IPickingOrderService>().CreateStockTransfer(_app, Picking("STOCK_TRANSFER", src, dest, "TR-1", move), _actor);
+        var transfer = Picking("STOCK_TRANSFER", src, dest, "TR-1", move);
+        transfer.Name = "TR tay";
+        var created = await New<IPickingOrderService>().CreateStockTransfer(_app, transfer, _actor);
+        Assert.Matches(@"^stock\.internal\.transfer\d{5}$", created.StockPickingName);
 
         Assert.Equal(StockStateEnum.Approved, (await New<IPickingOrderService>().FindAsync(_app, created.StockPickingId)).StateObj);
         var line = Assert.Single(await Lines(created.StockPickingId));
