@@ -245,16 +245,16 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockInventory
             {
                 foreach (var delId in req.DeleteIds)
                 {
-                    var var = await FindAsync(applicationId, delId);
-                    if (var == null)
+                    var stockInventory = await FindAsync(applicationId, delId);
+                    if (stockInventory == null)
                     {
                         throw new ArgumentException("StockInventoryNotFound");
                     }
-                    if (var.StateObj == StockStateEnum.Confirmed)
+                    if (stockInventory.StateObj == StockStateEnum.Confirmed)
                     {
                         throw new Exception("StockPickingApproved");
                     }
-                    response.Add(var);
+                    response.Add(stockInventory);
                 }
             }
             if (req.Origin != null)
