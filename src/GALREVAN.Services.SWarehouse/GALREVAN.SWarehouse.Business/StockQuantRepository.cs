@@ -64,16 +64,16 @@ namespace GALREVAN.SWarehouse.Business
 
             using (var command = _dbContext.Database.GetDbConnection().CreateCommand())
             {
-                var paper = string.Empty;
+                var objectIdParameters = string.Empty;
                 for (var i = 1; i <= objectIds.Count; i++)
                 {
-                    paper += "@objectId" + (i);
+                    objectIdParameters += "@objectId" + (i);
                     if (i < objectIds.Count)
                     {
-                        paper += ", ";
+                        objectIdParameters += ", ";
                     }
                 }
-                command.CommandText =@"SELECT ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName"", SUM(""Quantity"") AS ""Quantity"" FROM ""StockQuant"" WHERE ""ObjectId"" IN (" + paper + @") AND ""ApplicationId"" = @applicationId GROUP BY ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName""";
+                command.CommandText =@"SELECT ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName"", SUM(""Quantity"") AS ""Quantity"" FROM ""StockQuant"" WHERE ""ObjectId"" IN (" + objectIdParameters + @") AND ""ApplicationId"" = @applicationId GROUP BY ""ObjectId"", ""ObjectCode"", ""ObjectType"", ""ObjectName""";
                 command.Parameters.Add(new Npgsql.NpgsqlParameter("@applicationId", applicationId));
                 
                 for (var i = 1; i <= objectIds.Count; i++)
