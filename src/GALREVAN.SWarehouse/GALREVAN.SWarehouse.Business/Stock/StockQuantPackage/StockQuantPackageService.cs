@@ -40,16 +40,16 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockQuantPackage
 
         public virtual async Task<Pagination<StockQuantPackageResponseModel>> GetAllAsync(Guid applicationId, StockQuantPackageQueryModel model)
         {
-            var roleEntities = await _stockQuantPackageRepository.GetAllAsync(applicationId, model);
+            var entities = await _stockQuantPackageRepository.GetAllAsync(applicationId, model);
             
             var viewModels = new Pagination<StockQuantPackageResponseModel>
             {
-                PageSize = roleEntities.PageSize,
-                CurrentPage = roleEntities.CurrentPage,
-                TotalPages = roleEntities.TotalPages,
-                NumberOfRecords = roleEntities.NumberOfRecords,
-                TotalRecords = roleEntities.TotalRecords,
-                Content = await _stockQuantPackageModelFactory.ConvertEntityToModel(roleEntities.Content)
+                PageSize = entities.PageSize,
+                CurrentPage = entities.CurrentPage,
+                TotalPages = entities.TotalPages,
+                NumberOfRecords = entities.NumberOfRecords,
+                TotalRecords = entities.TotalRecords,
+                Content = await _stockQuantPackageModelFactory.ConvertEntityToModel(entities.Content)
             };
             return viewModels;
         }
