@@ -503,7 +503,7 @@ namespace GALREVAN.SWarehouse.Business
                 else
                 {
                     List<LotDetailModel> model_1 = lots.Where(s => !s.IsMark).OrderBy(s => s.ObjectCode).Take((int)move.ProductQty.Value).ToList();
-                    if ((decimal)model_1.Count < move.ProductQty.GetValueOrDefault() && move.ProductQty.HasValue)
+                    if (model_1.Count < move.ProductQty.GetValueOrDefault() && move.ProductQty.HasValue)
                         throw new Exception("Not enough product quantity!");
 
                     foreach (var lineData in model_1)

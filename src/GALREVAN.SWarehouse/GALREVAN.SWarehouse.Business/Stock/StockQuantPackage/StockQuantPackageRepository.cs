@@ -121,7 +121,7 @@ namespace GALREVAN.SWarehouse.Business.Stock.StockQuantPackage
                 {
                     entity.CompanyId = model.CompanyId.Value != Guid.Empty
                         ? model.CompanyId.Value
-                        : (Guid?)null;
+                        : null;
                 }
                 entity.UpdateTracking(actorId);
 
