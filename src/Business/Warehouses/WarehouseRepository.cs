@@ -41,8 +41,8 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
         public virtual async Task<IEnumerable<Warehouse>> ListAllAsync(Guid applicationId)
         {
 
-            string cachePrefix = BuildCacheKey(applicationId);
-            return await _cacheService.GetOrCreate(cachePrefix, async () => await _dbContext.Warehouses.Where(s => s.ApplicationId.Equals(applicationId)).ToListAsync());
+            string cacheKey = BuildCacheKey(applicationId);
+            return await _cacheService.GetOrCreate(cacheKey, async () => await _dbContext.Warehouses.Where(s => s.ApplicationId.Equals(applicationId)).ToListAsync());
         }
 
         public virtual async Task<Warehouse> FindAsync(Guid applicationId, Guid id)
@@ -117,8 +117,8 @@ namespace GALREVAN.SWarehouse.Business.Warehouses
 
         public void InvalidCache(Guid applicationId)
         {
-            string cachePrefix = BuildCacheKey(applicationId);
-            _cacheService.Remove(cachePrefix);
+            string cacheKey = BuildCacheKey(applicationId);
+            _cacheService.Remove(cacheKey);
         }
 
         #region Private
