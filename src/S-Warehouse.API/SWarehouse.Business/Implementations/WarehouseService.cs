@@ -101,9 +101,9 @@ namespace SWarehouse.Business.Implementations
         private string FormatSortInput(string sort)
         {
             sort = sort.IndexOf(" ") == 0 ? sort.Replace(" ", "+") : sort;
-            var lowcase = sort[1].ToString().ToUpper();
+            var firstUpper = sort[1].ToString().ToUpper();
             sort = sort.Remove(1, 1);
-            sort = sort.Insert(1, lowcase);
+            sort = sort.Insert(1, firstUpper);
             return sort;
         }
     }
