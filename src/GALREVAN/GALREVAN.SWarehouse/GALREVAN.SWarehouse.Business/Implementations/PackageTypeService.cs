@@ -157,9 +157,9 @@ namespace GALREVAN.SWarehouse.Business.Implementations
         private void InvalidCache(Guid applicationId, Guid id)
         {
             var key = BuildCacheKey(applicationId, id);
-            var culture = BuildCacheMasterKey();
+            var masterKey = BuildCacheMasterKey();
             _cacheService.Remove(key);
-            _cacheService.Remove(culture);
+            _cacheService.Remove(masterKey);
         }
 
         private string BuildCacheKey(Guid applicationId, Guid id)
