@@ -270,7 +270,7 @@ namespace SWarehouse.Business.Implementations
         }
 
         private string BuildCacheKey(Guid applicationId, Guid id) => $"{CachePrefix}{applicationId}-{id}";
-        private string BuildCacheMasterKey() => $"package-*";
+        private string BuildCacheMasterKey() => $"{CachePrefix}*";
 
         private string FormatSortInput(string sort)
         {

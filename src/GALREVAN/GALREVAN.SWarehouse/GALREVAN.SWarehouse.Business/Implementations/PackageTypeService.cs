@@ -169,7 +169,7 @@ namespace GALREVAN.SWarehouse.Business.Implementations
 
         private string BuildCacheMasterKey()
         {
-            return "package-type-*";
+            return $"{CachePrefix}*";
         }
 
         private string FormatSortInput(string sort)
