@@ -215,8 +215,8 @@ namespace GALREVAN.SWarehouse.Business
             styleShowRow4.Alignment = HorizontalAlignment.Center;
             int index = 0;
             int dong = 11;
-            string j = "D13";
-            string g = "E13";
+            string lastProductQtyAddress = "D13";
+            string lastQtyDoneAddress = "E13";
             try
             {
                 ISheet sheet = workbook.GetSheetAt(0);
@@ -248,8 +248,8 @@ namespace GALREVAN.SWarehouse.Business
                     sheet.GetRow(dong).CreateCell(index);
                     sheet.GetRow(dong).CreateCell(index + 1);
                     sheet.GetRow(dong).CreateCell(index + 2);
-                    var f = sheet.GetRow(dong).CreateCell(index + 3);
-                    var h = sheet.GetRow(dong).CreateCell(index + 4);
+                    var productQtyCell = sheet.GetRow(dong).CreateCell(index + 3);
+                    var qtyDoneCell = sheet.GetRow(dong).CreateCell(index + 4);
                     sheet.GetRow(dong).CreateCell(index + 5);
                     sheet.GetRow(dong).CreateCell(index + 6);
                     sheet.GetRow(dong).CreateCell(index + 7);
@@ -277,8 +277,8 @@ namespace GALREVAN.SWarehouse.Business
                     sheet.GetRow(dong).GetCell(index + 9).CellStyle = styleConfig;
                     dong++;
                     i++;
-                    (j) = (f.Address).ToString();
-                    (g) = (h.Address).ToString();
+                    lastProductQtyAddress = productQtyCell.Address.ToString();
+                    lastQtyDoneAddress = qtyDoneCell.Address.ToString();
                 }
                 sheet.CreateRow(dong).Height = 500;
                 sheet.GetRow(dong).CreateCell(index);
@@ -300,10 +300,10 @@ namespace GALREVAN.SWarehouse.Business
                 // Nếu mảng details có nhiều hơn một phần tử
                 else
                 {
-                    var caculateFunction1 = "SUM(D12:" + j + ")";
+                    var caculateFunction1 = "SUM(D12:" + lastProductQtyAddress + ")";
                     sheet.GetRow(dong).GetCell(index + 3).SetCellFormula(caculateFunction1);
 
-                    var caculateFunction2 = "SUM(E12:" + g + ")";
+                    var caculateFunction2 = "SUM(E12:" + lastQtyDoneAddress + ")";
                     sheet.GetRow(dong).GetCell(index + 4).SetCellFormula(caculateFunction2);
                 }
                 // Tiếp tục thêm các cột
