@@ -502,11 +502,11 @@ namespace GALREVAN.SWarehouse.Business
                 //auto chuyen kho co ten san pham giong nhau
                 else
                 {
-                    List<LotDetailModel> model_1 = lots.Where(s => !s.IsMark).OrderBy(s => s.ObjectCode).Take((int)move.ProductQty.Value).ToList();
-                    if ((decimal)model_1.Count < move.ProductQty.GetValueOrDefault() && move.ProductQty.HasValue)
+                    List<LotDetailModel> selectedLots = lots.Where(s => !s.IsMark).OrderBy(s => s.ObjectCode).Take((int)move.ProductQty.Value).ToList();
+                    if (selectedLots.Count < move.ProductQty.GetValueOrDefault() && move.ProductQty.HasValue)
                         throw new Exception("Not enough product quantity!");
 
-                    foreach (var lineData in model_1)
+                    foreach (var lineData in selectedLots)
                     {
                         StockMoveLine line = AutoMapperUtils.AutoMap<LotDetailModel, StockMoveLine>(lineData);
                         line.LocationDestId = model.LocationDestId;
