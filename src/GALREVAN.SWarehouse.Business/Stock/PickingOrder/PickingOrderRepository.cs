@@ -63,16 +63,16 @@ namespace GALREVAN.SWarehouse.Business.Stock.PickingOrder
                             _dbContext.StockMoves.Add(parameter);
                             if (item.Movelines != null && item.Movelines.Count > 0)
                             {
-                                foreach (var gr in item.Movelines)
+                                foreach (var moveline in item.Movelines)
                                 {
-                                    gr.Id = Guid.NewGuid();
-                                    gr.Reference = stockPicking.Name;
-                                    gr.ReferenceType = stockPicking.VoucherType;
-                                    gr.PickingId = stockPicking.Id;
-                                    gr.MoveId = parameter.Id;
-                                    gr.ApplicationId = applicationId;
-                                    gr.CreateTracking(actorId);
-                                    gr.UpdateTracking(actorId);
+                                    moveline.Id = Guid.NewGuid();
+                                    moveline.Reference = stockPicking.Name;
+                                    moveline.ReferenceType = stockPicking.VoucherType;
+                                    moveline.PickingId = stockPicking.Id;
+                                    moveline.MoveId = parameter.Id;
+                                    moveline.ApplicationId = applicationId;
+                                    moveline.CreateTracking(actorId);
+                                    moveline.UpdateTracking(actorId);
                                 }
                                 _dbContext.StockMoveLines.AddRange(item.Movelines);
                             }
