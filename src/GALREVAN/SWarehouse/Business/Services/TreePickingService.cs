@@ -1510,10 +1510,10 @@ namespace GALREVAN.SWarehouse.Business
                 Sheet.GetRow(datarow).GetCell(intcolumn).SetCellValue("Tổng");
                 CellRangeAddress region = new CellRangeAddress(datarow, datarow, 0, 1);
                 Sheet.AddMergedRegion(region);
-                string da = "SUM(C3:C" + datarow.ToString() + ")";
-                Sheet.GetRow(datarow).GetCell(intcolumn + 2).SetCellFormula(da);
-                string db = "SUM(D3:D" + datarow.ToString() + ")";
-                Sheet.GetRow(datarow).GetCell(intcolumn + 3).SetCellFormula(db);
+                string formulaAreaHa = "SUM(C3:C" + datarow.ToString() + ")";
+                Sheet.GetRow(datarow).GetCell(intcolumn + 2).SetCellFormula(formulaAreaHa);
+                string formulaAreaM2 = "SUM(D3:D" + datarow.ToString() + ")";
+                Sheet.GetRow(datarow).GetCell(intcolumn + 3).SetCellFormula(formulaAreaM2);
                 Sheet.GetRow(datarow).GetCell(intcolumn + 1).CellStyle = style23;
                 Sheet.GetRow(datarow).GetCell(intcolumn).CellStyle = style23;
 
